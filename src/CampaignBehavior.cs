@@ -380,7 +380,7 @@ namespace ArmsDealer
                             // Candidates are grouped by character StringId, so the choice is per
                             // troop type, not per individual agent.
                             List<BasicCharacterObject> list = (from agent in Mission.Current.PlayerTeam.ActiveAgents
-                                                               select agent.Character).DistinctBy((BasicCharacterObject characterObject) => characterObject.StringId).ToList();
+                                                               select agent.Character).GroupBy((BasicCharacterObject characterObject) => characterObject.StringId).Select(g => g.First()).ToList();
                             // With only one troop type left, a random active agent of it takes
                             // control without asking.
                             if (list.Count == 1)

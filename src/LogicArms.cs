@@ -195,7 +195,7 @@ namespace ArmsDealer
         }
 
         //反射其他方法
-        public static void InvokeNonPublicMethod(object instance, string methodName, object[] param)
+        public static void InvokeNonPublicMethod(object instance, string methodName, params object[] param)
         {
             // Looks on the runtime type first and then only one level up the base chain. A name
             // that is not found on either ends in a null dereference.

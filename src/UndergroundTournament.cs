@@ -129,7 +129,7 @@ namespace ArmsDealer
             string upgradeLevels = string.Empty;
             MissionState.OpenNew("ArenaDuelMission", SandBox.SandBoxMissions.CreateSandBoxMissionInitializerRecord(LocationComplex.Current.GetLocationWithId("arena").GetSceneName(num), "", false), (Mission mission) => new MissionBehaviour[]{
                 new MissionOptionsComponent(),
-                new MyDuel(false, delegate(CharacterObject a)
+                new YongShiMissionLogic(false, delegate(CharacterObject a)
                 {
                 }, 150f),
                 new MissionFacialAnimationHandler(),

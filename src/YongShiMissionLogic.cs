@@ -4,14 +4,11 @@ using System.Linq;
 using ArmsDealer.Utils;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Actions;
-using TaleWorlds.CampaignSystem.AgentOrigins;
-using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.Core;
 using TaleWorlds.Engine;
 using TaleWorlds.Library;
 using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
-using Debug = TaleWorlds.Library.Debug;
 
 /// <summary>
 /// Arena challenge run as three rounds against the same attacker team: round 1 spawns one fighter,
@@ -192,7 +189,7 @@ public class YongShiMissionLogic : MissionLogic
         if (_duelHasEnded && _duelEndTimer.ElapsedTime > 4f && base.Mission.PlayerTeam.ActiveAgents.Count!=0)
         {
             GameTexts.SetVariable("leave_key", Game.Current.GameTextManager.GetHotKeyGameText("CombatHotKeyCategory", 4));
-            MBInformationManager.AddQuickInformation(new TextObject("{=strExitTournament}{leave_key}"));
+            InformationManager.AddQuickInformation(new TextObject("{=strExitTournament}{leave_key}"));
             _duelEndTimer.Reset();
         }
         // _duringTime works as a delay flag: 0 means idle, and OnAgentRemoved sets it to 0.1 to
@@ -286,7 +283,7 @@ public class YongShiMissionLogic : MissionLogic
                     else
                     {
                         _duringTime = 0.1f;
-                        MBInformationManager.AddQuickInformation(new TextObject("{=strNextLevel}"));
+                        InformationManager.AddQuickInformation(new TextObject("{=strNextLevel}"));
                     }
 
                 }
@@ -301,7 +298,7 @@ public class YongShiMissionLogic : MissionLogic
         if (!_duelHasEnded)
         {
             canPlayerLeave = false;
-            MBInformationManager.AddQuickInformation(new TextObject("{=strCannotRetreat}"));
+            InformationManager.AddQuickInformation(new TextObject("{=strCannotRetreat}"));
         }
         return null;
     }

@@ -5,9 +5,7 @@ using TaleWorlds.CampaignSystem;
 using TaleWorlds.Core;
 using TaleWorlds.Library;
 using TaleWorlds.Localization;
-using SandBox.ViewModelCollection;
 using static TaleWorlds.CampaignSystem.Hero;
-using ArmsDealer.Menu;
 using ArmsDealer.Utils;
 using static TaleWorlds.CampaignSystem.ConversationSentence;
 

@@ -1,5 +1,4 @@
 using System;
-using ArmsDealer.Menu;
 using ArmsDealer.Utils;
 using Helpers;
 using TaleWorlds.CampaignSystem;

@@ -8,7 +8,6 @@ using TaleWorlds.CampaignSystem;
 using TaleWorlds.Localization;
 using TaleWorlds.Core;
 using TaleWorlds.InputSystem;
-using ArmsDealer.Configs;
 using TaleWorlds.Library;
 
 namespace ArmsDealer.Utils

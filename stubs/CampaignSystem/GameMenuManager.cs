@@ -1,0 +1,68 @@
+// Stand-in for the game's TaleWorlds.CampaignSystem, not the game's code: the recorded game menus
+// and the one the player is in.
+using System.Collections.Generic;
+using TaleWorlds.CampaignSystem.GameMenus;
+
+namespace TaleWorlds.CampaignSystem
+{
+    public class GameMenuManager
+    {
+        private readonly Dictionary<string, GameMenu> _menus = new Dictionary<string, GameMenu>();
+        private readonly List<KeyValuePair<string, KeyValuePair<GameMenuOption, int>>> _pendingOptions = new List<KeyValuePair<string, KeyValuePair<GameMenuOption, int>>>();
+
+        public GameMenu CurrentMenu { get; private set; }
+
+        public string PreviousMenuId { get; private set; }
+
+        public IReadOnlyDictionary<string, GameMenu> Menus => _menus;
+
+        public GameMenu AddMenu(GameMenu menu)
+        {
+            _menus[menu.StringId] = menu;
+            foreach (KeyValuePair<string, KeyValuePair<GameMenuOption, int>> pending in _pendingOptions.ToArray())
+            {
+                if (pending.Key == menu.StringId)
+                {
+                    menu.AddOption(pending.Value.Key, pending.Value.Value);
+                    _pendingOptions.Remove(pending);
+                }
+            }
+            return menu;
+        }
+
+        public void AddOption(string menuId, GameMenuOption option, int index)
+        {
+            if (_menus.TryGetValue(menuId, out GameMenu menu))
+            {
+                menu.AddOption(option, index);
+            }
+            else
+            {
+                _pendingOptions.Add(new KeyValuePair<string, KeyValuePair<GameMenuOption, int>>(menuId, new KeyValuePair<GameMenuOption, int>(option, index)));
+            }
+        }
+
+        public GameMenu GetMenu(string menuId) => _menus.TryGetValue(menuId, out GameMenu menu) ? menu : null;
+
+        public void SwitchToMenu(string menuId)
+        {
+            PreviousMenuId = CurrentMenu?.StringId;
+            CurrentMenu = GetMenu(menuId);
+            CurrentMenu?.OnInit?.Invoke(new MenuCallbackArgs(new MenuContext(CurrentMenu)));
+        }
+
+        public void ExitToLast()
+        {
+            if (PreviousMenuId != null)
+            {
+                SwitchToMenu(PreviousMenuId);
+            }
+            else
+            {
+                CurrentMenu = null;
+            }
+        }
+
+        public void ExitMenu() => CurrentMenu = null;
+    }
+}

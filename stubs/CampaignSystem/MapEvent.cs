@@ -1,0 +1,65 @@
+// Stand-in for the game's TaleWorlds.CampaignSystem, not the game's code: just what ArmsDealer calls.
+using System.Collections.Generic;
+using System.Linq;
+using TaleWorlds.Core;
+
+namespace TaleWorlds.CampaignSystem
+{
+    /// <summary>A battle on the map between an attacking and a defending side.</summary>
+    public class MapEvent
+    {
+        public MapEventSide AttackerSide { get; }
+
+        public MapEventSide DefenderSide { get; }
+
+        public BattleSideEnum WinningSide { get; private set; } = BattleSideEnum.None;
+
+        public bool HasWinner => WinningSide != BattleSideEnum.None;
+
+        public MapEventSide Winner => WinningSide == BattleSideEnum.Attacker ? AttackerSide : WinningSide == BattleSideEnum.Defender ? DefenderSide : null;
+
+        public bool IsPlayerMapEvent => PartyBase.MainParty != null && (AttackerSide.Parties.Contains(PartyBase.MainParty) || DefenderSide.Parties.Contains(PartyBase.MainParty));
+
+        public MapEvent(PartyBase attackerParty, PartyBase defenderParty)
+        {
+            AttackerSide = new MapEventSide(this, BattleSideEnum.Attacker);
+            DefenderSide = new MapEventSide(this, BattleSideEnum.Defender);
+            AttackerSide.AddParty(attackerParty);
+            DefenderSide.AddParty(defenderParty);
+        }
+
+        /// <summary>Ends the battle with the given winner: the campaign's listeners are told, then the parties leave it.</summary>
+        public void FinishBattle(BattleSideEnum winningSide)
+        {
+            WinningSide = winningSide;
+            CampaignEvents.MapEventEnded.Invoke(this);
+            foreach (PartyBase party in AttackerSide.Parties.Concat(DefenderSide.Parties))
+            {
+                party.MapEventSide = null;
+            }
+        }
+    }
+
+    public class MapEventSide
+    {
+        public MapEvent MapEvent { get; }
+
+        public BattleSideEnum MissionSide { get; }
+
+        public List<PartyBase> Parties { get; } = new List<PartyBase>();
+
+        public PartyBase LeaderParty => Parties.FirstOrDefault();
+
+        public MapEventSide(MapEvent mapEvent, BattleSideEnum missionSide)
+        {
+            MapEvent = mapEvent;
+            MissionSide = missionSide;
+        }
+
+        public void AddParty(PartyBase party)
+        {
+            Parties.Add(party);
+            party.MapEventSide = this;
+        }
+    }
+}

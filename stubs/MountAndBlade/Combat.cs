@@ -1,0 +1,80 @@
+// Stand-in for the game's TaleWorlds.MountAndBlade, not the game's code: just what ArmsDealer calls.
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using TaleWorlds.Core;
+using TaleWorlds.Library;
+
+namespace TaleWorlds.MountAndBlade
+{
+    /// <summary>The weapon an agent hits or shoots with.</summary>
+    public struct MissionWeapon
+    {
+        public static readonly MissionWeapon Invalid = default(MissionWeapon);
+
+        public ItemObject Item { get; }
+
+        /// <summary>How far a crossbow in the slot is reloaded.</summary>
+        public short ReloadPhase { get; set; }
+
+        /// <summary>The way the weapon is used now: its item's first weapon use.</summary>
+        public WeaponComponentData CurrentUsageItem => Item?.PrimaryWeapon;
+
+        public MissionWeapon(ItemObject item)
+        {
+            Item = item;
+            ReloadPhase = 0;
+        }
+    }
+
+    /// <summary>What the engine worked out about one hit before it becomes a blow.</summary>
+    public struct AttackCollisionData
+    {
+        public bool IsMissile;
+        public bool IsFallDamage;
+        /// <summary>The attacker's weapon slot for a melee hit; the missile's index in the mission for a missile.</summary>
+        public int AffectorWeaponSlotOrMissileIndex;
+        public BoneBodyPartType VictimHitBodyPart;
+        public int InflictedDamage;
+        public int SelfInflictedDamage;
+        public int AbsorbedByArmor;
+    }
+
+    /// <summary>The damage a hit does to its victim.</summary>
+    public struct Blow
+    {
+        public Vec3 Position;
+        public BoneBodyPartType VictimBodyPart;
+        public int InflictedDamage;
+        public int SelfInflictedDamage;
+        public float AbsorbedByArmor;
+        /// <summary>Set when InflictedDamage is final; the stand-in has no damage model and always takes it as given.</summary>
+        public bool DamageCalculated;
+    }
+
+    /// <summary>The blow that took an agent out of the mission.</summary>
+    public struct KillingBlow
+    {
+    }
+
+    /// <summary>The combat log line of a hit the player's agent gave or took.</summary>
+    public struct CombatLogData
+    {
+        public bool IsAttackerAgentMine;
+        public bool IsAttackerAgentRiderAgentMine;
+        public bool IsVictimAgentMine;
+        public bool IsVictimAgentRiderAgentMine;
+        public int InflictedDamage;
+        public bool IsFatalDamage;
+
+        /// <summary>The lines to show, each with its colour.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public List<(string, uint)> GetLogString()
+        {
+            List<(string, uint)> lines = new List<(string, uint)>();
+            bool delivered = IsAttackerAgentMine || IsAttackerAgentRiderAgentMine;
+            string text = (delivered ? "Delivered " : "Received ") + InflictedDamage + " damage." + (IsFatalDamage ? " Fatal." : "");
+            lines.Add((text, (delivered ? Colors.White : Colors.Red).ToUnsignedInteger()));
+            return lines;
+        }
+    }
+}

@@ -1,0 +1,310 @@
+// Stand-in for the game's TaleWorlds.MountAndBlade, not the game's code: just what ArmsDealer calls.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using TaleWorlds.Core;
+using TaleWorlds.Engine;
+using TaleWorlds.Library;
+
+namespace TaleWorlds.MountAndBlade
+{
+    /// <summary>
+    /// A fight with no 3D: its behaviours plus its agents. A hit (melee or missile) is printed to the
+    /// combat log when it involves the player's agent, lowers the victim's health, and calls the
+    /// behaviours; an agent with no health left is removed.
+    /// </summary>
+    public class Mission : IMission
+    {
+        /// <summary>A missile in flight, by its index in the mission.</summary>
+        public class Missile
+        {
+            public int Index { get; }
+
+            public Agent ShooterAgent { get; }
+
+            public MissionWeapon Weapon { get; }
+
+            public Missile(int index, Agent shooterAgent, MissionWeapon weapon)
+            {
+                Index = index;
+                ShooterAgent = shooterAgent;
+                Weapon = weapon;
+            }
+        }
+
+        private readonly List<MissionBehaviour> _missionBehaviours = new List<MissionBehaviour>();
+        private readonly List<Agent> _agents = new List<Agent>();
+        private readonly Dictionary<int, Missile> _missiles = new Dictionary<int, Missile>();
+        private int _nextMissileIndex;
+
+        public static Mission Current { get; set; }
+
+        public Scene Scene { get; }
+
+        public IReadOnlyList<MissionBehaviour> MissionBehaviours => _missionBehaviours;
+
+        /// <summary>The agents still in the mission.</summary>
+        public IReadOnlyList<Agent> Agents => _agents;
+
+        public Agent MainAgent { get; set; }
+
+        public Team PlayerTeam { get; set; }
+
+        private TeamCollection _teams;
+
+        public TeamCollection Teams => _teams ?? (_teams = new TeamCollection(this));
+
+        /// <summary>The first team that is the player team's enemy.</summary>
+        public Team PlayerEnemyTeam => Teams.FirstOrDefault(t => t.IsEnemyOf(PlayerTeam));
+
+        /// <summary>A mission with no fight in it, such as a walk in town.</summary>
+        public bool IsFriendlyMission { get; set; }
+
+        /// <summary>Seconds passed in the mission.</summary>
+        public float CurrentTime { get; private set; }
+
+        public MissionResult MissionResult { get; private set; }
+
+        public bool MissionEnded { get; private set; }
+
+        public Mission(Scene scene)
+        {
+            Scene = scene;
+        }
+
+        public void AddMissionBehaviour(MissionBehaviour missionBehaviour)
+        {
+            missionBehaviour.Mission = this;
+            _missionBehaviours.Add(missionBehaviour);
+        }
+
+        public T GetMissionBehaviour<T>() where T : class => _missionBehaviours.OfType<T>().FirstOrDefault();
+
+        /// <summary>Puts a new agent into the mission and tells the behaviours.</summary>
+        internal void AddAgent(Agent agent)
+        {
+            _agents.Add(agent);
+            foreach (MissionBehaviour behaviour in _missionBehaviours.ToArray())
+            {
+                behaviour.OnAgentCreated(agent);
+            }
+        }
+
+        /// <summary>Puts a new agent built from the data into the mission; the first hero of a team leads it.</summary>
+        public Agent SpawnAgent(AgentBuildData agentBuildData, bool spawnFromAgentVisuals = false, int formationTroopCount = 0)
+        {
+            Agent agent = new Agent(this, agentBuildData.AgentCharacter, agentBuildData.AgentTeam, 100f)
+            {
+                Position = agentBuildData.AgentInitialPosition
+            };
+            agent.SpawnEquipment = agentBuildData.AgentOverridenSpawnEquipment ?? agentBuildData.AgentCharacter?.Equipment ?? new Equipment();
+            agent.Equipment = new MissionEquipment(agent.SpawnEquipment);
+            if (agent.Team != null && agent.Team.Leader == null && agent.IsHero)
+            {
+                agent.Team.Leader = agent;
+            }
+            AddAgent(agent);
+            return agent;
+        }
+
+        /// <summary>Starts the fight over: every agent leaves, with no blows and no callbacks.</summary>
+        public void ResetMission()
+        {
+            foreach (Agent agent in _agents)
+            {
+                agent.State = AgentState.Killed;
+            }
+            _agents.Clear();
+            _missiles.Clear();
+            MainAgent = null;
+            foreach (Team team in Teams)
+            {
+                team.Leader = null;
+            }
+        }
+
+        /// <summary>
+        /// The player asks to leave: each logic may refuse (and say why). Returns whether the mission
+        /// ended.
+        /// </summary>
+        public bool EndMissionRequest()
+        {
+            bool canPlayerLeave = true;
+            foreach (MissionLogic logic in _missionBehaviours.OfType<MissionLogic>().ToArray())
+            {
+                logic.OnEndMissionRequest(out bool canLeave);
+                canPlayerLeave &= canLeave;
+            }
+            if (canPlayerLeave)
+            {
+                EndMission();
+            }
+            return canPlayerLeave;
+        }
+
+        /// <summary>
+        /// Ends the mission. The result (won when the player's team is the only side left standing)
+        /// is given to the logics first.
+        /// </summary>
+        public void EndMission()
+        {
+            if (MissionEnded)
+            {
+                return;
+            }
+            Team enemyTeam = PlayerEnemyTeam;
+            bool playerVictory = PlayerTeam != null && PlayerTeam.ActiveAgents.Count > 0 && (enemyTeam == null || enemyTeam.ActiveAgents.Count == 0);
+            bool playerDefeated = PlayerTeam != null && PlayerTeam.ActiveAgents.Count == 0;
+            MissionResult = new MissionResult(playerVictory, playerDefeated);
+            foreach (MissionLogic logic in _missionBehaviours.OfType<MissionLogic>().ToArray())
+            {
+                logic.OnMissionResultReady(MissionResult);
+            }
+            MissionEnded = true;
+            if (Game.Current?.GameStateManager.ActiveState is MissionState state && state.CurrentMission == this)
+            {
+                Game.Current.GameStateManager.PopState();
+            }
+            if (Current == this)
+            {
+                Current = null;
+            }
+        }
+
+        /// <summary>The agents whose ground position is within range of the point.</summary>
+        public IEnumerable<Agent> GetAgentsInRange(Vec2 position, float range, bool excludeMounts = false)
+        {
+            return _agents.Where(a => a.Position.AsVec2.Distance(position) <= range && (!excludeMounts || a.IsHuman)).ToList();
+        }
+
+        /// <summary>Time passes in the mission.</summary>
+        public void Tick(float dt)
+        {
+            CurrentTime += dt;
+            foreach (MissionBehaviour behaviour in _missionBehaviours.ToArray())
+            {
+                behaviour.OnMissionTick(dt);
+            }
+        }
+
+        /// <summary>The attacker hits the victim with a melee weapon for this much damage.</summary>
+        public void MeleeHit(Agent attacker, Agent victim, MissionWeapon weapon, int damage)
+        {
+            AttackCollisionData collision = new AttackCollisionData
+            {
+                AffectorWeaponSlotOrMissileIndex = -1,
+                VictimHitBodyPart = BoneBodyPartType.Chest,
+                InflictedDamage = damage
+            };
+            Hit(attacker, victim, weapon, ref collision);
+        }
+
+        /// <summary>The shooter looses a missile; returns its index.</summary>
+        public int ShootMissile(Agent shooter, MissionWeapon weapon)
+        {
+            int index = _nextMissileIndex++;
+            _missiles[index] = new Missile(index, shooter, weapon);
+            return index;
+        }
+
+        /// <summary>The missile hits the victim for this much damage, then the engine's area-damage callback runs.</summary>
+        public void MissileHit(int missileIndex, Agent victim, int damage)
+        {
+            Missile missile = _missiles[missileIndex];
+            AttackCollisionData collision = new AttackCollisionData
+            {
+                IsMissile = true,
+                AffectorWeaponSlotOrMissileIndex = missileIndex,
+                VictimHitBodyPart = BoneBodyPartType.Chest,
+                InflictedDamage = damage
+            };
+            Blow blow = Hit(missile.ShooterAgent, victim, missile.Weapon, ref collision);
+            MissileAreaDamageCallback(ref collision, ref blow, victim, missile.ShooterAgent);
+            _missiles.Remove(missileIndex);
+        }
+
+        private Blow Hit(Agent attacker, Agent victim, MissionWeapon weapon, ref AttackCollisionData collision)
+        {
+            CombatLogData combatLog = new CombatLogData
+            {
+                IsAttackerAgentMine = attacker != null && attacker == MainAgent,
+                IsVictimAgentMine = victim == MainAgent,
+                InflictedDamage = collision.InflictedDamage,
+                IsFatalDamage = victim.Health - collision.InflictedDamage <= 0f
+            };
+            PrintAttackCollisionResults(attacker, victim, null, ref collision, ref combatLog, false);
+            Blow blow = new Blow
+            {
+                Position = victim.Position,
+                VictimBodyPart = collision.VictimHitBodyPart,
+                InflictedDamage = collision.InflictedDamage,
+                SelfInflictedDamage = collision.SelfInflictedDamage,
+                AbsorbedByArmor = collision.AbsorbedByArmor,
+                DamageCalculated = true
+            };
+            RegisterBlow(attacker, victim, null, blow, collision, weapon);
+            return blow;
+        }
+
+        /// <summary>Shows the hit in the combat log when the player's agent gave or took it.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void PrintAttackCollisionResults(Agent attackerAgent, Agent victimAgent, GameEntity hitEntity,
+            ref AttackCollisionData attackCollisionData, ref CombatLogData combatLog, bool cancelDamage)
+        {
+            if (!combatLog.IsAttackerAgentMine && !combatLog.IsAttackerAgentRiderAgentMine && !combatLog.IsVictimAgentMine
+                && !combatLog.IsVictimAgentRiderAgentMine)
+            {
+                return;
+            }
+            foreach ((string text, uint color) in combatLog.GetLogString())
+            {
+                InformationManager.DisplayMessage(new InformationMessage(text, Color.FromUint(color)));
+            }
+        }
+
+        /// <summary>
+        /// Called after a missile's hit. The stand-in has no explosions of its own, so nothing more is
+        /// hurt here.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void MissileAreaDamageCallback(ref AttackCollisionData collisionDataInput, ref Blow blowInput, Agent alreadyDamagedAgent,
+            Agent shooterAgent)
+        {
+        }
+
+        /// <summary>The blow lowers the victim's health and is reported to the behaviours; at no health the victim is removed.</summary>
+        private void RegisterBlow(Agent attacker, Agent victim, GameEntity realHitEntity, Blow b, AttackCollisionData collisionData,
+            MissionWeapon attackerWeapon)
+        {
+            if (victim == null || !victim.IsActive())
+            {
+                return;
+            }
+            int damage = Math.Max(0, b.InflictedDamage);
+            victim.Health = Math.Max(0f, victim.Health - damage);
+            foreach (MissionBehaviour behaviour in _missionBehaviours.ToArray())
+            {
+                behaviour.OnAgentHit(victim, attacker, damage, in attackerWeapon);
+            }
+            if (victim.Health <= 0f)
+            {
+                RemoveAgent(victim, attacker);
+            }
+        }
+
+        private void RemoveAgent(Agent agent, Agent affectorAgent)
+        {
+            agent.State = AgentState.Killed;
+            _agents.Remove(agent);
+            foreach (MissionBehaviour behaviour in _missionBehaviours.ToArray())
+            {
+                behaviour.OnAgentRemoved(agent, affectorAgent, AgentState.Killed, new KillingBlow());
+            }
+            if (MainAgent == agent)
+            {
+                MainAgent = null;
+            }
+        }
+    }
+}

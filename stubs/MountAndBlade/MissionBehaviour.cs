@@ -1,0 +1,47 @@
+// Stand-in for the game's TaleWorlds.MountAndBlade, not the game's code: just what ArmsDealer calls.
+using TaleWorlds.Core;
+
+namespace TaleWorlds.MountAndBlade
+{
+    /// <summary>A part of a mission's logic: the mission calls these as agents appear, are hit and leave, and as time runs.</summary>
+    public abstract class MissionBehaviour
+    {
+        public Mission Mission { get; internal set; }
+
+        public virtual void OnAgentCreated(Agent agent)
+        {
+        }
+
+        public virtual void OnAgentHit(Agent affectedAgent, Agent affectorAgent, int damage, in MissionWeapon affectorWeapon)
+        {
+        }
+
+        public virtual void OnAgentRemoved(Agent affectedAgent, Agent affectorAgent, AgentState agentState, KillingBlow blow)
+        {
+        }
+
+        public virtual void OnMissionTick(float dt)
+        {
+        }
+
+        /// <summary>Called once the mission has started, with all its behaviours added.</summary>
+        public virtual void AfterStart()
+        {
+        }
+    }
+
+    public abstract class MissionLogic : MissionBehaviour
+    {
+        /// <summary>Called when the mission's result is known.</summary>
+        public virtual void OnMissionResultReady(MissionResult missionResult)
+        {
+        }
+
+        /// <summary>The player asks to leave; a logic may refuse, with an inquiry to show or none.</summary>
+        public virtual InquiryData OnEndMissionRequest(out bool canPlayerLeave)
+        {
+            canPlayerLeave = true;
+            return null;
+        }
+    }
+}

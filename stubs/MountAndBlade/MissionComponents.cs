@@ -1,0 +1,37 @@
+// Stand-in for the game's TaleWorlds.MountAndBlade, not the game's code: just what ArmsDealer calls.
+namespace TaleWorlds.MountAndBlade
+{
+    /// <summary>The AI of a fight's agents; here the player moves every agent, so it adds nothing.</summary>
+    public class AgentBattleAILogic : MissionLogic
+    {
+    }
+
+    /// <summary>Something that follows the fight (such as the scoreboard).</summary>
+    public interface IBattleObserver
+    {
+    }
+
+    /// <summary>Tells the battle's observer about the fight.</summary>
+    public class BattleObserverMissionLogic : MissionLogic
+    {
+        public IBattleObserver BattleObserver { get; private set; }
+
+        public void SetObserver(IBattleObserver observer) => BattleObserver = observer;
+    }
+}
+
+namespace TaleWorlds.MountAndBlade.Source.Missions
+{
+    /// <summary>The options screen in a mission; the stand-in has no screens, so it adds nothing.</summary>
+    public class MissionOptionsComponent : MissionLogic
+    {
+    }
+}
+
+namespace TaleWorlds.MountAndBlade.Source.Missions.Handlers
+{
+    /// <summary>Faces of the agents; no 3D here, so it adds nothing.</summary>
+    public class MissionFacialAnimationHandler : MissionLogic
+    {
+    }
+}

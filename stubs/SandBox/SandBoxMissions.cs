@@ -1,0 +1,58 @@
+// Stand-in for the game's SandBox, not the game's code: just what ArmsDealer calls.
+using TaleWorlds.CampaignSystem;
+using TaleWorlds.MountAndBlade;
+
+namespace SandBox
+{
+    public static class SandBoxMissions
+    {
+        public static MissionInitializerRecord CreateSandBoxMissionInitializerRecord(string sceneName, string sceneLevels = "", bool doNotUseLoadingScreen = false)
+        {
+            return new MissionInitializerRecord(sceneName)
+            {
+                SceneLevels = sceneLevels,
+                DoNotUseLoadingScreen = doNotUseLoadingScreen
+            };
+        }
+    }
+
+    /// <summary>Decides whether a beaten arena fighter is killed or knocked out; here every beaten agent leaves the fight.</summary>
+    public class ArenaAgentStateDeciderLogic : MissionLogic
+    {
+    }
+
+    /// <summary>Ties a mission to the campaign (its conversations and time); the stand-in needs nothing more.</summary>
+    public class CampaignMissionComponent : MissionLogic
+    {
+    }
+
+    /// <summary>Puts a location's people into the mission; the location is kept.</summary>
+    public class MissionAgentHandler : MissionLogic
+    {
+        public Location Location { get; }
+
+        public string PlayerSpawnTag { get; }
+
+        public MissionAgentHandler(Location location, string playerSpawnTag = null)
+        {
+            Location = location;
+            PlayerSpawnTag = playerSpawnTag;
+        }
+    }
+}
+
+namespace SandBox.Source.Missions
+{
+    /// <summary>Marks agents on the map view; no 3D here, so it adds nothing.</summary>
+    public class VisualTrackerMissionBehavior : MissionLogic
+    {
+    }
+}
+
+namespace SandBox.Source.Missions.Handlers
+{
+    /// <summary>The debug keys of a mission; it adds nothing.</summary>
+    public class MissionDebugHandler : MissionLogic
+    {
+    }
+}

@@ -1,0 +1,28 @@
+using System.IO;
+using Xunit;
+
+namespace ArmsDealer.Tests
+{
+    public class ConfigTests
+    {
+        [Fact]
+        public void ReadConfigWritesTheDefaultsWhenThereIsNoFileAndLoadsWhatTheFileHolds()
+        {
+            string path = TestHome.ConfigPath;
+            if (File.Exists(path))
+            {
+                File.Delete(path);
+            }
+
+            ConfigManager.Instance.ReadConfig();
+
+            Assert.True(File.Exists(path));
+            Assert.Equal(5, ConfigManager.Instance.Config.AddMoneyToLord);
+
+            File.WriteAllText(path, File.ReadAllText(path).Replace("<AddMoneyToLord>5</AddMoneyToLord>", "<AddMoneyToLord>7</AddMoneyToLord>"));
+            ConfigManager.Instance.ReadConfig();
+
+            Assert.Equal(7, ConfigManager.Instance.Config.AddMoneyToLord);
+        }
+    }
+}
