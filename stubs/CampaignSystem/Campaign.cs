@@ -54,6 +54,7 @@ namespace TaleWorlds.CampaignSystem
             ConversationManager = new ConversationManager();
             CampaignGameStarter = new CampaignGameStarter(GameMenuManager, ConversationManager);
             GameConversations.AddTo(CampaignGameStarter);
+            GameMenus.SettlementMenus.AddTo(CampaignGameStarter);
             // The game's default models; modules may replace them in the starter's list at game start.
             CampaignGameStarter.AddModel(new DefaultPartySpeedCalculatingModel());
             CampaignGameStarter.AddModel(new DefaultPartyMoraleModel());

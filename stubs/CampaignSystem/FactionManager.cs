@@ -16,6 +16,9 @@ namespace TaleWorlds.CampaignSystem
             }
         }
 
+        /// <summary>No faction is at war any more (a new world).</summary>
+        internal static void Clear() => Wars.Clear();
+
         /// <summary>A clan is at war where it or its kingdom is.</summary>
         internal static bool IsAtWar(IFaction faction1, IFaction faction2)
         {

@@ -1,5 +1,6 @@
 // Stand-in for the game's TaleWorlds.CampaignSystem, not the game's code: the recorded game menus
 // and the one the player is in.
+using System;
 using System.Collections.Generic;
 using TaleWorlds.CampaignSystem.GameMenus;
 
@@ -64,5 +65,37 @@ namespace TaleWorlds.CampaignSystem
         }
 
         public void ExitMenu() => CurrentMenu = null;
+
+        /// <summary>The current menu's options that show (their condition holds), each with the
+        /// arguments the condition filled: enabled or not, and why.</summary>
+        public List<KeyValuePair<GameMenuOption, MenuCallbackArgs>> GetShownOptions()
+        {
+            List<KeyValuePair<GameMenuOption, MenuCallbackArgs>> shown = new List<KeyValuePair<GameMenuOption, MenuCallbackArgs>>();
+            if (CurrentMenu == null)
+            {
+                return shown;
+            }
+            foreach (GameMenuOption option in CurrentMenu.MenuOptions.ToArray())
+            {
+                MenuCallbackArgs args = new MenuCallbackArgs(new MenuContext(CurrentMenu));
+                if (option.OnCondition == null || option.OnCondition(args))
+                {
+                    shown.Add(new KeyValuePair<GameMenuOption, MenuCallbackArgs>(option, args));
+                }
+            }
+            return shown;
+        }
+
+        /// <summary>The player picks a shown, enabled option of the current menu.</summary>
+        public void ChooseOption(string optionId)
+        {
+            KeyValuePair<GameMenuOption, MenuCallbackArgs> choice = GetShownOptions().Find(o => o.Key.IdString == optionId);
+            if (choice.Key == null || !choice.Value.IsEnabled)
+            {
+                throw new InvalidOperationException("Option '" + optionId + "' is not open in menu '" + CurrentMenu?.StringId + "'.");
+            }
+            CampaignEvents.GameMenuOptionSelectedEvent.Invoke(choice.Key);
+            choice.Key.OnConsequence?.Invoke(choice.Value);
+        }
     }
 }

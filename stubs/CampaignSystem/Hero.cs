@@ -205,9 +205,9 @@ namespace TaleWorlds.CampaignSystem
         public BodyProperties BodyProperties => new BodyProperties(new DynamicBodyProperties(Age, Weight, Build), StaticBodyProperties);
 
         /// <summary>What the hero wears in battle; null until it is given one.</summary>
-        public Equipment BattleEquipment { get; private set; }
+        public Equipment BattleEquipment { get; internal set; }
 
-        public Equipment CivilianEquipment { get; private set; }
+        public Equipment CivilianEquipment { get; internal set; }
 
         /// <summary>The hero has been set up in the campaign.</summary>
         public bool IsInitialized { get; private set; }

@@ -83,8 +83,6 @@ namespace TaleWorlds.CampaignSystem
 
         private readonly List<(ItemRosterElement, int)> _soldItems = new List<(ItemRosterElement, int)>();
 
-        private readonly List<(ItemRosterElement, int)> _boughtItems = new List<(ItemRosterElement, int)>();
-
         public InventoryLogic(Campaign campaign, PartyBase otherParty = null)
         {
             Campaign = campaign;
@@ -148,7 +146,6 @@ namespace TaleWorlds.CampaignSystem
                     }
                     Hero.MainHero.ChangeHeroGold(-price * amount);
                     Merchant?.ChangeGold(price * amount);
-                    _boughtItems.Add((new ItemRosterElement(item, amount), price));
                 }
             }
             from.AddToCounts(item, -amount);
@@ -159,9 +156,6 @@ namespace TaleWorlds.CampaignSystem
         /// <summary>What the player sold on this screen, each with its price per item.</summary>
         public List<(ItemRosterElement, int)> GetSoldItems() => _soldItems.ToList();
 
-        /// <summary>What the player bought on this screen, each with its price per item.</summary>
-        public List<(ItemRosterElement, int)> GetBoughtItems() => _boughtItems.ToList();
-
         /// <summary>The set the screen's character wears: a hero's battle or civilian equipment; null for a troop.</summary>
         private Equipment GetEquipment(bool civilian)
         {
@@ -170,7 +164,7 @@ namespace TaleWorlds.CampaignSystem
         }
 
         /// <summary>Whether an item of that type goes into the slot.</summary>
-        public static bool CanEquip(ItemObject item, EquipmentIndex index)
+        private static bool CanEquip(ItemObject item, EquipmentIndex index)
         {
             switch (item.ItemType)
             {

@@ -108,8 +108,6 @@ namespace TaleWorlds.CampaignSystem
 
         public TransferState PrisonerTransferState { get; private set; }
 
-        public TransferState AccompanyingTransferState { get; private set; }
-
         /// <summary>Shows the two parties: each side starts as a copy of its party's rosters.</summary>
         public void Initialize(PartyBase leftOwnerParty, MobileParty ownerParty, bool isDismissMode, TextObject leftPartyName,
             int lefPartySizeLimit, PartyPresentationDoneButtonDelegate partyPresentationDoneButtonDelegate, TextObject header,
@@ -132,7 +130,6 @@ namespace TaleWorlds.CampaignSystem
         {
             MemberTransferState = memberTransferState;
             PrisonerTransferState = prisonerTransferState;
-            AccompanyingTransferState = accompanyingTransferState;
         }
 
         public void SetTroopTransferableDelegate(IsTroopTransferableDelegate troopTransferableDelegate)

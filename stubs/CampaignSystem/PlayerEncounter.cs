@@ -1,4 +1,5 @@
 // Stand-in for the game's TaleWorlds.CampaignSystem, not the game's code: just what ArmsDealer calls.
+using TaleWorlds.CampaignSystem.GameMenus;
 using TaleWorlds.Core;
 
 namespace TaleWorlds.CampaignSystem
@@ -15,12 +16,6 @@ namespace TaleWorlds.CampaignSystem
     /// <summary>A visit to a settlement's locations (streets, keep, tavern).</summary>
     public class LocationEncounter
     {
-        public Settlement Settlement { get; }
-
-        public LocationEncounter(Settlement settlement)
-        {
-            Settlement = settlement;
-        }
     }
 
     /// <summary>The player's encounter with another party or a settlement; Campaign.Current holds the open one.</summary>
@@ -35,7 +30,7 @@ namespace TaleWorlds.CampaignSystem
         public static PlayerEncounter Current => Campaign.Current?.PlayerEncounter;
 
         /// <summary>The player's visit to the streets and keep of the settlement being visited, if any.</summary>
-        public static LocationEncounter LocationEncounter { get; set; }
+        public static LocationEncounter LocationEncounter { get; internal set; }
 
         /// <summary>The battle the player's party is in, if any.</summary>
         public static MapEvent Battle => PartyBase.MainParty?.MapEventSide?.MapEvent;
@@ -51,6 +46,14 @@ namespace TaleWorlds.CampaignSystem
         {
             _attackerParty = attackerParty;
             _defenderParty = defenderParty;
+        }
+
+        /// <summary>The player's party enters the settlement and sees its menu.</summary>
+        public static void EnterSettlement(Settlement settlement)
+        {
+            MobileParty.MainParty.CurrentSettlement = settlement;
+            Settlement.CurrentSettlement = settlement;
+            GameMenu.SwitchToMenu(SettlementMenus.MenuOf(settlement));
         }
 
         /// <summary>The player's party leaves the settlement it is in.</summary>

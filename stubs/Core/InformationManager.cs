@@ -81,6 +81,64 @@ namespace TaleWorlds.Core
         {
             OpenInquiry = null;
         }
+
+        /// <summary>The player presses the affirmative (true) or negative button of the open yes/no inquiry.</summary>
+        public static void AnswerInquiry(bool affirmative)
+        {
+            InquiryData data = (InquiryData)OpenInquiry;
+            CloseInquiry();
+            (affirmative ? data.AffirmativeAction : data.NegativeAction)?.Invoke();
+        }
+
+        /// <summary>The player types a text into the open text inquiry and confirms; a text that its
+        /// condition refuses can't be confirmed.</summary>
+        public static bool AnswerTextInquiry(string text)
+        {
+            TextInquiryData data = (TextInquiryData)OpenInquiry;
+            if (data.TextCondition != null && !data.TextCondition(text))
+            {
+                return false;
+            }
+            CloseInquiry();
+            data.AffirmativeAction?.Invoke(text);
+            return true;
+        }
+
+        /// <summary>The player picks elements of the open multi-selection inquiry by index and confirms.</summary>
+        public static void AnswerMultiSelectionInquiry(IEnumerable<int> indices)
+        {
+            MultiSelectionInquiryData data = (MultiSelectionInquiryData)OpenInquiry;
+            List<InquiryElement> chosen = new List<InquiryElement>();
+            foreach (int index in indices)
+            {
+                chosen.Add(data.InquiryElements[index]);
+            }
+            if (chosen.Count > data.MaxSelectableOptionCount)
+            {
+                throw new InvalidOperationException("More elements chosen than the inquiry allows.");
+            }
+            CloseInquiry();
+            data.AffirmativeAction?.Invoke(chosen);
+        }
+
+        /// <summary>The player closes the open inquiry with its negative button.</summary>
+        public static void CancelInquiry()
+        {
+            object data = OpenInquiry;
+            CloseInquiry();
+            if (data is InquiryData inquiry)
+            {
+                inquiry.NegativeAction?.Invoke();
+            }
+            else if (data is TextInquiryData textInquiry)
+            {
+                textInquiry.NegativeAction?.Invoke();
+            }
+            else if (data is MultiSelectionInquiryData multiSelection)
+            {
+                multiSelection.NegativeAction?.Invoke(new List<InquiryElement>());
+            }
+        }
     }
 
     public class InquiryData

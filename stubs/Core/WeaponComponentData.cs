@@ -34,7 +34,9 @@ namespace TaleWorlds.Core
         MeleeWeapon = 1,
         RangedWeapon = 2,
         Consumable = 4,
-        HasString = 8
+        HasString = 8,
+        /// <summary>The missile hurts everyone around where it lands (a bomb).</summary>
+        AffectsArea = 16
     }
 
     /// <summary>One way an item can be used as a weapon.</summary>

@@ -1,0 +1,213 @@
+// Stand-in for the game's launcher (TaleWorlds.MountAndBlade), not the game's code: it loads the
+// modules and makes the game's calls to them in the game's order, so that a host or a test can play.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml;
+using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.GameMenus;
+using TaleWorlds.Core;
+using TaleWorlds.Engine.Screens;
+using TaleWorlds.Library;
+
+namespace TaleWorlds.MountAndBlade
+{
+    public class Module
+    {
+        public static Module CurrentModule { get; private set; }
+
+        public List<MBSubModuleBase> SubModules { get; } = new List<MBSubModuleBase>();
+
+        /// <summary>The modules' XML data files (ModuleData/*.xml), in the order SubModule.xml lists them.</summary>
+        public List<string> ModuleDataFiles { get; } = new List<string>();
+
+        private readonly Dictionary<string, Dictionary<string, object>> _save = new Dictionary<string, Dictionary<string, object>>();
+
+        /// <summary>
+        /// Reads every Modules/*/SubModule.xml under BasePath.Name, creates each submodule class from
+        /// its DLL and calls OnSubModuleLoad, then shows the main menu (OnBeforeInitialModuleScreenSetAsRoot).
+        /// </summary>
+        public static Module Load()
+        {
+            CurrentModule = new Module();
+            foreach (string manifest in Directory.GetFiles(Path.Combine(BasePath.Name, "Modules"), "SubModule.xml", SearchOption.AllDirectories))
+            {
+                CurrentModule.LoadManifest(manifest);
+            }
+            foreach (MBSubModuleBase subModule in CurrentModule.SubModules)
+            {
+                subModule.OnSubModuleLoad();
+            }
+            foreach (MBSubModuleBase subModule in CurrentModule.SubModules)
+            {
+                subModule.OnBeforeInitialModuleScreenSetAsRoot();
+            }
+            return CurrentModule;
+        }
+
+        private void LoadManifest(string manifest)
+        {
+            XmlDocument document = new XmlDocument();
+            document.Load(manifest);
+            string moduleFolder = Path.GetDirectoryName(manifest);
+            foreach (XmlElement subModule in document.GetElementsByTagName("SubModule"))
+            {
+                string dllName = ((XmlElement)subModule.GetElementsByTagName("DLLName")[0]).GetAttribute("value");
+                string typeName = ((XmlElement)subModule.GetElementsByTagName("SubModuleClassType")[0]).GetAttribute("value");
+                string assemblyName = Path.GetFileNameWithoutExtension(dllName);
+                Assembly assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == assemblyName)
+                    ?? Assembly.LoadFrom(Path.Combine(BasePath.Name, dllName));
+                SubModules.Add((MBSubModuleBase)Activator.CreateInstance(assembly.GetType(typeName, true)));
+            }
+            foreach (XmlElement xmlName in document.GetElementsByTagName("XmlName"))
+            {
+                ModuleDataFiles.Add(Path.Combine(moduleFolder, "ModuleData", xmlName.GetAttribute("path") + ".xml"));
+            }
+        }
+
+        /// <summary>A new campaign: the game starts, the world is made, the modules add their
+        /// behaviours, the behaviours register their events, then the session is launched on the map.</summary>
+        public void StartNewCampaign()
+        {
+            // The campaign's calendar starts a year in, not at hour zero.
+            CampaignTime.CurrentHours = 24 * 7 * 52;
+            CampaignGameStarter starter = StartGame();
+            WorldLoader.LoadNewWorld(ModuleDataFiles);
+            foreach (MBSubModuleBase subModule in SubModules)
+            {
+                subModule.OnCampaignStart(Game.Current, starter);
+            }
+            RegisterEvents(starter);
+            CampaignEvents.OnNewGameCreatedEvent3.Invoke();
+            LaunchSession(starter);
+        }
+
+        /// <summary>Every behaviour writes its values under its own name, as the game's save does.</summary>
+        public void SaveGame()
+        {
+            _save.Clear();
+            foreach (CampaignBehaviorBase behavior in Campaign.Current.CampaignGameStarter.CampaignBehaviors)
+            {
+                DataStore store = new DataStore(true);
+                behavior.SyncData(store);
+                _save[behavior.GetType().FullName] = store.Values;
+            }
+        }
+
+        /// <summary>Loads the last save: the world stays as it was saved; the game starts again, the
+        /// modules add new behaviours (OnGameLoaded), which read their saved values.</summary>
+        public void LoadGame()
+        {
+            CampaignGameStarter starter = StartGame();
+            foreach (MBSubModuleBase subModule in SubModules)
+            {
+                subModule.OnGameLoaded(Game.Current, starter);
+            }
+            RegisterEvents(starter);
+            foreach (CampaignBehaviorBase behavior in starter.CampaignBehaviors)
+            {
+                _save.TryGetValue(behavior.GetType().FullName, out Dictionary<string, object> values);
+                behavior.SyncData(new DataStore(false, values));
+            }
+            LaunchSession(starter);
+        }
+
+        private CampaignGameStarter StartGame()
+        {
+            while (ScreenManager.TopScreen != null)
+            {
+                ScreenManager.PopScreen();
+            }
+            CampaignEvents.Reset();
+            Campaign campaign = new Campaign();
+            Campaign.Current = campaign;
+            Game.Current = new Game(campaign);
+            foreach (MBSubModuleBase subModule in SubModules)
+            {
+                subModule.OnGameStart(Game.Current, campaign.CampaignGameStarter);
+            }
+            return campaign.CampaignGameStarter;
+        }
+
+        private static void RegisterEvents(CampaignGameStarter starter)
+        {
+            foreach (CampaignBehaviorBase behavior in starter.CampaignBehaviors)
+            {
+                behavior.RegisterEvents();
+            }
+        }
+
+        private static void LaunchSession(CampaignGameStarter starter)
+        {
+            CampaignEvents.OnSessionLaunchedEvent.Invoke(starter);
+            Game.Current.GameStateManager.PushState(new MapState());
+        }
+
+        /// <summary>One application frame: the modules' ticks, then the screens'.</summary>
+        public void Tick(float dt = 0.016f)
+        {
+            foreach (MBSubModuleBase subModule in SubModules)
+            {
+                subModule.OnApplicationTick(dt);
+            }
+            ScreenManager.Tick(dt);
+        }
+
+        /// <summary>Time passes hour by hour: hourly ticks, a daily tick every 24 hours and a weekly
+        /// tick every 7 days; an open wait menu progresses.</summary>
+        public void PassHours(int hours)
+        {
+            for (int i = 0; i < hours; i++)
+            {
+                CampaignTime.CurrentHours += 1;
+                CampaignEvents.HourlyTickEvent.Invoke();
+                GameMenu menu = Campaign.Current.GameMenuManager.CurrentMenu;
+                if (menu != null && menu.IsWaitMenu)
+                {
+                    menu.OnTick?.Invoke(new MenuCallbackArgs(new MenuContext(menu)), CampaignTime.Hours(1));
+                }
+                long hour = (long)Math.Round(CampaignTime.CurrentHours);
+                if (hour % 24 == 0)
+                {
+                    CampaignEvents.AfterDailyTickEvent.Invoke();
+                }
+                if (hour % (24 * 7) == 0)
+                {
+                    CampaignEvents.WeeklyTickEvent.Invoke();
+                }
+            }
+        }
+
+        private class DataStore : IDataStore
+        {
+            public Dictionary<string, object> Values { get; }
+
+            public bool IsSaving { get; }
+
+            public bool IsLoading => !IsSaving;
+
+            public DataStore(bool isSaving, Dictionary<string, object> values = null)
+            {
+                IsSaving = isSaving;
+                Values = values ?? new Dictionary<string, object>();
+            }
+
+            public bool SyncData<T>(string key, ref T data)
+            {
+                if (IsSaving)
+                {
+                    Values[key] = data;
+                    return true;
+                }
+                if (Values.TryGetValue(key, out object value))
+                {
+                    data = (T)value;
+                    return true;
+                }
+                return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using System.IO;
+using System.Linq;
+using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.SandBox.GameComponents;
+using TaleWorlds.CampaignSystem.SandBox.GameComponents.Map;
+using TaleWorlds.CampaignSystem.SandBox.GameComponents.Party;
+using TaleWorlds.Core;
+using TaleWorlds.ObjectSystem;
+using Xunit;
+
+namespace ArmsDealer.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void StartingTheModuleLoadsTheConfigSwapsTheModelsAndAppliesTheItemStats()
+        {
+            TestGame.StartNewCampaign();
+
+            Assert.True(File.Exists(TestHome.ConfigPath));
+            Assert.Contains(InformationManager.Messages, m => m.Information == "Use Ctrl + U to open config screen");
+            GameModel[] models = Campaign.Current.CampaignGameStarter.Models.ToArray();
+            Assert.Contains(models, m => m is TroopSpeedModel);
+            Assert.Contains(models, m => m is TroopMoraleModel);
+            Assert.Contains(models, m => m is ClanInfluenceModel);
+            Assert.DoesNotContain(models, m => m.GetType() == typeof(DefaultPartySpeedCalculatingModel)
+                || m.GetType() == typeof(DefaultPartyMoraleModel) || m.GetType() == typeof(DefaultClanPoliticsModel));
+            Assert.Equal(ConfigManager.Instance.Config.ChengyingThrustDamage,
+                MBObjectManager.Instance.GetObject<ItemObject>("ad_chengying").PrimaryWeapon.ThrustDamage);
+
+            PlayerEncounter.EnterSettlement(MBObjectManager.Instance.GetObject<Settlement>("town_empire_1"));
+            Campaign.Current.GameMenuManager.ChooseOption("go_business_street");
+            Campaign.Current.GameMenuManager.ChooseOption("go_bank");
+            Campaign.Current.GameMenuManager.ChooseOption("join_bank");
+
+            // "{=adMenuKnowBank}" has no text of its own: the words come from the module's string file.
+            Assert.Equal("Understood", Campaign.Current.GameMenuManager.GetShownOptions().Single(o => o.Key.IdString == "konw_bank").Key.Text.ToString());
+        }
+
+        [Fact]
+        public void AValueSavedBySyncDataIsThereAfterLoading()
+        {
+            TestGame.StartNewCampaign();
+            NewEvents.instance.allowBetray = false;
+
+            TestGame.Module.SaveGame();
+            NewEvents.instance.allowBetray = true;
+            TestGame.Module.LoadGame();
+
+            Assert.False(NewEvents.instance.allowBetray);
+        }
+    }
+}
