@@ -67,5 +67,22 @@ namespace ArmsDealer.Tests
             Assert.Equal(before + 10, MBObjectManager.Instance.GetObject<ItemObject>("ad_chengying").PrimaryWeapon.ThrustDamage);
             Assert.Contains("<ChengyingThrustDamage>" + (before + 10) + "</ChengyingThrustDamage>", File.ReadAllText(TestHome.ConfigPath));
         }
+    
+        [Fact]
+        public void ExitClosesTheScreenWithoutSaving()
+        {
+            ConfigMenuVM screen = OpenScreen();
+            string file = File.ReadAllText(TestHome.ConfigPath);
+            screen.MeleeOptions.Options.OfType<NumbericOptionDataVM>().First().OptionValue += 1;
+
+            Input.PressKey(InputKey.Escape);
+            TestGame.Module.Tick();
+            Input.ReleaseKey(InputKey.Escape);
+            TestGame.Module.Tick();
+
+            Assert.Null(ScreenManager.TopScreen);
+            Assert.False(SubModule._configurationSettingsIsOpen);
+            Assert.Equal(file, File.ReadAllText(TestHome.ConfigPath));
+        }
     }
 }
