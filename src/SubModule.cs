@@ -28,6 +28,8 @@ namespace ArmsDealer
         {
             // 读取config
             ConfigManager.Instance.ReadConfig();
+            // GlobalSettings keeps the values read here; ConfigMenuVM.ExecuteDone compares an edited BlackFlagTroopNum with them.
+            GlobalSettings.Instance.RefreshValues();
             // 运行Harmony补丁
             Harmony harmony = new Harmony("ArmsDealer");
             // PatchAll applies every Harmony patch class in this assembly under the "ArmsDealer"

@@ -1,11 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Reflection;
+using Module = TaleWorlds.MountAndBlade.Module;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.GameMenus;
 using TaleWorlds.Core;
+using TaleWorlds.Engine.GauntletUI;
 using TaleWorlds.Engine.Screens;
 using TaleWorlds.InputSystem;
+using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.ObjectSystem;
 
@@ -27,7 +32,9 @@ namespace Host
   hours N | days N | weeks N   let time pass
   key KEY [KEY...]          press and release keys together (e.g. key LeftControl U, key Escape)
   tick [N]                  run N application frames (default 1)
-  screen                    show the open screen
+  screen                    show the open screen and the values of its movie (PATH = VALUE)
+  set PATH VALUE            change a value on the open screen (e.g. set MeleeOptions.Options[0].OptionValue 90)
+  click COMMAND             click a button of the open screen (e.g. click ExecuteDone, click ExecuteCancel)
   save | load               save the game, load the last save
   gold | party | messages   show the player's gold, party or the messages so far
   quit";
@@ -164,6 +171,15 @@ namespace Host
                 case "screen":
                     ShowScreen();
                     break;
+                case "set":
+                    Console.WriteLine($"{words[1]} = {SetScreenValue(words[1], string.Join(" ", words.Skip(2)))}");
+                    module.Tick();
+                    break;
+                case "click":
+                    TopDataSource().ExecuteCommand(words[1]);
+                    module.Tick();
+                    AfterScreenAction();
+                    break;
                 case "save":
                     module.SaveGame();
                     Console.WriteLine("Saved.");
@@ -269,6 +285,78 @@ namespace Host
         {
             ScreenBase screen = ScreenManager.TopScreen;
             Console.WriteLine(screen == null ? "No screen is open." : "Open screen: " + screen.GetType().Name);
+            if (screen != null)
+            {
+                ShowValues(TopDataSource(), "");
+            }
+        }
+
+        private static void AfterScreenAction()
+        {
+            if (InformationManager.OpenInquiry != null)
+            {
+                ShowInquiry();
+            }
+            ScreenBase screen = ScreenManager.TopScreen;
+            Console.WriteLine(screen == null ? "No screen is open." : "Open screen: " + screen.GetType().Name);
+        }
+
+        private static ViewModel TopDataSource()
+        {
+            return ScreenManager.TopScreen.Layers.OfType<GauntletLayer>().SelectMany(layer => layer.Movies).Last().DataSource;
+        }
+
+        /// <summary>Prints the data source's bound values, one line per view model, as the movie shows them.</summary>
+        private static void ShowValues(ViewModel viewModel, string path)
+        {
+            List<string> values = new List<string>();
+            foreach (PropertyInfo property in viewModel.GetType().GetProperties().Where(p => p.IsDefined(typeof(DataSourcePropertyAttribute), true) || p.PropertyType.IsSubclassOf(typeof(ViewModel))))
+            {
+                object value = property.GetValue(viewModel);
+                if (value is ViewModel child)
+                {
+                    ShowValues(child, path + property.Name + ".");
+                }
+                else if (value is IEnumerable<ViewModel> list)
+                {
+                    int i = 0;
+                    foreach (ViewModel element in list)
+                    {
+                        ShowValues(element, $"{path}{property.Name}[{i++}].");
+                    }
+                }
+                else if (!property.PropertyType.IsSubclassOf(typeof(ViewModel)))
+                {
+                    values.Add($"{property.Name} = {value}");
+                }
+            }
+            if (values.Count > 0)
+            {
+                Console.WriteLine($"  {path.TrimEnd('.')}: {string.Join(", ", values)}");
+            }
+        }
+
+        /// <summary>Sets a bound value as a widget does, found by its path from the data source.</summary>
+        private static object SetScreenValue(string path, string text)
+        {
+            object target = TopDataSource();
+            string[] steps = path.Split('.');
+            for (int i = 0; i < steps.Length; i++)
+            {
+                string name = steps[i].Split('[')[0];
+                PropertyInfo property = target.GetType().GetProperty(name);
+                if (i == steps.Length - 1)
+                {
+                    property.SetValue(target, Convert.ChangeType(text, property.PropertyType, CultureInfo.InvariantCulture));
+                    return property.GetValue(target);
+                }
+                target = property.GetValue(target);
+                if (steps[i].Contains("["))
+                {
+                    target = ((IEnumerable<object>)target).ElementAt(int.Parse(steps[i].Split('[', ']')[1]));
+                }
+            }
+            return null;
         }
 
         private static void ShowParty()

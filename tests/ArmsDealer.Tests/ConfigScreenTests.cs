@@ -84,5 +84,38 @@ namespace ArmsDealer.Tests
             Assert.False(SubModule._configurationSettingsIsOpen);
             Assert.Equal(file, File.ReadAllText(TestHome.ConfigPath));
         }
+    
+
+        [Fact]
+        public void ResetPutsTheDefaultsBackAfterTheConfirmedPrompt()
+        {
+            ConfigMenuVM screen = OpenScreen();
+            screen.MeleeOptions.Options.OfType<NumbericOptionDataVM>().First(o => o.Name.Contains("Chengying Thrust Damage")).OptionValue = 300;
+            screen.LogicalOptions.Options.OfType<ToggleOptionDataVM>().Last().OptionValueAsBoolean = true;
+            screen.ExecuteCommand("ExecuteDone");
+            TestGame.Module.Tick();
+            Assert.IsType<ConfigMenuGauntletScreen>(ScreenManager.TopScreen);
+
+            InformationManager.AnswerInquiry(true);
+            TestGame.Module.Tick();
+
+            Assert.Null(ScreenManager.TopScreen);
+            Assert.Equal(120, MBObjectManager.Instance.GetObject<ItemObject>("ad_chengying").PrimaryWeapon.ThrustDamage);
+            Assert.Contains("<ChengyingThrustDamage>120</ChengyingThrustDamage>", File.ReadAllText(TestHome.ConfigPath));
+        }
+
+        [Fact]
+        public void ConfirmAsksForAReloadOnlyWhenBlackFlagTroopNumChanges()
+        {
+            ConfigMenuVM screen = OpenScreen();
+            screen.LogicalOptions.Options.OfType<NumbericOptionDataVM>().First(o => o.Name == "BlackFlag Troop Num").OptionValue += 1;
+            screen.ExecuteCommand("ExecuteDone");
+            Assert.Equal("需要重新加载存档", ((InquiryData)InformationManager.OpenInquiry).TitleText);
+            InformationManager.AnswerInquiry(true);
+
+            screen = OpenScreen();
+            screen.ExecuteCommand("ExecuteDone");
+            Assert.Null(InformationManager.OpenInquiry);
+        }
     }
 }
