@@ -28,8 +28,11 @@ namespace Host
   key KEY [KEY...]          press and release keys together (e.g. key LeftControl U, key Escape)
   tick [N]                  run N application frames (default 1)
   screen                    show the open screen
+  inventory                 show the open inventory screen: the left and the right roster
+  move left|right ITEM_ID [N]  move N (default 1) of an item to that side of the inventory screen
+  done                      press Done on the inventory screen
   save | load               save the game, load the last save
-  gold | party | messages   show the player's gold, party or the messages so far
+  gold | party | messages   show the player's gold, party (troops, prisoners, items) or the messages so far
   quit";
 
         public static void Main()
@@ -164,6 +167,22 @@ namespace Host
                 case "screen":
                     ShowScreen();
                     break;
+                case "inventory":
+                    ShowInventory();
+                    break;
+                case "move":
+                    InventoryLogic moving = OpenInventory() ?? throw new InvalidOperationException("No inventory screen is open.");
+                    ItemObject item = MBObjectManager.Instance.GetObject<ItemObject>(words[2]) ?? throw new ArgumentException("no item " + words[2]);
+                    if (!moving.TransferItem(item, words.Length > 3 ? int.Parse(words[3]) : 1, words[1] == "left"))
+                    {
+                        Console.WriteLine("That cannot be moved.");
+                    }
+                    ShowInventory();
+                    break;
+                case "done":
+                    (OpenInventory() ?? throw new InvalidOperationException("No inventory screen is open.")).DoneLogic();
+                    AfterAction(menus, conversation);
+                    break;
                 case "save":
                     module.SaveGame();
                     Console.WriteLine("Saved.");
@@ -196,6 +215,10 @@ namespace Host
             if (InformationManager.OpenInquiry != null)
             {
                 ShowInquiry();
+            }
+            else if (OpenInventory() != null)
+            {
+                ShowInventory();
             }
             else if (conversation.IsConversationInProgress)
             {
@@ -271,12 +294,37 @@ namespace Host
             Console.WriteLine(screen == null ? "No screen is open." : "Open screen: " + screen.GetType().Name);
         }
 
+        private static InventoryLogic OpenInventory() => (Game.Current.GameStateManager.ActiveState as InventoryState)?.InventoryLogic;
+
+        private static void ShowInventory()
+        {
+            InventoryLogic inventory = OpenInventory();
+            if (inventory == null)
+            {
+                Console.WriteLine("No inventory screen is open.");
+                return;
+            }
+            Console.WriteLine($"[inventory] {InventoryManager.Instance.CurrentMode}" + (inventory.LeftRankName != null ? $": {inventory.LeftRankName}" : ""));
+            foreach (KeyValuePair<string, ItemRoster> side in new[] { new KeyValuePair<string, ItemRoster>("left", inventory.LeftItemRoster), new KeyValuePair<string, ItemRoster>("right", inventory.RightItemRoster) })
+            {
+                Console.WriteLine($"  {side.Key}:");
+                foreach (ItemRosterElement element in side.Value)
+                {
+                    ItemObject item = element.EquipmentElement.Item;
+                    Console.WriteLine($"    {item.StringId}: {item.Name} x{element.Amount}" + (inventory.IsTrading ? $", {inventory.GetItemPrice(item, side.Key == "right")} each" : ""));
+                }
+            }
+        }
+
         private static void ShowParty()
         {
             foreach (TroopRosterElement element in MobileParty.MainParty.MemberRoster.GetTroopRoster())
             {
-                Console.WriteLine($"  {element.Character.Name} ({element.Character.StringId}): {element.Number}, wounded {element.WoundedNumber}");
+                Console.WriteLine($"  {element.Character.Name} ({element.Character.StringId}): {element.Number}, wounded {element.WoundedNumber}"
+                    + (element.Character.IsHero ? $", hit points {element.Character.HeroObject.HitPoints}/{element.Character.HeroObject.MaxHitPoints}" : ""));
             }
+            Console.WriteLine("  prisoners: " + string.Join(", ", MobileParty.MainParty.PrisonRoster.GetTroopRoster().Select(e => $"{e.Character.StringId} {e.Number}")));
+            Console.WriteLine("  items: " + string.Join(", ", MobileParty.MainParty.ItemRoster.Select(e => $"{e.EquipmentElement.Item.StringId} {e.Amount}")));
         }
     }
 }

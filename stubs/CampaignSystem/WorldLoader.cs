@@ -260,7 +260,7 @@ namespace TaleWorlds.CampaignSystem
 
         /// <summary>
         /// A hero: id, character (the NPCCharacter, by default the one with the hero's id, whose name,
-        /// sex, culture, skills and equipment the hero takes), faction (a clan), age, gold, state
+        /// sex, culture, skills and equipment the hero takes), faction (a clan), age, gold, hit_points (100 by default), state
         /// (Hero.CharacterStates, Active by default), is_noble, is_wanderer, born_settlement,
         /// settlement (where the hero stays), notable_in (where the hero stays as a notable), and its
         /// Traits and Attributes (elements with id and value). Spouse and parents are linked after.
@@ -279,6 +279,7 @@ namespace TaleWorlds.CampaignSystem
                 Clan = Ref<Clan>(element, "faction"),
                 Age = Float(element, "age"),
                 Gold = Int(element, "gold"),
+                HitPoints = Int(element, "hit_points", 100),
                 IsNoble = Bool(element, "is_noble"),
                 IsWanderer = Bool(element, "is_wanderer"),
                 BornSettlement = Ref<Settlement>(element, "born_settlement"),
