@@ -56,9 +56,10 @@ namespace TaleWorlds.CampaignSystem
             GameMenu.SwitchToMenu(SettlementMenus.MenuOf(settlement));
         }
 
-        /// <summary>The player's party leaves the settlement it is in.</summary>
+        /// <summary>The player's party leaves the settlement it is in, back to the map: its menu closes.</summary>
         public static void LeaveSettlement()
         {
+            Campaign.Current?.GameMenuManager.ExitMenu();
             if (MobileParty.MainParty != null)
             {
                 MobileParty.MainParty.CurrentSettlement = null;
