@@ -114,14 +114,15 @@ namespace TaleWorlds.CampaignSystem
         /// <summary>
         /// Moves that many of the item from one roster to the other. While trading, the player pays
         /// for what comes to the right and is paid for what goes to the left; false (and nothing
-        /// moves) when the buyer cannot pay.
+        /// moves) when the buyer cannot pay. An item of type Invalid does not show on the screen and
+        /// does not move.
         /// </summary>
         public bool TransferItem(ItemObject item, int amount, bool fromRightToLeft)
         {
             ItemRoster from = fromRightToLeft ? RightItemRoster : LeftItemRoster;
             ItemRoster to = fromRightToLeft ? LeftItemRoster : RightItemRoster;
             amount = Math.Min(amount, from.GetItemNumber(item));
-            if (amount <= 0)
+            if (amount <= 0 || item.ItemType == ItemObject.ItemTypeEnum.Invalid)
             {
                 return false;
             }
