@@ -35,8 +35,11 @@ namespace Host
   screen                    show the open screen and the values of its movie (PATH = VALUE)
   set PATH VALUE            change a value on the open screen (e.g. set MeleeOptions.Options[0].OptionValue 90)
   click COMMAND             click a button of the open screen (e.g. click ExecuteDone, click ExecuteCancel)
+  inventory                 show the open inventory screen: the left and the right roster
+  move left|right ITEM_ID [N]  move N (default 1) of an item to that side of the inventory screen
+  done                      press Done on the inventory screen
   save | load               save the game, load the last save
-  gold | party | messages   show the player's gold, party or the messages so far
+  gold | party | messages   show the player's gold, party (troops, prisoners, items) or the messages so far
   quit";
 
         public static void Main()
@@ -180,6 +183,22 @@ namespace Host
                     module.Tick();
                     AfterScreenAction();
                     break;
+                case "inventory":
+                    ShowInventory();
+                    break;
+                case "move":
+                    InventoryLogic moving = OpenInventory() ?? throw new InvalidOperationException("No inventory screen is open.");
+                    ItemObject item = MBObjectManager.Instance.GetObject<ItemObject>(words[2]) ?? throw new ArgumentException("no item " + words[2]);
+                    if (!moving.TransferItem(item, words.Length > 3 ? int.Parse(words[3]) : 1, words[1] == "left"))
+                    {
+                        Console.WriteLine("That cannot be moved.");
+                    }
+                    ShowInventory();
+                    break;
+                case "done":
+                    (OpenInventory() ?? throw new InvalidOperationException("No inventory screen is open.")).DoneLogic();
+                    AfterAction(menus, conversation);
+                    break;
                 case "save":
                     module.SaveGame();
                     Console.WriteLine("Saved.");
@@ -212,6 +231,10 @@ namespace Host
             if (InformationManager.OpenInquiry != null)
             {
                 ShowInquiry();
+            }
+            else if (OpenInventory() != null)
+            {
+                ShowInventory();
             }
             else if (conversation.IsConversationInProgress)
             {
@@ -285,7 +308,7 @@ namespace Host
         {
             ScreenBase screen = ScreenManager.TopScreen;
             Console.WriteLine(screen == null ? "No screen is open." : "Open screen: " + screen.GetType().Name);
-            if (screen != null)
+            if (screen != null && TopDataSource() != null)
             {
                 ShowValues(TopDataSource(), "");
             }
@@ -303,7 +326,7 @@ namespace Host
 
         private static ViewModel TopDataSource()
         {
-            return ScreenManager.TopScreen.Layers.OfType<GauntletLayer>().SelectMany(layer => layer.Movies).Last().DataSource;
+            return ScreenManager.TopScreen.Layers.OfType<GauntletLayer>().SelectMany(layer => layer.Movies).LastOrDefault()?.DataSource;
         }
 
         /// <summary>Prints the data source's bound values, one line per view model, as the movie shows them.</summary>
@@ -359,12 +382,37 @@ namespace Host
             return null;
         }
 
+        private static InventoryLogic OpenInventory() => (Game.Current.GameStateManager.ActiveState as InventoryState)?.InventoryLogic;
+
+        private static void ShowInventory()
+        {
+            InventoryLogic inventory = OpenInventory();
+            if (inventory == null)
+            {
+                Console.WriteLine("No inventory screen is open.");
+                return;
+            }
+            Console.WriteLine($"[inventory] {InventoryManager.Instance.CurrentMode}" + (inventory.LeftRankName != null ? $": {inventory.LeftRankName}" : ""));
+            foreach (KeyValuePair<string, ItemRoster> side in new[] { new KeyValuePair<string, ItemRoster>("left", inventory.LeftItemRoster), new KeyValuePair<string, ItemRoster>("right", inventory.RightItemRoster) })
+            {
+                Console.WriteLine($"  {side.Key}:");
+                foreach (ItemRosterElement element in side.Value)
+                {
+                    ItemObject item = element.EquipmentElement.Item;
+                    Console.WriteLine($"    {item.StringId}: {item.Name} x{element.Amount}" + (inventory.IsTrading ? $", {inventory.GetItemPrice(item, side.Key == "right")} each" : ""));
+                }
+            }
+        }
+
         private static void ShowParty()
         {
             foreach (TroopRosterElement element in MobileParty.MainParty.MemberRoster.GetTroopRoster())
             {
-                Console.WriteLine($"  {element.Character.Name} ({element.Character.StringId}): {element.Number}, wounded {element.WoundedNumber}");
+                Console.WriteLine($"  {element.Character.Name} ({element.Character.StringId}): {element.Number}, wounded {element.WoundedNumber}"
+                    + (element.Character.IsHero ? $", hit points {element.Character.HeroObject.HitPoints}/{element.Character.HeroObject.MaxHitPoints}" : ""));
             }
+            Console.WriteLine("  prisoners: " + string.Join(", ", MobileParty.MainParty.PrisonRoster.GetTroopRoster().Select(e => $"{e.Character.StringId} {e.Number}")));
+            Console.WriteLine("  items: " + string.Join(", ", MobileParty.MainParty.ItemRoster.Select(e => $"{e.EquipmentElement.Item.StringId} {e.Amount}")));
         }
     }
 }
