@@ -28,6 +28,9 @@ namespace Host
   key KEY [KEY...]          press and release keys together (e.g. key LeftControl U, key Escape)
   tick [N]                  run N application frames (default 1)
   screen                    show the open screen
+  inventory                 show the open inventory or trade screen (both rosters, prices, gold)
+  take ITEM_ID [N] | give ITEM_ID [N]   move items from the left roster or to it (buys or sells when trading)
+  done                      press Done on the inventory or trade screen
   save | load               save the game, load the last save
   gold | party | messages   show the player's gold, party or the messages so far
   quit";
@@ -164,6 +167,23 @@ namespace Host
                 case "screen":
                     ShowScreen();
                     break;
+                case "inventory":
+                    ShowInventory();
+                    break;
+                case "take":
+                case "give":
+                    InventoryLogic logic = OpenInventory();
+                    ItemObject item = MBObjectManager.Instance.GetObject<ItemObject>(words[1]) ?? throw new ArgumentException("no item " + words[1]);
+                    if (!logic.TransferItem(item, words.Length > 2 ? int.Parse(words[2]) : 1, words[0] == "give"))
+                    {
+                        Console.WriteLine("That cannot be moved (not enough of it, or not enough gold).");
+                    }
+                    ShowInventory();
+                    break;
+                case "done":
+                    OpenInventory().DoneLogic();
+                    AfterAction(menus, conversation);
+                    break;
                 case "save":
                     module.SaveGame();
                     Console.WriteLine("Saved.");
@@ -200,6 +220,10 @@ namespace Host
             else if (conversation.IsConversationInProgress)
             {
                 ShowLines(conversation);
+            }
+            else if (Game.Current.GameStateManager.ActiveState is InventoryState)
+            {
+                ShowInventory();
             }
             else
             {
@@ -269,6 +293,34 @@ namespace Host
         {
             ScreenBase screen = ScreenManager.TopScreen;
             Console.WriteLine(screen == null ? "No screen is open." : "Open screen: " + screen.GetType().Name);
+        }
+
+        private static InventoryLogic OpenInventory()
+        {
+            return (Game.Current.GameStateManager.ActiveState as InventoryState)?.InventoryLogic
+                ?? throw new InvalidOperationException("no inventory screen is open");
+        }
+
+        /// <summary>The inventory screen: the left roster (the other side) and the player's, with prices while trading.</summary>
+        private static void ShowInventory()
+        {
+            InventoryLogic logic = OpenInventory();
+            Settlement settlement = logic.OtherParty?.Settlement;
+            SettlementComponent merchant = (SettlementComponent)settlement?.Town ?? settlement?.Village;
+            Console.WriteLine($"[{(logic.IsTrading ? "trade" : "inventory")}] {logic.LeftRankName}" + (merchant != null ? $" (its gold: {merchant.Gold})" : "")
+                + (logic.IsTrading ? $"; your gold: {Hero.MainHero.Gold}" : ""));
+            ShowRoster("left", logic.LeftItemRoster, logic, false);
+            ShowRoster("yours", logic.RightItemRoster, logic, true);
+        }
+
+        private static void ShowRoster(string title, ItemRoster roster, InventoryLogic logic, bool isSelling)
+        {
+            Console.WriteLine($"  {title}:");
+            foreach (ItemRosterElement element in roster)
+            {
+                ItemObject item = element.EquipmentElement.Item;
+                Console.WriteLine($"    {item.StringId}: {item.Name} x{element.Amount}" + (logic.IsTrading ? $", {(isSelling ? "sells for" : "price")} {logic.GetItemPrice(item, isSelling)}" : ""));
+            }
         }
 
         private static void ShowParty()
