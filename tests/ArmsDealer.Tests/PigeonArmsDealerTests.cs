@@ -123,8 +123,9 @@ namespace ArmsDealer.Tests
             GoTo("go_pigeon_company");
             Hero.MainHero.Gold = 99;
 
-            Assert.All(Menus.GetShownOptions().Where(o => o.Key.IdString == "send_message" || o.Key.IdString == "buy_a_message"),
-                o => Assert.False(o.Value.IsEnabled));
+            var paid = Menus.GetShownOptions().Where(o => o.Key.IdString == "send_message" || o.Key.IdString == "buy_a_message").ToList();
+            Assert.Equal(2, paid.Count);
+            Assert.All(paid, o => Assert.False(o.Value.IsEnabled));
         }
 
         [Fact]
