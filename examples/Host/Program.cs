@@ -240,6 +240,10 @@ namespace Host
             {
                 ShowLines(conversation);
             }
+            else if (Game.Current.GameStateManager.ActiveState is InventoryState)
+            {
+                ShowInventory();
+            }
             else
             {
                 ShowMenu(menus);
@@ -392,7 +396,10 @@ namespace Host
                 Console.WriteLine("No inventory screen is open.");
                 return;
             }
-            Console.WriteLine($"[inventory] {InventoryManager.Instance.CurrentMode}" + (inventory.LeftRankName != null ? $": {inventory.LeftRankName}" : ""));
+            Settlement settlement = inventory.OtherParty?.Settlement;
+            SettlementComponent merchant = (SettlementComponent)settlement?.Town ?? settlement?.Village;
+            Console.WriteLine($"[inventory] {InventoryManager.Instance.CurrentMode}" + (inventory.LeftRankName != null ? $": {inventory.LeftRankName}" : "")
+                + (merchant != null && inventory.IsTrading ? $" (its gold: {merchant.Gold}; your gold: {Hero.MainHero.Gold})" : ""));
             foreach (KeyValuePair<string, ItemRoster> side in new[] { new KeyValuePair<string, ItemRoster>("left", inventory.LeftItemRoster), new KeyValuePair<string, ItemRoster>("right", inventory.RightItemRoster) })
             {
                 Console.WriteLine($"  {side.Key}:");
