@@ -46,7 +46,7 @@ namespace ArmsDealer {
             // The notice appears when any female companion joins while lord_ad_npc_zhangsan is
             // already in the player clan.
             if (hero.IsFemale && zhangsan != null) {
-                ADInfo.Display("=str_ad_zhangsan_story_add_female", "");
+                ADInfo.Display("{=str_ad_zhangsan_story_add_female}", "");
             }
 
             if (hero.StringId == "lord_ad_npc_yuenv") {

@@ -18,7 +18,8 @@ namespace Host
   menu                      show the current menu and its options
   choose OPTION_ID          pick a menu option
   enter SETTLEMENT_ID       enter a town, castle or village; settlements lists them
-  settlements | heroes      list the world's settlements or heroes
+  settlements | heroes      list the world's settlements or heroes (and where they stay)
+  parties | attack PARTY_ID list the parties on the map; attack one (the side with more fit men wins)
   talk HERO_ID              talk to a hero; say N picks a line; lines shows them
   inquiry                   show the open inquiry
   yes | no                  answer a yes/no inquiry (no also closes the others)
@@ -91,8 +92,21 @@ namespace Host
                 case "heroes":
                     foreach (Hero hero in MBObjectManager.Instance.GetObjectTypeList<Hero>())
                     {
-                        Console.WriteLine($"  {hero.StringId}: {hero.Name} ({hero.Clan?.Name})");
+                        Console.WriteLine($"  {hero.StringId}: {hero.Name} ({hero.Clan?.Name})" + (hero.CurrentSettlement != null ? $" in {hero.CurrentSettlement.Name}" : ""));
                     }
+                    break;
+                case "parties":
+                    foreach (MobileParty party in MobileParty.All.Where(p => !p.IsMainParty))
+                    {
+                        Console.WriteLine($"  {party.StringId}: {party.Name} ({party.MemberRoster.TotalManCount} men)");
+                    }
+                    break;
+                case "attack":
+                    MobileParty enemy = MBObjectManager.Instance.GetObject<MobileParty>(argument) ?? throw new ArgumentException("no party " + argument);
+                    MapEvent battle = new MapEvent(PartyBase.MainParty, enemy.Party);
+                    battle.AutoResolve();
+                    Console.WriteLine(battle.WinningSide == BattleSideEnum.Attacker ? "You won the battle." : "You lost the battle.");
+                    AfterAction(menus, conversation);
                     break;
                 case "talk":
                     Hero partner = MBObjectManager.Instance.GetObject<Hero>(argument) ?? throw new ArgumentException("no hero " + argument);

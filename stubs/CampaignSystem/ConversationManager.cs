@@ -68,6 +68,10 @@ namespace TaleWorlds.CampaignSystem
             IsConversationInProgress = false;
             CurrentToken = null;
             OneToOneConversationCharacter = null;
+            if (character?.HeroObject != null)
+            {
+                character.HeroObject.HasMet = true;
+            }
             CampaignEvents.ConversationEnded.Invoke(character);
         }
 

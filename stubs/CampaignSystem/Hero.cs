@@ -59,6 +59,9 @@ namespace TaleWorlds.CampaignSystem
 
         public bool CanBeCompanion => IsWanderer && Clan == null;
 
+        /// <summary>The player has talked with the hero before (set when a conversation with the hero ends).</summary>
+        internal bool HasMet { get; set; }
+
         private Hero _father;
         private Hero _mother;
 

@@ -28,6 +28,14 @@ namespace TaleWorlds.CampaignSystem
             DefenderSide.AddParty(defenderParty);
         }
 
+        /// <summary>The battle is fought out on the map: the side with more men fit to fight wins (the attacker on a tie).</summary>
+        public void AutoResolve()
+        {
+            FinishBattle(FitMen(AttackerSide) >= FitMen(DefenderSide) ? BattleSideEnum.Attacker : BattleSideEnum.Defender);
+        }
+
+        private static int FitMen(MapEventSide side) => side.Parties.Sum(p => p.MemberRoster.TotalManCount - p.MemberRoster.TotalWounded);
+
         /// <summary>Ends the battle with the given winner: the campaign's listeners are told, then the parties leave it.</summary>
         public void FinishBattle(BattleSideEnum winningSide)
         {
