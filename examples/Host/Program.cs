@@ -34,7 +34,7 @@ namespace Host
   key KEY [KEY...]          press and release keys together (e.g. key LeftControl U, key Escape)
   tick [N]                  run N application frames (default 1)
   screen                    show the open screen and the values of its movie (PATH = VALUE)
-  set PATH VALUE            change a value on the open screen (e.g. set MeleeOptions.Options[0].OptionValue 90)
+  edit PATH VALUE           change a value on the open screen (e.g. edit MeleeOptions.Options[0].OptionValue 90)
   click COMMAND             click a button of the open screen (e.g. click ExecuteDone, click ExecuteCancel)
   inventory                 show the open inventory screen: the left and the right roster
   move left|right ITEM_ID [N]  move N (default 1) of an item to that side of the inventory screen
@@ -188,7 +188,7 @@ namespace Host
                 case "screen":
                     ShowScreen();
                     break;
-                case "set":
+                case "edit":
                     Console.WriteLine($"{words[1]} = {SetScreenValue(words[1], string.Join(" ", words.Skip(2)))}");
                     module.Tick();
                     break;

@@ -8,7 +8,8 @@ namespace TaleWorlds.Localization
     public static class MBTextManager
     {
         private static readonly Dictionary<string, string> Texts = new Dictionary<string, string>();
-        private static readonly Dictionary<string, string> Variables = new Dictionary<string, string>();
+        /// <summary>Starts with the game's own global variables: a line break and the gold icon (a word here).</summary>
+        private static readonly Dictionary<string, string> Variables = new Dictionary<string, string> { { "newline", "\n" }, { "GOLD_ICON", " gold" } };
 
         public static void SetTextVariable(string name, string value, bool sendClients = false) => Variables[name] = value;
 
