@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.Actions;
+using TaleWorlds.CampaignSystem.Election;
 using TaleWorlds.CampaignSystem.GameMenus;
 using TaleWorlds.Core;
 using TaleWorlds.Engine.Screens;
 using TaleWorlds.InputSystem;
+using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.ObjectSystem;
 
@@ -30,6 +33,15 @@ namespace Host
   screen                    show the open screen
   save | load               save the game, load the last save
   gold | party | messages   show the player's gold, party or the messages so far
+  kingdom NAME              your clan founds a kingdom (id player_kingdom) and rules it
+  fief SETTLEMENT_ID        the settlement and its villages become your clan's
+  set gold|influence|renown|tier N         set what you have earned
+  set skill|attribute|trait NAME N         set one of your skills, attributes or traits
+  set relation HERO_ID N    set a hero's relation with you
+  join HERO_ID KINGDOM_ID   the hero's clan leaves its kingdom and joins another
+  expel HERO_ID             your kingdom votes the hero's clan out
+  siege SETTLEMENT_ID HERO_ID | raid VILLAGE_ID HERO_ID   the hero's party attacks
+  explain                   your party's speed and morale and your clan's daily influence, with the reasons
   quit";
 
         public static void Main()
@@ -184,9 +196,92 @@ namespace Host
                         Console.WriteLine("  " + message.Information);
                     }
                     break;
+                case "kingdom":
+                    Kingdom kingdom = MBObjectManager.Instance.RegisterObject(new Kingdom { StringId = "player_kingdom", Name = new TextObject(argument), RulingClan = Clan.PlayerClan });
+                    ChangeKingdomAction.ApplyByJoinToKingdom(Clan.PlayerClan, kingdom);
+                    Console.WriteLine($"You rule {kingdom.Name} (player_kingdom).");
+                    break;
+                case "fief":
+                    Settlement fief = MBObjectManager.Instance.GetObject<Settlement>(argument) ?? throw new ArgumentException("no settlement " + argument);
+                    foreach (Settlement settlement in new[] { fief }.Concat(fief.BoundVillages.Select(v => v.Settlement)))
+                    {
+                        settlement.OwnerClan?.Settlements.Remove(settlement);
+                        settlement.OwnerClan = Clan.PlayerClan;
+                        Clan.PlayerClan.Settlements.Add(settlement);
+                        Console.WriteLine($"{settlement.Name} is yours.");
+                    }
+                    break;
+                case "set":
+                    Set(words);
+                    break;
+                case "join":
+                    ChangeKingdomAction.ApplyByJoinToKingdom(HeroOf(words[1]).Clan, MBObjectManager.Instance.GetObject<Kingdom>(words[2]) ?? throw new ArgumentException("no kingdom " + words[2]));
+                    Console.WriteLine($"{HeroOf(words[1]).Clan.Name} joined {HeroOf(words[1]).Clan.Kingdom.Name}.");
+                    break;
+                case "expel":
+                    Clan expelled = HeroOf(argument).Clan;
+                    new ExpelClanFromKingdomDecision(Clan.PlayerClan, expelled).Conclude(new ExpelClanFromKingdomDecision.ExpelClanDecisionOutcome(true), true);
+                    Console.WriteLine($"{expelled.Name} was expelled.");
+                    break;
+                case "siege":
+                case "raid":
+                    Settlement target = MBObjectManager.Instance.GetObject<Settlement>(words[1]) ?? throw new ArgumentException("no settlement " + words[1]);
+                    MobileParty attacker = HeroOf(words[2]).PartyBelongedTo;
+                    target.LastAttackerParty = attacker;
+                    if (words[0] == "siege")
+                    {
+                        target.SiegeEvent = new SiegeEvent(attacker);
+                    }
+                    else
+                    {
+                        target.Village.VillageState = VillageStates.BeingRaided;
+                        new MapEvent(attacker.Party, target.Party);
+                    }
+                    Console.WriteLine($"{attacker.LeaderHero.Name} attacks {target.Name}.");
+                    break;
+                case "explain":
+                    Explain("Speed", explainer => Campaign.Current.Models.PartySpeedCalculatingModel.CalculateFinalSpeed(MobileParty.MainParty, BaseSpeed, explainer));
+                    Explain("Morale", explainer => Campaign.Current.Models.PartyMoraleModel.GetEffectivePartyMorale(MobileParty.MainParty, explainer));
+                    Explain("Daily influence", explainer => Campaign.Current.Models.ClanPoliticsModel.CalculateInfluenceChange(Clan.PlayerClan, explainer));
+                    Console.WriteLine($"Influence: {Clan.PlayerClan.Influence}");
+                    break;
                 default:
                     Console.WriteLine("Unknown command. Type help.");
                     break;
+            }
+        }
+
+        /// <summary>A party's speed on the map before the speed model's changes.</summary>
+        private const float BaseSpeed = 5f;
+
+        private static Hero HeroOf(string id) => MBObjectManager.Instance.GetObject<Hero>(id) ?? throw new ArgumentException("no hero " + id);
+
+        /// <summary>What the player has earned in play: gold, influence, renown, clan tier, skills, attributes, traits, relations.</summary>
+        private static void Set(string[] words)
+        {
+            int value = int.Parse(words[words.Length - 1]);
+            switch (words[1])
+            {
+                case "gold": Hero.MainHero.Gold = value; break;
+                case "influence": Clan.PlayerClan.Influence = value; break;
+                case "renown": Clan.PlayerClan.Renown = value; break;
+                case "tier": Clan.PlayerClan.Tier = value; break;
+                case "skill": Hero.MainHero.SetSkillValue((SkillObject)typeof(DefaultSkills).GetProperty(words[2]).GetValue(null), value); break;
+                case "attribute": Hero.MainHero.SetAttributeValue((CharacterAttributesEnum)Enum.Parse(typeof(CharacterAttributesEnum), words[2], true), value); break;
+                case "trait": Hero.MainHero.SetTraitLevel((TraitObject)typeof(DefaultTraits).GetProperty(words[2]).GetValue(null), value); break;
+                case "relation": HeroOf(words[2]).SetPersonalRelation(Hero.MainHero, value); break;
+                default: throw new ArgumentException("cannot set " + words[1]);
+            }
+            Console.WriteLine($"Set {string.Join(" ", words.Skip(1))}.");
+        }
+
+        private static void Explain(string title, Func<StatExplainer, float> calculate)
+        {
+            StatExplainer explainer = new StatExplainer();
+            Console.WriteLine($"{title}: {calculate(explainer)}");
+            foreach (StatExplainer.ExplanationLine line in explainer.Lines)
+            {
+                Console.WriteLine($"  {line.Name}: {line.Number:+0.##;-0.##;0}");
             }
         }
 
@@ -237,7 +332,10 @@ namespace Host
             List<ConversationSentence> options = conversation.GetPlayerOptions();
             for (int i = 0; i < options.Count; i++)
             {
-                Console.WriteLine($"  say {i}: {options[i].Text}");
+                TextObject reason = null;
+                bool clickable = options[i].OnClickableCondition == null || options[i].OnClickableCondition(out reason);
+                string disabled = clickable ? "" : " (disabled" + (reason != null && !reason.ToString().Equals("") ? ": " + reason : "") + ")";
+                Console.WriteLine($"  say {i}: {options[i].Text}{disabled}");
             }
         }
 

@@ -26,6 +26,7 @@ namespace TaleWorlds.CampaignSystem
             DefenderSide = new MapEventSide(this, BattleSideEnum.Defender);
             AttackerSide.AddParty(attackerParty);
             DefenderSide.AddParty(defenderParty);
+            CampaignEvents.BattleStarted.Invoke(attackerParty, defenderParty, null, false);
         }
 
         /// <summary>Ends the battle with the given winner: the campaign's listeners are told, then the parties leave it.</summary>

@@ -11,6 +11,7 @@ using TaleWorlds.CampaignSystem.GameMenus;
 using TaleWorlds.Core;
 using TaleWorlds.Engine.Screens;
 using TaleWorlds.Library;
+using TaleWorlds.ObjectSystem;
 
 namespace TaleWorlds.MountAndBlade
 {
@@ -171,6 +172,11 @@ namespace TaleWorlds.MountAndBlade
                 long hour = (long)Math.Round(CampaignTime.CurrentHours);
                 if (hour % 24 == 0)
                 {
+                    // Each clan's influence changes by what the clan politics model says.
+                    foreach (Clan clan in MBObjectManager.Instance.GetObjectTypeList<Clan>())
+                    {
+                        clan.Influence += Campaign.Current.Models.ClanPoliticsModel.CalculateInfluenceChange(clan);
+                    }
                     CampaignEvents.AfterDailyTickEvent.Invoke();
                 }
                 if (hour % (24 * 7) == 0)

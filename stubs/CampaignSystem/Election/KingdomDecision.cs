@@ -14,6 +14,13 @@ namespace TaleWorlds.CampaignSystem.Election
 
         /// <summary>Carries out the outcome the vote chose.</summary>
         public abstract void ApplyChosenOutcome(DecisionOutcome chosenOutcome);
+
+        /// <summary>The vote is settled: the outcome is applied, then the campaign's listeners are told.</summary>
+        public void Conclude(DecisionOutcome chosenOutcome, bool isPlayerInvolved)
+        {
+            ApplyChosenOutcome(chosenOutcome);
+            CampaignEvents.KingdomDecisionConcluded.Invoke(this, chosenOutcome, isPlayerInvolved);
+        }
     }
 
     public abstract class DecisionOutcome
