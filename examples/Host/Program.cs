@@ -103,7 +103,7 @@ namespace Host
                 case "heroes":
                     foreach (Hero hero in MBObjectManager.Instance.GetObjectTypeList<Hero>())
                     {
-                        Console.WriteLine($"  {hero.StringId}: {hero.Name} ({hero.Clan?.Name})");
+                        Console.WriteLine($"  {hero.StringId}: {hero.Name} ({hero.Clan?.Name}{(hero.Clan?.Kingdom != null ? ", " + hero.Clan.Kingdom.Name : "")})");
                     }
                     break;
                 case "talk":

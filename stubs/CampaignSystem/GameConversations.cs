@@ -34,6 +34,8 @@ namespace TaleWorlds.CampaignSystem
             starter.AddDialogLine("hero_greeting", "start", "hero_main_options", "Greetings.",
                 () => Hero.OneToOneConversationHero != null, null);
             starter.AddPlayerLine("hero_leave", "hero_main_options", "close_window", "Farewell.", null, null, 1);
+            // Back to the main options after a matter is settled.
+            starter.AddDialogLine("lord_pretalk", "lord_pretalk", "hero_main_options", "Anything else?", null, null);
         }
     }
 }
