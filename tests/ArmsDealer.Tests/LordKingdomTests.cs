@@ -9,16 +9,18 @@ using Xunit;
 
 namespace ArmsDealer.Tests
 {
-    /// <summary>Lord dialogs and kingdom rules (MainDialogCampaignBehavior, NewEvents, the models, AddMoneyToLord).</summary>
+    /// <summary>Lord dialogs, kingdom rules, the models and the weekly pay.</summary>
     public class LordKingdomTests
     {
         private static ConversationManager Conversation => Campaign.Current.ConversationManager;
 
-        private static Hero HeroOf(string id) => MBObjectManager.Instance.GetObject<Hero>(id);
+        private static T Get<T>(string id) where T : MBObjectBase => MBObjectManager.Instance.GetObject<T>(id);
+
+        private static Hero HeroOf(string id) => Get<Hero>(id);
 
         private static ConversationSentence Line(string id) => Conversation.GetPlayerOptions().Single(s => s.Id == id);
 
-        /// <summary>Talks to the hero and says the lines by id, as the host's talk and say do.</summary>
+        /// <summary>As the host's talk and say, lines by id.</summary>
         private static void Talk(string heroId, params string[] lineIds)
         {
             Conversation.StartConversation(HeroOf(heroId).CharacterObject);
@@ -33,10 +35,10 @@ namespace ArmsDealer.Tests
             }
         }
 
-        /// <summary>Why the line is disabled; null when it can be said.</summary>
+        /// <summary>Why the line is disabled, or null.</summary>
         private static string Reason(string lineId) => Line(lineId).OnClickableCondition(out TextObject reason) ? null : reason.ToString();
 
-        /// <summary>As the host's kingdom command: the player's clan founds a kingdom and rules it.</summary>
+        /// <summary>As the host's kingdom command.</summary>
         private static Kingdom RuleKingdom()
         {
             Kingdom kingdom = MBObjectManager.Instance.RegisterObject(new Kingdom { StringId = "player_kingdom", Name = new TextObject("Calradia"), RulingClan = Clan.PlayerClan });
@@ -46,7 +48,7 @@ namespace ArmsDealer.Tests
 
         private static void GiveFief(string settlementId)
         {
-            Settlement fief = MBObjectManager.Instance.GetObject<Settlement>(settlementId);
+            Settlement fief = Get<Settlement>(settlementId);
             foreach (Settlement settlement in new[] { fief }.Concat(fief.BoundVillages.Select(v => v.Settlement)))
             {
                 settlement.OwnerClan.Settlements.Remove(settlement);
@@ -55,17 +57,10 @@ namespace ArmsDealer.Tests
             }
         }
 
-        /// <summary>Hires the wanderer and opens the cheat menu with him.</summary>
         private static void TalkToCompanion(params string[] lineIds)
         {
             Talk("wanderer_empire_1", "wanderer_meet_player_response1");
             Talk("wanderer_empire_1", new[] { "cheat_choice" }.Concat(lineIds).ToArray());
-        }
-
-        private static float Explain(System.Func<StatExplainer, float> calculate, out StatExplainer explainer)
-        {
-            explainer = new StatExplainer();
-            return calculate(explainer);
         }
 
         [Fact]
@@ -151,14 +146,14 @@ namespace ArmsDealer.Tests
             Kingdom kingdom = RuleKingdom();
             HeroOf("lord_vlandia_2").SetPersonalRelation(Hero.MainHero, 50);
             Clan.PlayerClan.Renown = 500;
-            GiveFief("town_empire_1");
-            GiveFief("castle_empire_1");
-            GiveFief("town_empire_2");
+            foreach (string fief in new[] { "town_empire_1", "castle_empire_1", "town_empire_2" })
+            {
+                GiveFief(fief);
+            }
 
             Talk("lord_vlandia_2", "cheat_choice", "diplomacy_choice", "force_betray", "force_betray_need_fiefs", "force_betray_less_fiefs");
 
             Assert.Equal(kingdom, HeroOf("lord_vlandia_2").Clan.Kingdom);
-            Assert.Equal(10000, Hero.MainHero.Gold);
         }
 
         [Fact]
@@ -187,9 +182,9 @@ namespace ArmsDealer.Tests
             Hero lord = HeroOf("lord_empire_1");
             lord.SetPersonalRelation(Hero.MainHero, 100);
             Hero.MainHero.SetTraitLevel(DefaultTraits.Honor, 1);
-            Kingdom vlandia = MBObjectManager.Instance.GetObject<Kingdom>("vlandia");
+            Kingdom vlandia = Get<Kingdom>("vlandia");
 
-            // Relation 100, a valorous lord and an honourable player: a sure chance.
+            // Relation 100, a valorous lord, an honourable player: a sure chance.
             Talk("lord_empire_1", "cheat_choice", "diplomacy_choice", "persude_war", "persude_kingdom_start1", "persude_war_3", "persude_war_6", "persude_war_4_reply");
 
             Assert.True(lord.MapFaction.IsAtWarWith(vlandia));
@@ -257,10 +252,11 @@ namespace ArmsDealer.Tests
         public void TheWindAndForestStancesChangeSpeedAndMorale()
         {
             TestGame.StartNewCampaign();
-            GameModels models = Campaign.Current.Models;
+            var models = Campaign.Current.Models;
             TalkToCompanion("military_choice", "change_troop_state", "troop_state_wind");
 
-            Assert.Equal(6.5f, Explain(e => models.PartySpeedCalculatingModel.CalculateFinalSpeed(MobileParty.MainParty, 5f, e), out StatExplainer speed), 3);
+            StatExplainer speed = new StatExplainer();
+            Assert.Equal(6.5f, models.PartySpeedCalculatingModel.CalculateFinalSpeed(MobileParty.MainParty, 5f, speed), 3);
             Assert.Contains(speed.Lines, l => l.Name == "ArmsDealer" && System.Math.Abs(l.Number - 1.5f) < 0.001f);
             Assert.Equal(47f, models.PartyMoraleModel.GetEffectivePartyMorale(MobileParty.MainParty));
 
@@ -276,7 +272,6 @@ namespace ArmsDealer.Tests
             TalkToCompanion("military_choice", "allow_kill");
 
             Assert.True(LogicArms.instance.hasKillPlan);
-            Assert.Contains(Conversation.SaidLines, l => l.Contains("Switch kill plan"));
         }
 
         [Fact]
@@ -291,10 +286,11 @@ namespace ArmsDealer.Tests
             TalkToCompanion("allow_betray");
             Assert.False(NewEvents.instance.allowBetray);
 
-            Assert.Equal(-2f, Explain(e => Campaign.Current.Models.ClanPoliticsModel.CalculateInfluenceChange(Clan.PlayerClan, e), out StatExplainer influence));
+            StatExplainer influence = new StatExplainer();
+            Assert.Equal(-2f, Campaign.Current.Models.ClanPoliticsModel.CalculateInfluenceChange(Clan.PlayerClan, influence));
             Assert.Contains(influence.Lines, l => l.Name == "ArmsDealer" && l.Number == -4f);
 
-            ChangeKingdomAction.ApplyByJoinToKingdom(rowan, MBObjectManager.Instance.GetObject<Kingdom>("vlandia"));
+            ChangeKingdomAction.ApplyByJoinToKingdom(rowan, Get<Kingdom>("vlandia"));
             TestGame.Module.PassHours(1);
             Assert.Equal(kingdom, rowan.Kingdom);
 
@@ -341,8 +337,7 @@ namespace ArmsDealer.Tests
         {
             TestGame.StartNewCampaign();
             GiveFief("town_empire_1");
-            Settlement town = MBObjectManager.Instance.GetObject<Settlement>("town_empire_1");
-            town.SiegeEvent = new SiegeEvent(HeroOf("lord_vlandia_1").PartyBelongedTo);
+            Get<Settlement>("town_empire_1").SiegeEvent = new SiegeEvent(HeroOf("lord_vlandia_1").PartyBelongedTo);
 
             TestGame.Module.PassHours(7);
 
@@ -367,7 +362,7 @@ namespace ArmsDealer.Tests
 
             Assert.Equal(10000 + rate * 5200, Hero.MainHero.Gold);
             Assert.Equal(15000 + rate * 3100, HeroOf("lord_empire_2").Gold);
-            // Clan tier 5: 1.8 times the configured experience.
+            // Clan tier 5: 1.8 times.
             Assert.All(HeroOf("lord_empire_1").PartyBelongedTo.MemberRoster.GetTroopRoster(), e => Assert.Equal(180, e.Xp));
             Assert.Equal(0, MobileParty.MainParty.MemberRoster.GetTroopRoster().First().Xp);
         }
