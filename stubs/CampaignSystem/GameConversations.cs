@@ -42,6 +42,8 @@ namespace TaleWorlds.CampaignSystem
                     AddCompanionAction.Apply(Clan.PlayerClan, hero);
                 });
             starter.AddPlayerLine("hero_leave", "hero_main_options", "close_window", "Farewell.", null, null, 1);
+            // Back to the main options after a matter is settled.
+            starter.AddDialogLine("lord_pretalk", "lord_pretalk", "hero_main_options", "Anything else?", null, null);
         }
     }
 }

@@ -26,6 +26,7 @@ namespace TaleWorlds.CampaignSystem
             DefenderSide = new MapEventSide(this, BattleSideEnum.Defender);
             AttackerSide.AddParty(attackerParty);
             DefenderSide.AddParty(defenderParty);
+            CampaignEvents.BattleStarted.Invoke(attackerParty, defenderParty, null, false);
         }
 
         /// <summary>The battle is fought out on the map: the side with more men fit to fight wins (the attacker on a tie).</summary>
