@@ -7,7 +7,8 @@ namespace TaleWorlds.Localization
     /// <summary>The loaded text ids and the global text variables.</summary>
     public static class MBTextManager
     {
-        private static readonly Dictionary<string, string> Texts = new Dictionary<string, string>();
+        /// <summary>Starts with the game's own texts that the mod uses: the influence icon (a word here).</summary>
+        private static readonly Dictionary<string, string> Texts = new Dictionary<string, string> { { "str_html_influence_icon", " influence" } };
         /// <summary>Starts with the game's own global variables: a line break and the gold icon (a word here).</summary>
         private static readonly Dictionary<string, string> Variables = new Dictionary<string, string> { { "newline", "\n" }, { "GOLD_ICON", " gold" } };
 
