@@ -19,6 +19,7 @@ namespace Host
   choose OPTION_ID          pick a menu option
   enter SETTLEMENT_ID       enter a town, castle or village; settlements lists them
   settlements | heroes      list the world's settlements or heroes
+  own SETTLEMENT_ID         the player's clan takes the settlement (as after a siege)
   talk HERO_ID              talk to a hero; say N picks a line; lines shows them
   inquiry                   show the open inquiry
   yes | no                  answer a yes/no inquiry (no also closes the others)
@@ -27,7 +28,10 @@ namespace Host
   hours N | days N | weeks N   let time pass
   key KEY [KEY...]          press and release keys together (e.g. key LeftControl U, key Escape)
   tick [N]                  run N application frames (default 1)
-  screen                    show the open screen
+  screen                    show the open screen (the party or inventory screen's two sides)
+  move ID N left|right      on the party or inventory screen, move N troops or items to that side
+  equip ITEM_ID SLOT        on the inventory screen, put an item on the shown character (e.g. Weapon0, Body)
+  done                      press Done on the party or inventory screen
   save | load               save the game, load the last save
   gold | party | messages   show the player's gold, party or the messages so far
   quit";
@@ -87,6 +91,13 @@ namespace Host
                     {
                         Console.WriteLine($"  {settlement.StringId}: {settlement.Name} ({SettlementMenus.MenuOf(settlement)}, owner {settlement.OwnerClan?.Name})");
                     }
+                    break;
+                case "own":
+                    Settlement owned = MBObjectManager.Instance.GetObject<Settlement>(argument) ?? throw new ArgumentException("no settlement " + argument);
+                    owned.OwnerClan?.Settlements.Remove(owned);
+                    owned.OwnerClan = Clan.PlayerClan;
+                    Clan.PlayerClan.Settlements.Add(owned);
+                    Console.WriteLine($"{owned.Name} now belongs to {Clan.PlayerClan.Name}.");
                     break;
                 case "heroes":
                     foreach (Hero hero in MBObjectManager.Instance.GetObjectTypeList<Hero>())
@@ -163,6 +174,33 @@ namespace Host
                     break;
                 case "screen":
                     ShowScreen();
+                    break;
+                case "move":
+                    bool toLeft = words[3] == "left";
+                    bool moved = Game.Current.GameStateManager.ActiveState is PartyState party
+                        ? party.PartyScreenLogic.MoveTroop(CharacterObject.Find(words[1]), int.Parse(words[2]), PartyScreenLogic.TroopType.Member,
+                            toLeft ? PartyScreenLogic.PartyRosterSide.Right : PartyScreenLogic.PartyRosterSide.Left)
+                        : ((InventoryState)Game.Current.GameStateManager.ActiveState).InventoryLogic.TransferItem(
+                            MBObjectManager.Instance.GetObject<ItemObject>(words[1]), int.Parse(words[2]), toLeft);
+                    Console.WriteLine(moved ? "Moved." : "That cannot be moved.");
+                    ShowScreen();
+                    break;
+                case "equip":
+                    Console.WriteLine(((InventoryState)Game.Current.GameStateManager.ActiveState).InventoryLogic.EquipItem(
+                        MBObjectManager.Instance.GetObject<ItemObject>(words[1]), (EquipmentIndex)Enum.Parse(typeof(EquipmentIndex), words[2], true))
+                        ? "Equipped." : "That cannot be equipped there.");
+                    ShowScreen();
+                    break;
+                case "done":
+                    if (Game.Current.GameStateManager.ActiveState is PartyState partyScreen)
+                    {
+                        partyScreen.PartyScreenLogic.DoneLogic();
+                    }
+                    else
+                    {
+                        ((InventoryState)Game.Current.GameStateManager.ActiveState).InventoryLogic.DoneLogic();
+                    }
+                    AfterAction(menus, conversation);
                     break;
                 case "save":
                     module.SaveGame();
@@ -267,8 +305,35 @@ namespace Host
 
         private static void ShowScreen()
         {
+            switch (Game.Current.GameStateManager.ActiveState)
+            {
+                case PartyState party:
+                    Console.WriteLine($"[party screen] {party.PartyScreenLogic.Header}: left {party.PartyScreenLogic.LeftPartyName}, right your party");
+                    ShowTroops("left", party.PartyScreenLogic.LeftMemberRoster);
+                    ShowTroops("right", party.PartyScreenLogic.RightMemberRoster);
+                    return;
+                case InventoryState inventory:
+                    InventoryLogic logic = inventory.InventoryLogic;
+                    Console.WriteLine($"[inventory screen] {logic.LeftRankName}: left and right items, your gold {Hero.MainHero.Gold}");
+                    foreach ((string side, ItemRoster items) in new[] { ("left", logic.LeftItemRoster), ("right", logic.RightItemRoster) })
+                    {
+                        Console.WriteLine($"  {side}: " + string.Join(", ", items.Where(e => e.Amount > 0).Select(e => $"{e.EquipmentElement.Item.StringId} x{e.Amount} ({logic.GetItemPrice(e.EquipmentElement.Item, false)})")));
+                    }
+                    Equipment worn = logic.InitialCharacterOfRightRoster?.HeroObject?.BattleEquipment;
+                    if (worn != null)
+                    {
+                        Console.WriteLine($"  {logic.InitialCharacterOfRightRoster.Name} wears: " + string.Join(", ", Enumerable.Range(0, (int)EquipmentIndex.NumEquipmentSetSlots)
+                            .Where(i => !worn[(EquipmentIndex)i].IsEmpty).Select(i => $"{(EquipmentIndex)i} {worn[(EquipmentIndex)i].Item.StringId}")));
+                    }
+                    return;
+            }
             ScreenBase screen = ScreenManager.TopScreen;
             Console.WriteLine(screen == null ? "No screen is open." : "Open screen: " + screen.GetType().Name);
+        }
+
+        private static void ShowTroops(string side, TroopRoster roster)
+        {
+            Console.WriteLine($"  {side}: " + string.Join(", ", roster.GetTroopRoster().Select(e => $"{e.Character.StringId} x{e.Number} (tier {e.Character.Tier})")));
         }
 
         private static void ShowParty()
