@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SandBox.ViewModelCollection;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.GameMenus;
 using TaleWorlds.Core;
 using TaleWorlds.Engine.Screens;
 using TaleWorlds.InputSystem;
 using TaleWorlds.MountAndBlade;
+using TaleWorlds.MountAndBlade.ViewModelCollection.Scoreboard;
 using TaleWorlds.ObjectSystem;
 
 namespace Host
@@ -25,6 +27,9 @@ namespace Host
   yes | no                  answer a yes/no inquiry (no also closes the others)
   text WORDS                type into a text inquiry and confirm
   select N [N...]           pick elements of a multi-selection inquiry and confirm
+  battle PARTY_ID           attack a party: the battle opens with an agent for each healthy man
+  strike A B                in the battle, agent number A strikes agent number B down
+  leave                     leave the battle from its scoreboard (the enemy wins while any of them stands)
   hours N | days N | weeks N   let time pass
   key KEY [KEY...]          press and release keys together (e.g. key LeftControl U, key Escape)
   tick [N]                  run N application frames (default 1)
@@ -34,6 +39,7 @@ namespace Host
   done                      press Done on the party or inventory screen
   save | load               save the game, load the last save
   gold | party | messages   show the player's gold, party or the messages so far
+  prisoners [PARTY_ID]      show the prisoners of a party (the player's if none is given)
   quit";
 
         public static void Main()
@@ -139,6 +145,19 @@ namespace Host
                     InformationManager.AnswerMultiSelectionInquiry(words.Skip(1).Select(int.Parse));
                     AfterAction(menus, conversation);
                     break;
+                case "battle":
+                    PlayerEncounter.StartBattle((MBObjectManager.Instance.GetObject<MobileParty>(argument) ?? throw new ArgumentException("no party " + argument)).Party);
+                    ShowAgents();
+                    break;
+                case "strike":
+                    Agent striker = Mission.Current.Agents[int.Parse(words[1])];
+                    Mission.Current.MeleeHit(striker, Mission.Current.Agents[int.Parse(words[2])], striker.Equipment[EquipmentIndex.Weapon0], 1000);
+                    ShowAgents();
+                    break;
+                case "leave":
+                    ((SPScoreboardVM)Mission.Current.GetMissionBehaviour<BattleObserverMissionLogic>().BattleObserver).OnExitBattle();
+                    AfterAction(menus, conversation);
+                    break;
                 case "hours":
                     module.PassHours(int.Parse(argument));
                     AfterAction(menus, conversation);
@@ -215,6 +234,9 @@ namespace Host
                     break;
                 case "party":
                     ShowParty();
+                    break;
+                case "prisoners":
+                    ShowTroops("prisoners", (words.Length > 1 ? MBObjectManager.Instance.GetObject<MobileParty>(argument) ?? throw new ArgumentException("no party " + argument) : MobileParty.MainParty).PrisonRoster);
                     break;
                 case "messages":
                     foreach (InformationMessage message in InformationManager.Messages)
@@ -329,6 +351,20 @@ namespace Host
             }
             ScreenBase screen = ScreenManager.TopScreen;
             Console.WriteLine(screen == null ? "No screen is open." : "Open screen: " + screen.GetType().Name);
+        }
+
+        private static void ShowAgents()
+        {
+            SPScoreboardVM scoreboard = (SPScoreboardVM)Mission.Current.GetMissionBehaviour<BattleObserverMissionLogic>().BattleObserver;
+            for (int i = 0; i < Mission.Current.Agents.Count; i++)
+            {
+                Agent agent = Mission.Current.Agents[i];
+                Console.WriteLine($"  {i}: {agent.Name} ({agent.Character.StringId}, {(agent.Team.IsPlayerTeam ? "yours" : "enemy")})");
+            }
+            foreach (SPScoreboardUnitVM unit in scoreboard.Attackers.Parties.Concat(scoreboard.Defenders.Parties).SelectMany(p => p.Members).Where(u => u.Score.Kill + u.Score.Dead > 0))
+            {
+                Console.WriteLine($"  score {unit.Character.StringId}: {unit.Score.Kill} kills, {unit.Score.Dead} dead");
+            }
         }
 
         private static void ShowTroops(string side, TroopRoster roster)

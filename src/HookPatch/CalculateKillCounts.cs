@@ -1,11 +1,10 @@
 using HarmonyLib;
 using SandBox.ViewModelCollection;
-using TaleWorlds.CampaignSystem.Encounters;
+using TaleWorlds.CampaignSystem;
 using ArmsDealer.Utils;
 using System.Linq;
 using System;
 using TaleWorlds.MountAndBlade.ViewModelCollection.Scoreboard;
-using TaleWorlds.CampaignSystem.Party;
 
 namespace ArmsDealer.HookPatch;
 
@@ -14,11 +13,11 @@ public class CalculateKillCounts
 {
     private static void Prefix(SPScoreboardVM __instance)
     {
-        // A battle already listed in MapEvents has paid out experience, so leaving the scoreboard
+        // A battle already listed in mapEvents has paid out experience, so leaving the scoreboard
         // again grants nothing.
         if (PlayerEncounter.IsActive && 
             PlayerEncounter.Battle != null && 
-            !LogicArms.Instance.MapEvents.Contains(PlayerEncounter.Battle))
+            !LogicArms.instance.mapEvents.Contains(PlayerEncounter.Battle))
         {
             var sideVM = PlayerEncounter.Current.PlayerSide == TaleWorlds.Core.BattleSideEnum.Attacker ?
                 __instance.Attackers : __instance.Defenders;
@@ -34,9 +33,9 @@ public class CalculateKillCounts
                 {
                     foreach (var unit in party.Members)
                     {
-                        for (int i = 0; i < MainTroopBehavior.AD_DIY_TROOP_ID.Length; i++)
+                        for (int i = 0; i < MainTroopLogic.AD_DIY_TROOP_ID.Length; i++)
                         {
-                            if (unit.Character.StringId.Equals(MainTroopBehavior.AD_DIY_TROOP_ID[i]))
+                            if (unit.Character.StringId.Equals(MainTroopLogic.AD_DIY_TROOP_ID[i]))
                                 killCounts[i] = unit.Score.Kill;
                         }
                     }
@@ -51,9 +50,9 @@ public class CalculateKillCounts
                 if (killCounts[i] > 0)
                 {
                     // The battle is recorded only once some troop has scored a kill.
-                    LogicArms.Instance.MapEvents.Add(PlayerEncounter.Battle);
+                    LogicArms.instance.mapEvents.Add(PlayerEncounter.Battle);
                     // Experience is truncated: 7 kills at 1.2 give 8, and 10 kills at 1.5 give 15.
-                    MainTroopBehavior.Instance.GainExp((int)(killCounts[i] * multiplier), i);
+                    MainTroopLogic.instance.GainExp((int)(killCounts[i] * multiplier), i);
                 }
             }
         }

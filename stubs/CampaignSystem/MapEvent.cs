@@ -32,6 +32,16 @@ namespace TaleWorlds.CampaignSystem
         public void FinishBattle(BattleSideEnum winningSide)
         {
             WinningSide = winningSide;
+            // The winners' leading party takes the losers' men (all but heroes) prisoner.
+            MapEventSide loser = winningSide == BattleSideEnum.Attacker ? DefenderSide : winningSide == BattleSideEnum.Defender ? AttackerSide : null;
+            foreach (PartyBase party in loser?.Parties ?? new List<PartyBase>())
+            {
+                foreach (TroopRosterElement element in party.MemberRoster.GetTroopRoster().Where(e => !e.Character.IsHero))
+                {
+                    party.MemberRoster.AddToCounts(element.Character, -element.Number, false, -element.WoundedNumber);
+                    Winner.LeaderParty.PrisonRoster.AddToCounts(element.Character, element.Number);
+                }
+            }
             CampaignEvents.MapEventEnded.Invoke(this);
             foreach (PartyBase party in AttackerSide.Parties.Concat(DefenderSide.Parties))
             {

@@ -6,7 +6,7 @@ using TaleWorlds.ObjectSystem;
 
 namespace TaleWorlds.CampaignSystem
 {
-    public class PartyBase
+    public class PartyBase : IBattleCombatant
     {
         public static PartyBase MainParty => MobileParty.MainParty?.Party;
 

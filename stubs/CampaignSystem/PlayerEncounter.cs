@@ -1,6 +1,9 @@
 // Stand-in for the game's TaleWorlds.CampaignSystem, not the game's code: just what ArmsDealer calls.
+using System.Linq;
+using SandBox.ViewModelCollection;
 using TaleWorlds.CampaignSystem.GameMenus;
 using TaleWorlds.Core;
+using TaleWorlds.MountAndBlade;
 
 namespace TaleWorlds.CampaignSystem
 {
@@ -29,6 +32,8 @@ namespace TaleWorlds.CampaignSystem
 
         public static PlayerEncounter Current => Campaign.Current?.PlayerEncounter;
 
+        public static bool IsActive => Current != null;
+
         /// <summary>The player's visit to the streets and keep of the settlement being visited, if any.</summary>
         public static LocationEncounter LocationEncounter { get; internal set; }
 
@@ -46,6 +51,38 @@ namespace TaleWorlds.CampaignSystem
         {
             _attackerParty = attackerParty;
             _defenderParty = defenderParty;
+        }
+
+        /// <summary>
+        /// The player's party attacks the party: the encounter and the battle start, and the battle
+        /// mission opens with an agent for each healthy man of both sides (the player leads the main
+        /// hero's) and a battle observer, the scoreboard, that counts the kills.
+        /// </summary>
+        public static Mission StartBattle(PartyBase enemyParty)
+        {
+            Start();
+            Current.SetupFields(PartyBase.MainParty, enemyParty);
+            MapEvent battle = new MapEvent(PartyBase.MainParty, enemyParty);
+            BattleObserverMissionLogic observerLogic = new BattleObserverMissionLogic();
+            observerLogic.SetObserver(new SPScoreboardVM(battle));
+            Mission mission = MissionState.OpenNew("Battle", new MissionInitializerRecord("battle_terrain"), m => new MissionBehaviour[] { observerLogic });
+            mission.PlayerTeam = mission.Teams.Add(BattleSideEnum.Attacker);
+            Team enemyTeam = mission.Teams.Add(BattleSideEnum.Defender);
+            foreach ((PartyBase party, Team team) in new[] { (PartyBase.MainParty, mission.PlayerTeam), (enemyParty, enemyTeam) })
+            {
+                foreach (TroopRosterElement element in party.MemberRoster.GetTroopRoster())
+                {
+                    for (int i = 0; i < element.Number - element.WoundedNumber; i++)
+                    {
+                        Agent agent = mission.SpawnAgent(new AgentBuildData(element.Character).Team(team));
+                        if (element.Character == CharacterObject.PlayerCharacter)
+                        {
+                            agent.Controller = Agent.ControllerType.Player;
+                        }
+                    }
+                }
+            }
+            return mission;
         }
 
         /// <summary>The player's party enters the settlement and sees its menu.</summary>

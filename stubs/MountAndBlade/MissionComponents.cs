@@ -1,4 +1,6 @@
 // Stand-in for the game's TaleWorlds.MountAndBlade, not the game's code: just what ArmsDealer calls.
+using TaleWorlds.Core;
+
 namespace TaleWorlds.MountAndBlade
 {
     /// <summary>The AI of a fight's agents; here the player moves every agent, so it adds nothing.</summary>
@@ -9,6 +11,8 @@ namespace TaleWorlds.MountAndBlade
     /// <summary>Something that follows the fight (such as the scoreboard).</summary>
     public interface IBattleObserver
     {
+        /// <summary>An agent fell, struck down by the killer (if any).</summary>
+        void AgentKilled(Agent victim, Agent killer);
     }
 
     /// <summary>Tells the battle's observer about the fight.</summary>
@@ -17,6 +21,14 @@ namespace TaleWorlds.MountAndBlade
         public IBattleObserver BattleObserver { get; private set; }
 
         public void SetObserver(IBattleObserver observer) => BattleObserver = observer;
+
+        public override void OnAgentRemoved(Agent affectedAgent, Agent affectorAgent, AgentState agentState, KillingBlow blow)
+        {
+            if (affectedAgent.IsHuman)
+            {
+                BattleObserver?.AgentKilled(affectedAgent, affectorAgent);
+            }
+        }
     }
 }
 
