@@ -96,7 +96,7 @@ namespace TaleWorlds.CampaignSystem
 
         /// <summary>
         /// Builds the character from an NPCCharacter element of the game data: id, name, level,
-        /// is_female, culture ("Culture.empire"), occupation, the face (&lt;face&gt; with BodyProperties
+        /// is_female, culture ("Culture.empire"), occupation, persona (the way it talks), the face (&lt;face&gt; with BodyProperties
         /// and BodyPropertiesMax), &lt;skills&gt; and the &lt;Equipments&gt; sets
         /// (&lt;EquipmentRoster civilian="true"&gt; with &lt;equipment slot="Item0" id="Item.sword"/&gt;).
         /// </summary>
@@ -117,6 +117,10 @@ namespace TaleWorlds.CampaignSystem
             if (Enum.TryParse(node.Attributes["occupation"]?.Value, out Occupation occupation))
             {
                 Occupation = occupation;
+            }
+            if (node.Attributes["persona"] != null)
+            {
+                _persona = new TraitObject(node.Attributes["persona"].Value);
             }
             foreach (XmlNode child in node.ChildNodes)
             {
