@@ -97,7 +97,7 @@ namespace TaleWorlds.CampaignSystem
         /// <summary>
         /// Builds the character from an NPCCharacter element of the game data: id, name, level,
         /// is_female, culture ("Culture.empire"), occupation, persona (the way it talks), the face (&lt;face&gt; with BodyProperties
-        /// and BodyPropertiesMax), &lt;skills&gt; and the &lt;Equipments&gt; sets
+        /// and BodyPropertiesMax), &lt;skills&gt; and the &lt;Equipments&gt; sets (in a new list of sets)
         /// (&lt;EquipmentRoster civilian="true"&gt; with &lt;equipment slot="Item0" id="Item.sword"/&gt;).
         /// </summary>
         public void Deserialize(MBObjectManager objectManager, XmlNode node)
@@ -154,6 +154,7 @@ namespace TaleWorlds.CampaignSystem
                 }
                 else if (child.Name == "Equipments")
                 {
+                    ResetEquipments();
                     foreach (XmlNode rosterNode in child.ChildNodes)
                     {
                         if (rosterNode.Name != "EquipmentRoster")

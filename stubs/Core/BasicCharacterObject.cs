@@ -56,6 +56,13 @@ namespace TaleWorlds.Core
             _equipmentsAsReadOnlyList = _equipments.GetReadOnlyList();
         }
 
+        /// <summary>Gives the character a new list of sets, an empty battle and civilian one; the old list stays as it was.</summary>
+        protected void ResetEquipments()
+        {
+            _equipments = new List<Equipment> { new Equipment(false), new Equipment(true) };
+            _equipmentsAsReadOnlyList = _equipments.GetReadOnlyList();
+        }
+
         /// <summary>Every equipment set of the character, battle and civilian.</summary>
         public virtual MBReadOnlyList<Equipment> AllEquipments => _equipmentsAsReadOnlyList;
 

@@ -160,10 +160,12 @@ namespace ArmsDealer.Tests
             screen.DoneLogic();
 
             Assert.Same(coat, Guard.Equipment[EquipmentIndex.Body].Item);
-            Assert.Same(coat, MainTroopLogic.instance.equipment1[0][EquipmentIndex.Body].Item);
             Assert.Equal(0, MobileParty.MainParty.ItemRoster.GetItemNumber(coat));
             Assert.Equal(3, MobileParty.MainParty.MemberRoster.GetTroopCount(Guard));
             Assert.Null(Guard.HeroObject);
+            TestGame.Module.SaveGame();
+            TestGame.Module.LoadGame();
+            Assert.Same(coat, Guard.Equipment[EquipmentIndex.Body].Item);
         }
 
         [Fact]
