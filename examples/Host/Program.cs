@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Module = TaleWorlds.MountAndBlade.Module;
+using SandBox.ViewModelCollection;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Actions;
 using TaleWorlds.CampaignSystem.Election;
@@ -15,6 +16,7 @@ using TaleWorlds.InputSystem;
 using TaleWorlds.Library;
 using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
+using TaleWorlds.MountAndBlade.ViewModelCollection.Scoreboard;
 using TaleWorlds.ObjectSystem;
 
 namespace Host
@@ -28,20 +30,25 @@ namespace Host
   enter SETTLEMENT_ID       enter a town, castle or village; settlements lists them
   settlements | heroes      list the world's settlements or heroes (and where they stay)
   parties | attack PARTY_ID list the parties on the map; attack one (the side with more fit men wins)
+  own SETTLEMENT_ID         the player's clan takes the settlement (as after a siege)
   talk HERO_ID              talk to a hero; say N picks a line; lines shows them
   inquiry                   show the open inquiry
   yes | no                  answer a yes/no inquiry (no also closes the others)
   text WORDS                type into a text inquiry and confirm
   select N [N...]           pick elements of a multi-selection inquiry and confirm
+  battle PARTY_ID           attack a party: the battle opens with an agent for each healthy man
+  strike A B                in the battle, agent number A strikes agent number B down
+  leave                     leave the battle from its scoreboard (the enemy wins while any of them stands)
   hours N | days N | weeks N   let time pass
   key KEY [KEY...]          press and release keys together (e.g. key LeftControl U, key Escape)
   tick [N]                  run N application frames (default 1)
-  screen                    show the open screen and the values of its movie (PATH = VALUE)
+  screen                    show the open screen (the party or inventory screen's two sides, or its movie's values)
   edit PATH VALUE           change a value on the open screen (e.g. edit MeleeOptions.Options[0].OptionValue 90)
   click COMMAND             click a button of the open screen (e.g. click ExecuteDone, click ExecuteCancel)
   inventory                 show the open inventory screen: the left and the right roster
-  move left|right ITEM_ID [N]  move N (default 1) of an item to that side of the inventory screen
-  done                      press Done on the inventory screen
+  move left|right ID [N]    move N (default 1) troops or items to that side of the party or inventory screen
+  equip ITEM_ID SLOT        on the inventory screen, put an item on the shown character (e.g. Weapon0, Body)
+  done                      press Done on the party or inventory screen
   save | load               save the game, load the last save
   gold | party | messages   show the player's gold, party (troops, prisoners, items) or the messages so far
   kingdom NAME              your clan founds a kingdom (id player_kingdom) and rules it
@@ -53,6 +60,7 @@ namespace Host
   expel HERO_ID             your kingdom votes the hero's clan out
   siege SETTLEMENT_ID HERO_ID | raid VILLAGE_ID HERO_ID   the hero's party attacks
   explain                   your party's speed and morale and your clan's daily influence, with the reasons
+  prisoners [PARTY_ID]      show the prisoners of a party (the player's if none is given)
   quit";
 
         public static void Main()
@@ -111,6 +119,13 @@ namespace Host
                         Console.WriteLine($"  {settlement.StringId}: {settlement.Name} ({SettlementMenus.MenuOf(settlement)}, owner {settlement.OwnerClan?.Name})");
                     }
                     break;
+                case "own":
+                    Settlement owned = MBObjectManager.Instance.GetObject<Settlement>(argument) ?? throw new ArgumentException("no settlement " + argument);
+                    owned.OwnerClan?.Settlements.Remove(owned);
+                    owned.OwnerClan = Clan.PlayerClan;
+                    Clan.PlayerClan.Settlements.Add(owned);
+                    Console.WriteLine($"{owned.Name} now belongs to {Clan.PlayerClan.Name}.");
+                    break;
                 case "heroes":
                     foreach (Hero hero in MBObjectManager.Instance.GetObjectTypeList<Hero>())
                     {
@@ -164,6 +179,19 @@ namespace Host
                     InformationManager.AnswerMultiSelectionInquiry(words.Skip(1).Select(int.Parse));
                     AfterAction(menus, conversation);
                     break;
+                case "battle":
+                    PlayerEncounter.StartBattle((MBObjectManager.Instance.GetObject<MobileParty>(argument) ?? throw new ArgumentException("no party " + argument)).Party);
+                    ShowAgents();
+                    break;
+                case "strike":
+                    Agent striker = Mission.Current.Agents[int.Parse(words[1])];
+                    Mission.Current.MeleeHit(striker, Mission.Current.Agents[int.Parse(words[2])], striker.Equipment[EquipmentIndex.Weapon0], 1000);
+                    ShowAgents();
+                    break;
+                case "leave":
+                    ((SPScoreboardVM)Mission.Current.GetMissionBehaviour<BattleObserverMissionLogic>().BattleObserver).OnExitBattle();
+                    AfterAction(menus, conversation);
+                    break;
                 case "hours":
                     module.PassHours(int.Parse(argument));
                     AfterAction(menus, conversation);
@@ -213,16 +241,31 @@ namespace Host
                     ShowInventory();
                     break;
                 case "move":
-                    InventoryLogic moving = OpenInventory() ?? throw new InvalidOperationException("No inventory screen is open.");
-                    ItemObject item = MBObjectManager.Instance.GetObject<ItemObject>(words[2]) ?? throw new ArgumentException("no item " + words[2]);
-                    if (!moving.TransferItem(item, words.Length > 3 ? int.Parse(words[3]) : 1, words[1] == "left"))
-                    {
-                        Console.WriteLine("That cannot be moved.");
-                    }
-                    ShowInventory();
+                    bool toLeft = words[1] == "left";
+                    int count = words.Length > 3 ? int.Parse(words[3]) : 1;
+                    bool moved = Game.Current.GameStateManager.ActiveState is PartyState partyState
+                        ? partyState.PartyScreenLogic.MoveTroop(CharacterObject.Find(words[2]), count, PartyScreenLogic.TroopType.Member,
+                            toLeft ? PartyScreenLogic.PartyRosterSide.Right : PartyScreenLogic.PartyRosterSide.Left)
+                        : (OpenInventory() ?? throw new InvalidOperationException("No inventory screen is open.")).TransferItem(
+                            MBObjectManager.Instance.GetObject<ItemObject>(words[2]) ?? throw new ArgumentException("no item " + words[2]), count, toLeft);
+                    Console.WriteLine(moved ? "Moved." : "That cannot be moved.");
+                    ShowScreen();
+                    break;
+                case "equip":
+                    Console.WriteLine(((InventoryState)Game.Current.GameStateManager.ActiveState).InventoryLogic.EquipItem(
+                        MBObjectManager.Instance.GetObject<ItemObject>(words[1]), (EquipmentIndex)Enum.Parse(typeof(EquipmentIndex), words[2], true))
+                        ? "Equipped." : "That cannot be equipped there.");
+                    ShowScreen();
                     break;
                 case "done":
-                    (OpenInventory() ?? throw new InvalidOperationException("No inventory screen is open.")).DoneLogic();
+                    if (Game.Current.GameStateManager.ActiveState is PartyState partyScreen)
+                    {
+                        partyScreen.PartyScreenLogic.DoneLogic();
+                    }
+                    else
+                    {
+                        ((InventoryState)Game.Current.GameStateManager.ActiveState).InventoryLogic.DoneLogic();
+                    }
                     AfterAction(menus, conversation);
                     break;
                 case "save":
@@ -238,6 +281,9 @@ namespace Host
                     break;
                 case "party":
                     ShowParty();
+                    break;
+                case "prisoners":
+                    ShowTroops("prisoners", (words.Length > 1 ? MBObjectManager.Instance.GetObject<MobileParty>(argument) ?? throw new ArgumentException("no party " + argument) : MobileParty.MainParty).PrisonRoster);
                     break;
                 case "messages":
                     foreach (InformationMessage message in InformationManager.Messages)
@@ -422,6 +468,24 @@ namespace Host
 
         private static void ShowScreen()
         {
+            switch (Game.Current.GameStateManager.ActiveState)
+            {
+                case PartyState party:
+                    Console.WriteLine($"[party screen] {party.PartyScreenLogic.Header}: left {party.PartyScreenLogic.LeftPartyName}, right your party");
+                    ShowTroops("left", party.PartyScreenLogic.LeftMemberRoster);
+                    ShowTroops("right", party.PartyScreenLogic.RightMemberRoster);
+                    return;
+                case InventoryState inventory:
+                    InventoryLogic logic = inventory.InventoryLogic;
+                    ShowInventory();
+                    Equipment worn = logic.InitialCharacterOfRightRoster?.HeroObject?.BattleEquipment;
+                    if (worn != null)
+                    {
+                        Console.WriteLine($"  {logic.InitialCharacterOfRightRoster.Name} wears: " + string.Join(", ", Enumerable.Range(0, (int)EquipmentIndex.NumEquipmentSetSlots)
+                            .Where(i => !worn[(EquipmentIndex)i].IsEmpty).Select(i => $"{(EquipmentIndex)i} {worn[(EquipmentIndex)i].Item.StringId}")));
+                    }
+                    return;
+            }
             ScreenBase screen = ScreenManager.TopScreen;
             Console.WriteLine(screen == null ? "No screen is open." : "Open screen: " + screen.GetType().Name);
             if (screen != null && TopDataSource() != null)
@@ -521,6 +585,25 @@ namespace Host
                     Console.WriteLine($"    {item.StringId}: {item.Name} x{element.Amount}" + (inventory.IsTrading ? $", {inventory.GetItemPrice(item, side.Key == "right")} each" : ""));
                 }
             }
+        }
+
+        private static void ShowAgents()
+        {
+            SPScoreboardVM scoreboard = (SPScoreboardVM)Mission.Current.GetMissionBehaviour<BattleObserverMissionLogic>().BattleObserver;
+            for (int i = 0; i < Mission.Current.Agents.Count; i++)
+            {
+                Agent agent = Mission.Current.Agents[i];
+                Console.WriteLine($"  {i}: {agent.Name} ({agent.Character.StringId}, {(agent.Team.IsPlayerTeam ? "yours" : "enemy")})");
+            }
+            foreach (SPScoreboardUnitVM unit in scoreboard.Attackers.Parties.Concat(scoreboard.Defenders.Parties).SelectMany(p => p.Members).Where(u => u.Score.Kill + u.Score.Dead > 0))
+            {
+                Console.WriteLine($"  score {unit.Character.StringId}: {unit.Score.Kill} kills, {unit.Score.Dead} dead");
+            }
+        }
+
+        private static void ShowTroops(string side, TroopRoster roster)
+        {
+            Console.WriteLine($"  {side}: " + string.Join(", ", roster.GetTroopRoster().Select(e => $"{e.Character.StringId} x{e.Number} (tier {e.Character.Tier})")));
         }
 
         private static void ShowParty()

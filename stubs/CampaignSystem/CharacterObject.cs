@@ -96,8 +96,8 @@ namespace TaleWorlds.CampaignSystem
 
         /// <summary>
         /// Builds the character from an NPCCharacter element of the game data: id, name, level,
-        /// is_female, culture ("Culture.empire"), occupation, the face (&lt;face&gt; with BodyProperties
-        /// and BodyPropertiesMax), &lt;skills&gt; and the &lt;Equipments&gt; sets
+        /// is_female, culture ("Culture.empire"), occupation, persona (the way it talks), the face (&lt;face&gt; with BodyProperties
+        /// and BodyPropertiesMax), &lt;skills&gt; and the &lt;Equipments&gt; sets (in a new list of sets)
         /// (&lt;EquipmentRoster civilian="true"&gt; with &lt;equipment slot="Item0" id="Item.sword"/&gt;).
         /// </summary>
         public void Deserialize(MBObjectManager objectManager, XmlNode node)
@@ -117,6 +117,10 @@ namespace TaleWorlds.CampaignSystem
             if (Enum.TryParse(node.Attributes["occupation"]?.Value, out Occupation occupation))
             {
                 Occupation = occupation;
+            }
+            if (node.Attributes["persona"] != null)
+            {
+                _persona = new TraitObject(node.Attributes["persona"].Value);
             }
             foreach (XmlNode child in node.ChildNodes)
             {
@@ -150,6 +154,7 @@ namespace TaleWorlds.CampaignSystem
                 }
                 else if (child.Name == "Equipments")
                 {
+                    ResetEquipments();
                     foreach (XmlNode rosterNode in child.ChildNodes)
                     {
                         if (rosterNode.Name != "EquipmentRoster")
