@@ -7,6 +7,7 @@ using TaleWorlds.Core;
 using TaleWorlds.Engine.Screens;
 using TaleWorlds.InputSystem;
 using TaleWorlds.MountAndBlade;
+using TaleWorlds.MountAndBlade.ViewModelCollection;
 using TaleWorlds.ObjectSystem;
 
 namespace Host
@@ -28,6 +29,12 @@ namespace Host
   key KEY [KEY...]          press and release keys together (e.g. key LeftControl U, key Escape)
   tick [N]                  run N application frames (default 1)
   screen                    show the open screen
+  encounter PARTY_ID        meet a party on the map (then choose attack or leave)
+  equip ITEM_ID             put an item of the party's into the player's first free weapon slot
+  agents                    in a mission: the scoreboard and the agents, by number
+  strike N DAMAGE [BY]      agent BY (default: yours) hits agent N in melee for DAMAGE
+  shoot N DAMAGE [ITEM_ID]  your agent shoots or throws its ranged weapon (or ITEM_ID) at agent N
+  leave                     leave the mission
   save | load               save the game, load the last save
   gold | party | messages   show the player's gold, party or the messages so far
   quit";
@@ -164,6 +171,41 @@ namespace Host
                 case "screen":
                     ShowScreen();
                     break;
+                case "encounter":
+                    MobileParty other = MBObjectManager.Instance.GetObject<MobileParty>(argument) ?? throw new ArgumentException("no party " + argument);
+                    EncounterManager.StartPartyEncounter(PartyBase.MainParty, other.Party);
+                    ShowMenu(menus);
+                    break;
+                case "equip":
+                    Equip(MBObjectManager.Instance.GetObject<ItemObject>(argument) ?? throw new ArgumentException("no item " + argument));
+                    break;
+                case "agents":
+                    ShowAgents();
+                    break;
+                case "strike":
+                    Mission mission = Mission.Current ?? throw new InvalidOperationException("no mission");
+                    Agent attacker = words.Length > 3 ? AgentAt(words[3]) : Agent.Main ?? throw new InvalidOperationException("you have no agent");
+                    EquipmentIndex wielded = attacker.GetWieldedItemIndex(Agent.HandIndex.MainHand);
+                    mission.MeleeHit(attacker, AgentAt(words[1]), wielded == EquipmentIndex.None ? MissionWeapon.Invalid : attacker.Equipment[wielded], int.Parse(words[2]));
+                    module.Tick();
+                    AfterMissionAction(menus, conversation);
+                    break;
+                case "shoot":
+                    Shoot(AgentAt(words[1]), int.Parse(words[2]), words.Length > 3 ? words[3] : null);
+                    module.Tick();
+                    AfterMissionAction(menus, conversation);
+                    break;
+                case "leave":
+                    if ((Mission.Current ?? throw new InvalidOperationException("no mission")).EndMissionRequest())
+                    {
+                        Console.WriteLine("You left the mission.");
+                        AfterAction(menus, conversation);
+                    }
+                    else
+                    {
+                        Console.WriteLine("You cannot leave yet.");
+                    }
+                    break;
                 case "save":
                     module.SaveGame();
                     Console.WriteLine("Saved.");
@@ -190,10 +232,14 @@ namespace Host
             }
         }
 
-        /// <summary>What the player sees after an action: an open inquiry, the conversation, or the menu.</summary>
+        /// <summary>What the player sees after an action: an open inquiry, the conversation, the mission, or the menu.</summary>
         private static void AfterAction(GameMenuManager menus, ConversationManager conversation)
         {
-            if (InformationManager.OpenInquiry != null)
+            if (Mission.Current != null && InformationManager.OpenInquiry == null)
+            {
+                Console.WriteLine($"[mission] {((MissionState)Game.Current.GameStateManager.ActiveState).MissionName}: agents lists the fighters.");
+            }
+            else if (InformationManager.OpenInquiry != null)
             {
                 ShowInquiry();
             }
@@ -205,6 +251,72 @@ namespace Host
             {
                 ShowMenu(menus);
             }
+        }
+
+        /// <summary>After a blow: an inquiry that opened, else the mission's end (the menu) if it ended.</summary>
+        private static void AfterMissionAction(GameMenuManager menus, ConversationManager conversation)
+        {
+            if (InformationManager.OpenInquiry != null || Mission.Current == null)
+            {
+                AfterAction(menus, conversation);
+            }
+        }
+
+        private static Agent AgentAt(string number)
+        {
+            Mission mission = Mission.Current ?? throw new InvalidOperationException("no mission");
+            int index = int.Parse(number);
+            return index >= 0 && index < mission.Agents.Count ? mission.Agents[index] : throw new ArgumentException("no agent " + number);
+        }
+
+        private static void ShowAgents()
+        {
+            Mission mission = Mission.Current ?? throw new InvalidOperationException("no mission");
+            if (mission.GetMissionBehaviour<BattleObserverMissionLogic>()?.BattleObserver is ScoreboardVM scoreboard)
+            {
+                Console.WriteLine($"Scoreboard: your side {mission.PlayerTeam?.ActiveAgents.Count ?? 0}, the enemy {mission.PlayerEnemyTeam?.ActiveAgents.Count ?? 0}"
+                    + (scoreboard.IsMainCharacterDead ? "; you are down" : ""));
+            }
+            for (int i = 0; i < mission.Agents.Count; i++)
+            {
+                Agent agent = mission.Agents[i];
+                string side = agent.Team == null ? "" : agent.Team == mission.PlayerTeam ? "your team" : agent.Team.IsEnemyOf(mission.PlayerTeam) ? "enemy" : "ally";
+                string leader = agent.Team?.Leader == agent ? ", leader" : "";
+                string you = agent == Agent.Main ? " (you)" : "";
+                Console.WriteLine($"  {i}: {agent.Name}{you} ({agent.Character?.StringId}) {side}{leader}, health {agent.Health}/{agent.HealthLimit}, morale {agent.GetMorale()}");
+            }
+        }
+
+        /// <summary>Your agent looses its ranged or thrown weapon (or the given item it carries) at the target.</summary>
+        private static void Shoot(Agent target, int damage, string itemId)
+        {
+            Agent shooter = Agent.Main ?? throw new InvalidOperationException("you have no agent");
+            for (EquipmentIndex slot = EquipmentIndex.WeaponItemBeginSlot; slot < EquipmentIndex.NumAllWeaponSlots; slot++)
+            {
+                MissionWeapon weapon = shooter.Equipment[slot];
+                if (weapon.Item != null && (itemId == null ? weapon.CurrentUsageItem?.IsRangedWeapon == true : weapon.Item.StringId == itemId))
+                {
+                    Mission.Current.MissileHit(Mission.Current.ShootMissile(shooter, weapon), target, damage);
+                    return;
+                }
+            }
+            throw new InvalidOperationException("you carry no " + (itemId ?? "ranged weapon"));
+        }
+
+        /// <summary>Takes one of the item from the party's goods into the player's first free weapon slot.</summary>
+        private static void Equip(ItemObject item)
+        {
+            Equipment equipment = Hero.MainHero.BattleEquipment;
+            EquipmentIndex slot = Enumerable.Range((int)EquipmentIndex.WeaponItemBeginSlot, (int)EquipmentIndex.NumAllWeaponSlots)
+                .Select(i => (EquipmentIndex)i).FirstOrDefault(i => equipment[i].IsEmpty);
+            if (MobileParty.MainParty.ItemRoster.GetItemNumber(item) <= 0 || !equipment[slot].IsEmpty)
+            {
+                Console.WriteLine("You have no " + item.StringId + " or no free weapon slot.");
+                return;
+            }
+            MobileParty.MainParty.ItemRoster.AddToCounts(item, -1);
+            equipment[slot] = new EquipmentElement(item);
+            Console.WriteLine($"Equipped {item.Name} in {slot}.");
         }
 
         private static void ShowMenu(GameMenuManager menus)

@@ -55,6 +55,7 @@ namespace TaleWorlds.CampaignSystem
             CampaignGameStarter = new CampaignGameStarter(GameMenuManager, ConversationManager);
             GameConversations.AddTo(CampaignGameStarter);
             GameMenus.SettlementMenus.AddTo(CampaignGameStarter);
+            GameMenus.EncounterMenus.AddTo(CampaignGameStarter);
             // The game's default models; modules may replace them in the starter's list at game start.
             CampaignGameStarter.AddModel(new DefaultPartySpeedCalculatingModel());
             CampaignGameStarter.AddModel(new DefaultPartyMoraleModel());

@@ -47,6 +47,10 @@ namespace TaleWorlds.CampaignSystem
                 elements.AddRange(document.DocumentElement.ChildNodes.OfType<XmlElement>());
             }
             MBObjectManager objects = MBObjectManager.Instance;
+            foreach (XmlElement element in Named(elements, "Scene"))
+            {
+                ReadScene(element);
+            }
             foreach (XmlElement element in Named(elements, "Culture"))
             {
                 objects.RegisterObject(new CultureObject { StringId = element.GetAttribute("id") });
@@ -209,11 +213,25 @@ namespace TaleWorlds.CampaignSystem
             return item;
         }
 
+        /// <summary>A scene: id, and its Entity elements (tag, x, y, z; facing along y).</summary>
+        private static void ReadScene(XmlElement element)
+        {
+            Engine.Scene scene = Engine.Scene.Load(element.GetAttribute("id"));
+            scene.Entities.Clear();
+            foreach (XmlElement entity in element.SelectNodes("Entity").OfType<XmlElement>())
+            {
+                Vec3 origin = new Vec3(Float(entity, "x"), Float(entity, "y"), Float(entity, "z"));
+                Mat3 rotation = new Mat3(new Vec3(1f, 0f, 0f), new Vec3(0f, 1f, 0f), new Vec3(0f, 0f, 1f));
+                scene.Entities.Add(new Engine.GameEntity(new MatrixFrame(rotation, origin), entity.GetAttribute("tag")));
+            }
+        }
+
         /// <summary>
         /// A settlement: id, name, owner (a clan), culture, and under Components a Town (is_castle,
         /// prosperity, security, loyalty, food_stocks, food_stocks_limit, food_change, wall_level,
         /// gold) or a Village (bound, the town or castle it belongs to, hearth, state, gold); the
-        /// goods of its market under Market. A village without owner or culture takes its town's.
+        /// goods of its market under Market; its places (arena, ...) under Locations (Location: id, scenes, one
+        /// per upgrade level). A village without owner or culture takes its town's.
         /// </summary>
         private static Settlement ReadSettlement(XmlElement element)
         {
@@ -255,6 +273,11 @@ namespace TaleWorlds.CampaignSystem
             }
             settlement.OwnerClan?.Settlements.Add(settlement);
             ReadItems(element, "Market", settlement.ItemRoster);
+            foreach (XmlElement location in element.SelectNodes("Locations/Location").OfType<XmlElement>())
+            {
+                settlement.LocationComplex.Locations.Add(new Location(location.GetAttribute("id"),
+                    location.GetAttribute("scenes").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)));
+            }
             return settlement;
         }
 

@@ -28,6 +28,9 @@ namespace TaleWorlds.MountAndBlade
 
         public Team Team { get; set; }
 
+        /// <summary>Where the agent comes from (a party's troop, ...).</summary>
+        public IAgentOriginBase Origin { get; internal set; }
+
         public delegate void OnAgentHealthChangedDelegate(Agent agent, float oldHealth, float newHealth);
 
         /// <summary>Called whenever the agent's health changes.</summary>

@@ -96,7 +96,8 @@ namespace TaleWorlds.MountAndBlade
         {
             Agent agent = new Agent(this, agentBuildData.AgentCharacter, agentBuildData.AgentTeam, 100f)
             {
-                Position = agentBuildData.AgentInitialPosition
+                Position = agentBuildData.AgentInitialPosition,
+                Origin = agentBuildData.AgentOrigin
             };
             agent.SpawnEquipment = agentBuildData.AgentOverridenSpawnEquipment ?? agentBuildData.AgentCharacter?.Equipment ?? new Equipment();
             agent.Equipment = new MissionEquipment(agent.SpawnEquipment);
@@ -208,7 +209,7 @@ namespace TaleWorlds.MountAndBlade
             return index;
         }
 
-        /// <summary>The missile hits the victim for this much damage, then the engine's area-damage callback runs.</summary>
+        /// <summary>The missile hits the victim for this much damage; for an area missile the engine's area-damage callback runs.</summary>
         public void MissileHit(int missileIndex, Agent victim, int damage)
         {
             Missile missile = _missiles[missileIndex];
@@ -220,7 +221,11 @@ namespace TaleWorlds.MountAndBlade
                 InflictedDamage = damage
             };
             Blow blow = Hit(missile.ShooterAgent, victim, missile.Weapon, ref collision);
-            MissileAreaDamageCallback(ref collision, ref blow, victim, missile.ShooterAgent);
+            // Only a missile that bursts over an area (a weapon with the AffectsArea flag) calls back.
+            if (missile.Weapon.CurrentUsageItem != null && missile.Weapon.CurrentUsageItem.WeaponFlags.HasAnyFlag(WeaponFlags.AffectsArea))
+            {
+                MissileAreaDamageCallback(ref collision, ref blow, victim, missile.ShooterAgent);
+            }
             _missiles.Remove(missileIndex);
         }
 

@@ -1,4 +1,6 @@
 // Stand-in for the game's TaleWorlds.MountAndBlade, not the game's code: just what ArmsDealer calls.
+using TaleWorlds.Core;
+
 namespace TaleWorlds.MountAndBlade
 {
     /// <summary>The AI of a fight's agents; here the player moves every agent, so it adds nothing.</summary>
@@ -17,6 +19,15 @@ namespace TaleWorlds.MountAndBlade
         public IBattleObserver BattleObserver { get; private set; }
 
         public void SetObserver(IBattleObserver observer) => BattleObserver = observer;
+
+        /// <summary>When the player's agent falls, the scoreboard shows the player's character as dead.</summary>
+        public override void OnAgentRemoved(Agent affectedAgent, Agent affectorAgent, AgentState agentState, KillingBlow blow)
+        {
+            if (affectedAgent == Mission.MainAgent && BattleObserver is ViewModelCollection.ScoreboardVM scoreboard)
+            {
+                scoreboard.IsMainCharacterDead = true;
+            }
+        }
     }
 }
 

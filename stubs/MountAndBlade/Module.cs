@@ -145,13 +145,14 @@ namespace TaleWorlds.MountAndBlade
             Game.Current.GameStateManager.PushState(new MapState());
         }
 
-        /// <summary>One application frame: the modules' ticks, then the screens'.</summary>
+        /// <summary>One application frame: the modules' ticks, the running mission's, then the screens'.</summary>
         public void Tick(float dt = 0.016f)
         {
             foreach (MBSubModuleBase subModule in SubModules)
             {
                 subModule.OnApplicationTick(dt);
             }
+            Mission.Current?.Tick(dt);
             ScreenManager.Tick(dt);
         }
 

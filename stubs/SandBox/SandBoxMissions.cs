@@ -14,6 +14,37 @@ namespace SandBox
                 DoNotUseLoadingScreen = doNotUseLoadingScreen
             };
         }
+
+        /// <summary>
+        /// The battle of the player's encounter in the scene: both sides' troops fight; the scoreboard
+        /// follows the fight; its end settles the battle on the map.
+        /// </summary>
+        public static Mission OpenBattleMission(string scene)
+        {
+            MapEvent battle = PlayerEncounter.Battle;
+            Mission mission = MissionState.OpenNew("Battle", CreateSandBoxMissionInitializerRecord(scene), m => new MissionBehaviour[]
+            {
+                new CampaignMissionComponent(),
+                new BattleObserverMissionLogic(),
+                new AgentBattleAILogic(),
+                new MissionAgentSpawnLogic(battle),
+                new BattleEndLogic()
+            });
+            mission.GetMissionBehaviour<BattleObserverMissionLogic>().SetObserver(new TaleWorlds.MountAndBlade.ViewModelCollection.ScoreboardVM());
+            return mission;
+        }
+
+        /// <summary>A tournament match in the arena scene.</summary>
+        public static Mission OpenTournamentFightMission(string scene)
+        {
+            return MissionState.OpenNew("TournamentFight", CreateSandBoxMissionInitializerRecord(scene), m => new MissionBehaviour[]
+            {
+                new CampaignMissionComponent(),
+                new SandBox.TournamentMissions.Missions.TournamentBehavior(),
+                new ArenaAgentStateDeciderLogic(),
+                new AgentBattleAILogic()
+            });
+        }
     }
 
     /// <summary>Decides whether a beaten arena fighter is killed or knocked out; here every beaten agent leaves the fight.</summary>

@@ -15,6 +15,8 @@ namespace TaleWorlds.CampaignSystem.GameMenus
             starter.AddGameMenu("town_keep", "{=!}The keep of {SETTLEMENT_NAME}.", SetName);
             AddSwitch(starter, "town_keep", "town_keep_back", "Back to the town center", "town");
             starter.AddGameMenu("town_arena", "{=!}The arena of {SETTLEMENT_NAME}.", SetName);
+            starter.AddGameMenuOption("town_arena", "join_tournament", "{=!}Join the tournament", args => true,
+                args => global::SandBox.SandBoxMissions.OpenTournamentFightMission(LocationComplex.Current.GetLocationWithId("arena").GetSceneName(Settlement.CurrentSettlement.Town.GetWallLevel())));
             AddSwitch(starter, "town_arena", "town_arena_back", "Back to the town center", "town");
             starter.AddGameMenu("castle", "{=!}You are in {SETTLEMENT_NAME}.", SetName);
             AddLeave(starter, "castle", "castle_leave");
