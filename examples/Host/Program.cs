@@ -266,7 +266,7 @@ namespace Host
         {
             Mission mission = Mission.Current ?? throw new InvalidOperationException("no mission");
             int index = int.Parse(number);
-            return index >= 0 && index < mission.Agents.Count ? mission.Agents[index] : throw new ArgumentException("no agent " + number);
+            return mission.Agents.FirstOrDefault(a => a.Index == index) ?? throw new ArgumentException("no agent " + number);
         }
 
         private static void ShowAgents()
@@ -277,13 +277,12 @@ namespace Host
                 Console.WriteLine($"Scoreboard: your side {mission.PlayerTeam?.ActiveAgents.Count ?? 0}, the enemy {mission.PlayerEnemyTeam?.ActiveAgents.Count ?? 0}"
                     + (scoreboard.IsMainCharacterDead ? "; you are down" : ""));
             }
-            for (int i = 0; i < mission.Agents.Count; i++)
+            foreach (Agent agent in mission.Agents)
             {
-                Agent agent = mission.Agents[i];
                 string side = agent.Team == null ? "" : agent.Team == mission.PlayerTeam ? "your team" : agent.Team.IsEnemyOf(mission.PlayerTeam) ? "enemy" : "ally";
                 string leader = agent.Team?.Leader == agent ? ", leader" : "";
                 string you = agent == Agent.Main ? " (you)" : "";
-                Console.WriteLine($"  {i}: {agent.Name}{you} ({agent.Character?.StringId}) {side}{leader}, health {agent.Health}/{agent.HealthLimit}, morale {agent.GetMorale()}");
+                Console.WriteLine($"  {agent.Index}: {agent.Name}{you} ({agent.Character?.StringId}) {side}{leader}, health {agent.Health}/{agent.HealthLimit}, morale {agent.GetMorale()}");
             }
         }
 

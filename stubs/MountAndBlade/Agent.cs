@@ -28,6 +28,9 @@ namespace TaleWorlds.MountAndBlade
 
         public Team Team { get; set; }
 
+        /// <summary>The agent's number in its mission, given in the order agents appear.</summary>
+        public int Index { get; internal set; }
+
         /// <summary>Where the agent comes from (a party's troop, ...).</summary>
         public IAgentOriginBase Origin { get; internal set; }
 

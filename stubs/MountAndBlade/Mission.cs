@@ -37,6 +37,7 @@ namespace TaleWorlds.MountAndBlade
         private readonly List<Agent> _agents = new List<Agent>();
         private readonly Dictionary<int, Missile> _missiles = new Dictionary<int, Missile>();
         private int _nextMissileIndex;
+        private int _nextAgentIndex;
 
         public static Mission Current { get; set; }
 
@@ -84,6 +85,7 @@ namespace TaleWorlds.MountAndBlade
         /// <summary>Puts a new agent into the mission and tells the behaviours.</summary>
         internal void AddAgent(Agent agent)
         {
+            agent.Index = _nextAgentIndex++;
             _agents.Add(agent);
             foreach (MissionBehaviour behaviour in _missionBehaviours.ToArray())
             {
