@@ -121,6 +121,7 @@ namespace TaleWorlds.MountAndBlade
                 ScreenManager.PopScreen();
             }
             CampaignEvents.Reset();
+            Mission.Current = null;
             Campaign campaign = new Campaign();
             Campaign.Current = campaign;
             Game.Current = new Game(campaign);
