@@ -17,7 +17,7 @@ namespace SandBox.TournamentMissions.Missions
     /// </summary>
     public class TournamentBehavior : MissionLogic
     {
-        public bool IsMatchEnded { get; private set; }
+        private bool _matchEnded;
 
         public override void AfterStart()
         {
@@ -48,11 +48,11 @@ namespace SandBox.TournamentMissions.Missions
 
         public override void OnAgentRemoved(Agent affectedAgent, Agent affectorAgent, AgentState agentState, KillingBlow blow)
         {
-            if (IsMatchEnded || (Mission.PlayerTeam.ActiveAgents.Count > 0 && Mission.PlayerEnemyTeam.ActiveAgents.Count > 0))
+            if (_matchEnded || (Mission.PlayerTeam.ActiveAgents.Count > 0 && Mission.PlayerEnemyTeam.ActiveAgents.Count > 0))
             {
                 return;
             }
-            IsMatchEnded = true;
+            _matchEnded = true;
             bool won = Mission.PlayerTeam.ActiveAgents.Count > 0;
             InformationManager.DisplayMessage(new InformationMessage(won ? "You have won the match." : "You have lost the match."));
         }
