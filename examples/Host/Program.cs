@@ -17,6 +17,7 @@ using TaleWorlds.Library;
 using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.MountAndBlade.ViewModelCollection.Scoreboard;
+using TaleWorlds.MountAndBlade.ViewModelCollection;
 using TaleWorlds.ObjectSystem;
 
 namespace Host
@@ -36,9 +37,6 @@ namespace Host
   yes | no                  answer a yes/no inquiry (no also closes the others)
   text WORDS                type into a text inquiry and confirm
   select N [N...]           pick elements of a multi-selection inquiry and confirm
-  battle PARTY_ID           attack a party: the battle opens with an agent for each healthy man
-  strike A B                in the battle, agent number A strikes agent number B down
-  leave                     leave the battle from its scoreboard (the enemy wins while any of them stands)
   hours N | days N | weeks N   let time pass
   key KEY [KEY...]          press and release keys together (e.g. key LeftControl U, key Escape)
   tick [N]                  run N application frames (default 1)
@@ -47,8 +45,14 @@ namespace Host
   click COMMAND             click a button of the open screen (e.g. click ExecuteDone, click ExecuteCancel)
   inventory                 show the open inventory screen: the left and the right roster
   move left|right ID [N]    move N (default 1) troops or items to that side of the party or inventory screen
-  equip ITEM_ID SLOT        on the inventory screen, put an item on the shown character (e.g. Weapon0, Body)
+  equip ITEM_ID [SLOT]      put an item on the inventory screen's character in SLOT (e.g. Weapon0, Body); with no
+                            inventory screen, put an item of the party's into the player's first free weapon slot
   done                      press Done on the party or inventory screen
+  encounter PARTY_ID        meet a party on the map (then choose attack or leave)
+  agents                    in a mission: the scoreboard and the agents, by number
+  strike N DAMAGE [BY]      agent BY (default: yours) hits agent N in melee for DAMAGE
+  shoot N DAMAGE [ITEM_ID]  your agent shoots or throws its ranged weapon (or ITEM_ID) at agent N
+  leave                     leave the mission (a battle: from its scoreboard)
   save | load               save the game, load the last save
   gold | party | messages   show the player's gold, party (troops, prisoners, items) or the messages so far
   kingdom NAME              your clan founds a kingdom (id player_kingdom) and rules it
@@ -179,19 +183,6 @@ namespace Host
                     InformationManager.AnswerMultiSelectionInquiry(words.Skip(1).Select(int.Parse));
                     AfterAction(menus, conversation);
                     break;
-                case "battle":
-                    PlayerEncounter.StartBattle((MBObjectManager.Instance.GetObject<MobileParty>(argument) ?? throw new ArgumentException("no party " + argument)).Party);
-                    ShowAgents();
-                    break;
-                case "strike":
-                    Agent striker = Mission.Current.Agents[int.Parse(words[1])];
-                    Mission.Current.MeleeHit(striker, Mission.Current.Agents[int.Parse(words[2])], striker.Equipment[EquipmentIndex.Weapon0], 1000);
-                    ShowAgents();
-                    break;
-                case "leave":
-                    ((SPScoreboardVM)Mission.Current.GetMissionBehaviour<BattleObserverMissionLogic>().BattleObserver).OnExitBattle();
-                    AfterAction(menus, conversation);
-                    break;
                 case "hours":
                     module.PassHours(int.Parse(argument));
                     AfterAction(menus, conversation);
@@ -251,7 +242,7 @@ namespace Host
                     Console.WriteLine(moved ? "Moved." : "That cannot be moved.");
                     ShowScreen();
                     break;
-                case "equip":
+                case "equip" when words.Length > 2:
                     Console.WriteLine(((InventoryState)Game.Current.GameStateManager.ActiveState).InventoryLogic.EquipItem(
                         MBObjectManager.Instance.GetObject<ItemObject>(words[1]), (EquipmentIndex)Enum.Parse(typeof(EquipmentIndex), words[2], true))
                         ? "Equipped." : "That cannot be equipped there.");
@@ -267,6 +258,48 @@ namespace Host
                         ((InventoryState)Game.Current.GameStateManager.ActiveState).InventoryLogic.DoneLogic();
                     }
                     AfterAction(menus, conversation);
+                    break;
+                case "encounter":
+                    MobileParty other = MBObjectManager.Instance.GetObject<MobileParty>(argument) ?? throw new ArgumentException("no party " + argument);
+                    EncounterManager.StartPartyEncounter(PartyBase.MainParty, other.Party);
+                    ShowMenu(menus);
+                    break;
+                case "equip":
+                    Equip(MBObjectManager.Instance.GetObject<ItemObject>(argument) ?? throw new ArgumentException("no item " + argument));
+                    break;
+                case "agents":
+                    ShowAgents();
+                    break;
+                case "strike":
+                    Mission mission = Mission.Current ?? throw new InvalidOperationException("no mission");
+                    Agent striker = words.Length > 3 ? AgentAt(words[3]) : Agent.Main ?? throw new InvalidOperationException("you have no agent");
+                    EquipmentIndex wielded = striker.GetWieldedItemIndex(Agent.HandIndex.MainHand);
+                    mission.MeleeHit(striker, AgentAt(words[1]), wielded == EquipmentIndex.None ? MissionWeapon.Invalid : striker.Equipment[wielded], int.Parse(words[2]));
+                    module.Tick();
+                    AfterMissionAction(menus, conversation);
+                    break;
+                case "shoot":
+                    Shoot(AgentAt(words[1]), int.Parse(words[2]), words.Length > 3 ? words[3] : null);
+                    module.Tick();
+                    AfterMissionAction(menus, conversation);
+                    break;
+                case "leave":
+                    Mission leaving = Mission.Current ?? throw new InvalidOperationException("no mission");
+                    if (leaving.GetMissionBehaviour<BattleObserverMissionLogic>()?.BattleObserver is SPScoreboardVM scoreboard)
+                    {
+                        scoreboard.OnExitBattle();
+                        Console.WriteLine("You left the battle from its scoreboard.");
+                        AfterAction(menus, conversation);
+                    }
+                    else if (leaving.EndMissionRequest())
+                    {
+                        Console.WriteLine("You left the mission.");
+                        AfterAction(menus, conversation);
+                    }
+                    else
+                    {
+                        Console.WriteLine("You cannot leave yet.");
+                    }
                     break;
                 case "save":
                     module.SaveGame();
@@ -380,10 +413,14 @@ namespace Host
             }
         }
 
-        /// <summary>What the player sees after an action: an open inquiry, the conversation, or the menu.</summary>
+        /// <summary>What the player sees after an action: an open inquiry, the conversation, the mission, or the menu.</summary>
         private static void AfterAction(GameMenuManager menus, ConversationManager conversation)
         {
-            if (InformationManager.OpenInquiry != null)
+            if (Mission.Current != null && InformationManager.OpenInquiry == null)
+            {
+                Console.WriteLine($"[mission] {((MissionState)Game.Current.GameStateManager.ActiveState).MissionName}: agents lists the fighters.");
+            }
+            else if (InformationManager.OpenInquiry != null)
             {
                 ShowInquiry();
             }
@@ -403,6 +440,75 @@ namespace Host
             {
                 ShowMenu(menus);
             }
+        }
+
+        /// <summary>After a blow: an inquiry that opened, else the mission's end (the menu) if it ended.</summary>
+        private static void AfterMissionAction(GameMenuManager menus, ConversationManager conversation)
+        {
+            if (InformationManager.OpenInquiry != null || Mission.Current == null)
+            {
+                AfterAction(menus, conversation);
+            }
+        }
+
+        private static Agent AgentAt(string number)
+        {
+            Mission mission = Mission.Current ?? throw new InvalidOperationException("no mission");
+            int index = int.Parse(number);
+            return mission.Agents.FirstOrDefault(a => a.Index == index) ?? throw new ArgumentException("no agent " + number);
+        }
+
+        private static void ShowAgents()
+        {
+            Mission mission = Mission.Current ?? throw new InvalidOperationException("no mission");
+            if (mission.GetMissionBehaviour<BattleObserverMissionLogic>()?.BattleObserver is ScoreboardVM scoreboard)
+            {
+                Console.WriteLine($"Scoreboard: your side {mission.PlayerTeam?.ActiveAgents.Count ?? 0}, the enemy {mission.PlayerEnemyTeam?.ActiveAgents.Count ?? 0}"
+                    + (scoreboard.IsMainCharacterDead ? "; you are down" : ""));
+                foreach (SPScoreboardUnitVM unit in scoreboard.Attackers.Parties.Concat(scoreboard.Defenders.Parties).SelectMany(p => p.Members).Where(u => u.Score.Kill + u.Score.Dead > 0))
+                {
+                    Console.WriteLine($"  score {unit.Character.StringId}: {unit.Score.Kill} kills, {unit.Score.Dead} dead");
+                }
+            }
+            foreach (Agent agent in mission.Agents)
+            {
+                string side = agent.Team == null ? "" : agent.Team == mission.PlayerTeam ? "your team" : agent.Team.IsEnemyOf(mission.PlayerTeam) ? "enemy" : "ally";
+                string leader = agent.Team?.Leader == agent ? ", leader" : "";
+                string you = agent == Agent.Main ? " (you)" : "";
+                Console.WriteLine($"  {agent.Index}: {agent.Name}{you} ({agent.Character?.StringId}) {side}{leader}, health {agent.Health}/{agent.HealthLimit}, morale {agent.GetMorale()}");
+            }
+        }
+
+        /// <summary>Your agent looses its ranged or thrown weapon (or the given item it carries) at the target.</summary>
+        private static void Shoot(Agent target, int damage, string itemId)
+        {
+            Agent shooter = Agent.Main ?? throw new InvalidOperationException("you have no agent");
+            for (EquipmentIndex slot = EquipmentIndex.WeaponItemBeginSlot; slot < EquipmentIndex.NumAllWeaponSlots; slot++)
+            {
+                MissionWeapon weapon = shooter.Equipment[slot];
+                if (weapon.Item != null && (itemId == null ? weapon.CurrentUsageItem?.IsRangedWeapon == true : weapon.Item.StringId == itemId))
+                {
+                    Mission.Current.MissileHit(Mission.Current.ShootMissile(shooter, weapon), target, damage);
+                    return;
+                }
+            }
+            throw new InvalidOperationException("you carry no " + (itemId ?? "ranged weapon"));
+        }
+
+        /// <summary>Takes one of the item from the party's goods into the player's first free weapon slot.</summary>
+        private static void Equip(ItemObject item)
+        {
+            Equipment equipment = Hero.MainHero.BattleEquipment;
+            EquipmentIndex slot = Enumerable.Range((int)EquipmentIndex.WeaponItemBeginSlot, (int)EquipmentIndex.NumAllWeaponSlots)
+                .Select(i => (EquipmentIndex)i).FirstOrDefault(i => equipment[i].IsEmpty);
+            if (MobileParty.MainParty.ItemRoster.GetItemNumber(item) <= 0 || !equipment[slot].IsEmpty)
+            {
+                Console.WriteLine("You have no " + item.StringId + " or no free weapon slot.");
+                return;
+            }
+            MobileParty.MainParty.ItemRoster.AddToCounts(item, -1);
+            equipment[slot] = new EquipmentElement(item);
+            Console.WriteLine($"Equipped {item.Name} in {slot}.");
         }
 
         private static void ShowMenu(GameMenuManager menus)
@@ -584,20 +690,6 @@ namespace Host
                     ItemObject item = element.EquipmentElement.Item;
                     Console.WriteLine($"    {item.StringId}: {item.Name} x{element.Amount}" + (inventory.IsTrading ? $", {inventory.GetItemPrice(item, side.Key == "right")} each" : ""));
                 }
-            }
-        }
-
-        private static void ShowAgents()
-        {
-            SPScoreboardVM scoreboard = (SPScoreboardVM)Mission.Current.GetMissionBehaviour<BattleObserverMissionLogic>().BattleObserver;
-            for (int i = 0; i < Mission.Current.Agents.Count; i++)
-            {
-                Agent agent = Mission.Current.Agents[i];
-                Console.WriteLine($"  {i}: {agent.Name} ({agent.Character.StringId}, {(agent.Team.IsPlayerTeam ? "yours" : "enemy")})");
-            }
-            foreach (SPScoreboardUnitVM unit in scoreboard.Attackers.Parties.Concat(scoreboard.Defenders.Parties).SelectMany(p => p.Members).Where(u => u.Score.Kill + u.Score.Dead > 0))
-            {
-                Console.WriteLine($"  score {unit.Character.StringId}: {unit.Score.Kill} kills, {unit.Score.Dead} dead");
             }
         }
 

@@ -37,6 +37,7 @@ namespace TaleWorlds.MountAndBlade
         private readonly List<Agent> _agents = new List<Agent>();
         private readonly Dictionary<int, Missile> _missiles = new Dictionary<int, Missile>();
         private int _nextMissileIndex;
+        private int _nextAgentIndex;
 
         public static Mission Current { get; set; }
 
@@ -84,6 +85,7 @@ namespace TaleWorlds.MountAndBlade
         /// <summary>Puts a new agent into the mission and tells the behaviours.</summary>
         internal void AddAgent(Agent agent)
         {
+            agent.Index = _nextAgentIndex++;
             _agents.Add(agent);
             foreach (MissionBehaviour behaviour in _missionBehaviours.ToArray())
             {
@@ -96,7 +98,8 @@ namespace TaleWorlds.MountAndBlade
         {
             Agent agent = new Agent(this, agentBuildData.AgentCharacter, agentBuildData.AgentTeam, 100f)
             {
-                Position = agentBuildData.AgentInitialPosition
+                Position = agentBuildData.AgentInitialPosition,
+                Origin = agentBuildData.AgentOrigin
             };
             agent.SpawnEquipment = agentBuildData.AgentOverridenSpawnEquipment ?? agentBuildData.AgentCharacter?.Equipment ?? new Equipment();
             agent.Equipment = new MissionEquipment(agent.SpawnEquipment);
@@ -208,7 +211,7 @@ namespace TaleWorlds.MountAndBlade
             return index;
         }
 
-        /// <summary>The missile hits the victim for this much damage, then the engine's area-damage callback runs.</summary>
+        /// <summary>The missile hits the victim for this much damage; for an area missile the engine's area-damage callback runs.</summary>
         public void MissileHit(int missileIndex, Agent victim, int damage)
         {
             Missile missile = _missiles[missileIndex];
@@ -220,7 +223,11 @@ namespace TaleWorlds.MountAndBlade
                 InflictedDamage = damage
             };
             Blow blow = Hit(missile.ShooterAgent, victim, missile.Weapon, ref collision);
-            MissileAreaDamageCallback(ref collision, ref blow, victim, missile.ShooterAgent);
+            // Only a missile that bursts over an area (a weapon with the AffectsArea flag) calls back.
+            if (missile.Weapon.CurrentUsageItem != null && missile.Weapon.CurrentUsageItem.WeaponFlags.HasAnyFlag(WeaponFlags.AffectsArea))
+            {
+                MissileAreaDamageCallback(ref collision, ref blow, victim, missile.ShooterAgent);
+            }
             _missiles.Remove(missileIndex);
         }
 

@@ -22,11 +22,16 @@ namespace TaleWorlds.MountAndBlade
 
         public void SetObserver(IBattleObserver observer) => BattleObserver = observer;
 
+        /// <summary>A fallen man is counted on the scoreboard; when the player's agent falls, it shows the player's character as dead.</summary>
         public override void OnAgentRemoved(Agent affectedAgent, Agent affectorAgent, AgentState agentState, KillingBlow blow)
         {
             if (affectedAgent.IsHuman)
             {
                 BattleObserver?.AgentKilled(affectedAgent, affectorAgent);
+            }
+            if (affectedAgent == Mission.MainAgent && BattleObserver is ViewModelCollection.ScoreboardVM scoreboard)
+            {
+                scoreboard.IsMainCharacterDead = true;
             }
         }
     }

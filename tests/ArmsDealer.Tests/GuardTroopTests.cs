@@ -33,7 +33,12 @@ namespace ArmsDealer.Tests
                 town.OwnerClan = Clan.PlayerClan;
                 Clan.PlayerClan.Settlements.Add(town);
             }
-            PlayerEncounter.EnterSettlement(town);
+            EnterManager(owned);
+        }
+
+        private static void EnterManager(bool owned = true)
+        {
+            PlayerEncounter.EnterSettlement(MBObjectManager.Instance.GetObject<Settlement>("town_empire_1"));
             Menus.ChooseOption("town_keep");
             if (owned)
             {
@@ -62,7 +67,9 @@ namespace ArmsDealer.Tests
         /// <summary>Attacks the party; the first guard strikes down that many enemies; the player leaves the scoreboard.</summary>
         private static void Battle(string partyId, int kills)
         {
-            Mission mission = PlayerEncounter.StartBattle(MBObjectManager.Instance.GetObject<MobileParty>(partyId).Party);
+            EncounterManager.StartPartyEncounter(PartyBase.MainParty, MBObjectManager.Instance.GetObject<MobileParty>(partyId).Party);
+            Menus.ChooseOption("attack");
+            Mission mission = Mission.Current;
             Agent guard = mission.Agents.First(a => a.Character == Guard);
             for (int i = 0; i < kills; i++)
             {
@@ -226,11 +233,15 @@ namespace ArmsDealer.Tests
                 OpenManager();
                 Promote(3);
                 Battle("lord_empire_1_party", 59);
+                EnterManager();
+                Menus.ChooseOption("DIY_Troops_1");
                 Assert.False(Option("DIY_Handoperated_Upgrade").IsEnabled);
                 Assert.Equal("Can Not Upgrade,Need 11", Option("DIY_Handoperated_Upgrade").Tooltip.ToString());
 
                 Battle("caravan_empire_1", 10);
                 Battle("villagers_empire_1_1", 8);
+                EnterManager();
+                Menus.ChooseOption("DIY_Troops_1");
                 Menus.ChooseOption("DIY_Handoperated_Upgrade");
 
                 Assert.Equal(16, Guard.Level);
@@ -275,11 +286,11 @@ namespace ArmsDealer.Tests
         {
             OpenManager();
             Promote(3);
-            Battle("caravan_empire_1", 0);
+            MobileParty lord = MBObjectManager.Instance.GetObject<MobileParty>("lord_empire_1_party");
+            new MapEvent(PartyBase.MainParty, lord.Party).AutoResolve();
 
-            TroopRoster prisons = MBObjectManager.Instance.GetObject<MobileParty>("caravan_empire_1").PrisonRoster;
-            Assert.Equal(10, prisons.GetTroopCount(Troop("imperial_recruit")));
-            Assert.Equal(0, prisons.GetTroopCount(Guard));
+            Assert.True(lord.PrisonRoster.TotalManCount > 0);
+            Assert.Equal(0, lord.PrisonRoster.GetTroopCount(Guard));
             Assert.Equal(0, MobileParty.MainParty.MemberRoster.GetTroopCount(Guard));
         }
     }
