@@ -151,7 +151,7 @@ namespace ArmsDealer
                             InquiryData inquiryData = new InquiryData(new TextObject("{=adInquiryTimeForGoToWork}Time For Go To Work").ToString(),
                                                         new TextObject("{=adInquiryTextTimeForGoToWork}").ToString(),
                                                         true, true,
-                                                        new TextObject("{=adInquiryGoToWork}Get Off Work").ToString(),
+                                                        new TextObject("{=adInquiryGoToWork}Go To Work").ToString(),
                                                         new TextObject("{=adInquiryWaitForWork}Wait For Work").ToString(),
                                                         delegate ()
                                                         {
@@ -1029,9 +1029,9 @@ namespace ArmsDealer
 
             ADInfo.Display("{=adBankCongratulations4RightCode}", Colors.Green, value.ToString());
             
-            // This raises the static event. It is invoked without a null check, so it requires a
-            // subscriber.
-            GetLegacySuccess();
+            // This raises the static event, which the legacy quest listens to. With no quest (the
+            // toggle was already on when the campaign started) there is no listener.
+            GetLegacySuccess?.Invoke();
 
             GameMenu.SwitchToMenu("ad_menu_bank_saving");
         }

@@ -1,11 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ArmsDealer.GUI;
+using StoryMode;
 using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.Actions;
 using TaleWorlds.CampaignSystem.GameMenus;
 using TaleWorlds.Core;
+using TaleWorlds.Engine.GauntletUI;
 using TaleWorlds.Engine.Screens;
 using TaleWorlds.InputSystem;
+using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.ObjectSystem;
 
@@ -28,6 +33,11 @@ namespace Host
   key KEY [KEY...]          press and release keys together (e.g. key LeftControl U, key Escape)
   tick [N]                  run N application frames (default 1)
   screen                    show the open screen
+  option NAME VALUE         set an option of the open config screen (on/off or a number)
+  click COMMAND             press a button of the open screen (e.g. click ExecuteDone)
+  war FACTION_ID            the player's faction declares war on a kingdom or clan
+  tutorial                  finish the story's tutorial
+  quests                    show the quests in progress and their journal
   save | load               save the game, load the last save
   gold | party | messages   show the player's gold, party or the messages so far
   quit";
@@ -164,6 +174,47 @@ namespace Host
                 case "screen":
                     ShowScreen();
                     break;
+                case "option":
+                    string value = words[words.Length - 1];
+                    string name = string.Join(" ", words.Skip(1).Take(words.Length - 2));
+                    ConfigMenuVM config = (ConfigMenuVM)ScreenDataSource();
+                    ConfigOptionsMenuItemVM item = new[] { config.LogicalOptions, config.MeleeOptions, config.RangeOptions, config.ArmorOptions }
+                        .SelectMany(c => c.Options).FirstOrDefault(o => o.Name.Contains(name)) ?? throw new ArgumentException("no option " + name);
+                    if (item is ToggleOptionDataVM toggle)
+                    {
+                        toggle.OptionValueAsBoolean = value == "on" || value == "1" || value == "true";
+                    }
+                    else
+                    {
+                        ((NumbericOptionDataVM)item).OptionValue = float.Parse(value);
+                    }
+                    Console.WriteLine($"{item.Name}: {value}");
+                    break;
+                case "click":
+                    ScreenDataSource().ExecuteCommand(argument);
+                    module.Tick();
+                    ShowScreen();
+                    break;
+                case "war":
+                    IFaction enemy = (IFaction)MBObjectManager.Instance.GetObject<Kingdom>(argument) ?? MBObjectManager.Instance.GetObject<Clan>(argument)
+                        ?? throw new ArgumentException("no faction " + argument);
+                    DeclareWarAction.Apply(Clan.PlayerClan.MapFaction, enemy);
+                    Console.WriteLine($"{Clan.PlayerClan.MapFaction.Name} is at war with {enemy.Name}.");
+                    break;
+                case "tutorial":
+                    StoryModeEvents.OnStoryModeTutorialEndedEvent.Invoke();
+                    Console.WriteLine("The tutorial is over.");
+                    break;
+                case "quests":
+                    foreach (QuestBase quest in Campaign.Current.QuestManager.Quests)
+                    {
+                        Console.WriteLine($"  {quest.StringId}: {quest.Title}");
+                        foreach (JournalLog log in quest.JournalEntries)
+                        {
+                            Console.WriteLine("    " + log.LogText);
+                        }
+                    }
+                    break;
                 case "save":
                     module.SaveGame();
                     Console.WriteLine("Saved.");
@@ -269,6 +320,12 @@ namespace Host
         {
             ScreenBase screen = ScreenManager.TopScreen;
             Console.WriteLine(screen == null ? "No screen is open." : "Open screen: " + screen.GetType().Name);
+        }
+
+        private static ViewModel ScreenDataSource()
+        {
+            return ScreenManager.TopScreen?.Layers.OfType<GauntletLayer>().SelectMany(l => l.Movies).FirstOrDefault()?.DataSource
+                ?? throw new InvalidOperationException("No screen is open.");
         }
 
         private static void ShowParty()

@@ -49,7 +49,17 @@ namespace TaleWorlds.CampaignSystem
         {
             PreviousMenuId = CurrentMenu?.StringId;
             CurrentMenu = GetMenu(menuId);
-            CurrentMenu?.OnInit?.Invoke(new MenuCallbackArgs(new MenuContext(CurrentMenu)));
+            GameMenu menu = CurrentMenu;
+            if (menu != null && menu.IsWaitMenu)
+            {
+                menu.WaitedHours = 0;
+            }
+            menu?.OnInit?.Invoke(new MenuCallbackArgs(new MenuContext(menu)));
+            // A wait menu's condition says whether time may run in it.
+            if (menu != null && menu.IsWaitMenu && CurrentMenu == menu)
+            {
+                menu.OnCondition?.Invoke(new MenuCallbackArgs(new MenuContext(menu)));
+            }
         }
 
         public void ExitToLast()

@@ -47,12 +47,19 @@ namespace TaleWorlds.Core
         public static void DisplayMessage(InformationMessage message)
         {
             Messages.Add(message);
-            Console.WriteLine("[message] " + message.Information);
+            if (!string.IsNullOrEmpty(message.SoundEventPath))
+            {
+                Console.WriteLine("[sound] " + message.SoundEventPath);
+            }
+            if (message.Information != "" || string.IsNullOrEmpty(message.SoundEventPath))
+            {
+                Console.WriteLine("[message] " + message.Information);
+            }
         }
 
         public static void AddQuickInformation(TextObject message, int priority = 0, BasicCharacterObject announcerCharacter = null, string soundEventPath = "")
         {
-            DisplayMessage(new InformationMessage(message.ToString()));
+            DisplayMessage(new InformationMessage(message.ToString(), soundEventPath));
         }
 
         public static void ShowInquiry(InquiryData data, bool pauseGameActiveState = false)

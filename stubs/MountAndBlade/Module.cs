@@ -121,6 +121,8 @@ namespace TaleWorlds.MountAndBlade
                 ScreenManager.PopScreen();
             }
             CampaignEvents.Reset();
+            StoryMode.StoryModeEvents.Reset();
+            InformationManager.CloseInquiry();
             Campaign campaign = new Campaign();
             Campaign.Current = campaign;
             Game.Current = new Game(campaign);
@@ -156,17 +158,27 @@ namespace TaleWorlds.MountAndBlade
         }
 
         /// <summary>Time passes hour by hour: hourly ticks, a daily tick every 24 hours and a weekly
-        /// tick every 7 days; an open wait menu progresses.</summary>
+        /// tick every 7 days; an open wait menu progresses and, its hours done, runs its consequence.
+        /// Time stands still while an inquiry that pauses the game is open.</summary>
         public void PassHours(int hours)
         {
             for (int i = 0; i < hours; i++)
             {
+                if (InformationManager.OpenInquiry != null && InformationManager.PauseGameOnInquiry)
+                {
+                    break;
+                }
                 CampaignTime.CurrentHours += 1;
                 CampaignEvents.HourlyTickEvent.Invoke();
                 GameMenu menu = Campaign.Current.GameMenuManager.CurrentMenu;
                 if (menu != null && menu.IsWaitMenu)
                 {
+                    menu.WaitedHours += 1;
                     menu.OnTick?.Invoke(new MenuCallbackArgs(new MenuContext(menu)), CampaignTime.Hours(1));
+                    if (menu.TargetWaitHours > 0 && menu.WaitedHours >= menu.TargetWaitHours && Campaign.Current.GameMenuManager.CurrentMenu == menu)
+                    {
+                        menu.OnConsequence?.Invoke(new MenuCallbackArgs(new MenuContext(menu)));
+                    }
                 }
                 long hour = (long)Math.Round(CampaignTime.CurrentHours);
                 if (hour % 24 == 0)

@@ -54,6 +54,9 @@ namespace TaleWorlds.CampaignSystem.GameMenus
 
         public bool IsWaitingAutomatically { get; private set; }
 
+        /// <summary>The hours that passed since the wait menu was opened.</summary>
+        public float WaitedHours { get; internal set; }
+
         public List<GameMenuOption> MenuOptions { get; } = new List<GameMenuOption>();
 
         public GameMenu(string stringId, string text, OnInitDelegate onInit, OnConditionDelegate onCondition = null,
