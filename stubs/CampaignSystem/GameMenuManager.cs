@@ -53,6 +53,7 @@ namespace TaleWorlds.CampaignSystem
             if (menu != null && menu.IsWaitMenu)
             {
                 menu.WaitedHours = 0;
+                menu.SetProgressOfWaitingInMenu(0);
             }
             menu?.OnInit?.Invoke(new MenuCallbackArgs(new MenuContext(menu)));
             // A wait menu's condition says whether time may run in it.

@@ -158,7 +158,7 @@ namespace TaleWorlds.MountAndBlade
         }
 
         /// <summary>Time passes hour by hour: hourly ticks, a daily tick every 24 hours and a weekly
-        /// tick every 7 days; an open wait menu progresses and, its hours done, runs its consequence.
+        /// tick every 7 days; an open wait menu progresses and, its hours done, runs its consequence once.
         /// Time stands still while an inquiry that pauses the game is open.</summary>
         public void PassHours(int hours)
         {
@@ -175,7 +175,8 @@ namespace TaleWorlds.MountAndBlade
                 {
                     menu.WaitedHours += 1;
                     menu.OnTick?.Invoke(new MenuCallbackArgs(new MenuContext(menu)), CampaignTime.Hours(1));
-                    if (menu.TargetWaitHours > 0 && menu.WaitedHours >= menu.TargetWaitHours && Campaign.Current.GameMenuManager.CurrentMenu == menu)
+                    if (menu.TargetWaitHours > 0 && menu.WaitedHours >= menu.TargetWaitHours && menu.WaitedHours - 1 < menu.TargetWaitHours
+                        && Campaign.Current.GameMenuManager.CurrentMenu == menu)
                     {
                         menu.OnConsequence?.Invoke(new MenuCallbackArgs(new MenuContext(menu)));
                     }
