@@ -8,6 +8,8 @@ using SandBox.ViewModelCollection;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Actions;
 using TaleWorlds.CampaignSystem.Election;
+using ArmsDealer.GUI;
+using StoryMode;
 using TaleWorlds.CampaignSystem.GameMenus;
 using TaleWorlds.Core;
 using TaleWorlds.Engine.GauntletUI;
@@ -53,6 +55,9 @@ namespace Host
   strike N DAMAGE [BY]      agent BY (default: yours) hits agent N in melee for DAMAGE
   shoot N DAMAGE [ITEM_ID]  your agent shoots or throws its ranged weapon (or ITEM_ID) at agent N
   leave                     leave the mission (a battle: from its scoreboard)
+  war FACTION_ID            the player's faction declares war on a kingdom or clan
+  tutorial                  finish the story's tutorial
+  quests                    show the quests in progress and their journal
   save | load               save the game, load the last save
   gold | party | messages   show the player's gold, party (troops, prisoners, items) or the messages so far
   kingdom NAME              your clan founds a kingdom (id player_kingdom) and rules it
@@ -299,6 +304,26 @@ namespace Host
                     else
                     {
                         Console.WriteLine("You cannot leave yet.");
+                    }
+                    break;
+                case "war":
+                    IFaction warEnemy = (IFaction)MBObjectManager.Instance.GetObject<Kingdom>(argument) ?? MBObjectManager.Instance.GetObject<Clan>(argument)
+                        ?? throw new ArgumentException("no faction " + argument);
+                    DeclareWarAction.Apply(Clan.PlayerClan.MapFaction, warEnemy);
+                    Console.WriteLine($"{Clan.PlayerClan.MapFaction.Name} is at war with {warEnemy.Name}.");
+                    break;
+                case "tutorial":
+                    StoryModeEvents.OnStoryModeTutorialEndedEvent.Invoke();
+                    Console.WriteLine("The tutorial is over.");
+                    break;
+                case "quests":
+                    foreach (QuestBase quest in Campaign.Current.QuestManager.Quests)
+                    {
+                        Console.WriteLine($"  {quest.StringId}: {quest.Title}");
+                        foreach (JournalLog log in quest.JournalEntries)
+                        {
+                            Console.WriteLine("    " + log.LogText);
+                        }
                     }
                     break;
                 case "save":

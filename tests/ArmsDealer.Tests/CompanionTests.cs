@@ -45,7 +45,15 @@ namespace ArmsDealer.Tests
             }
         }
 
-        private static void PassDay() => TestGame.Module.PassHours(24);
+        /// <summary>The player dismisses an inquiry that is still open (time stands still while it is), then a day passes.</summary>
+        private static void PassDay()
+        {
+            if (InformationManager.OpenInquiry is InquiryData)
+            {
+                InformationManager.AnswerInquiry(true);
+            }
+            TestGame.Module.PassHours(24);
+        }
 
         private static void MeetAndRecruitZhangSan()
         {
