@@ -248,7 +248,7 @@ namespace Host
                     ShowScreen();
                     break;
                 case "equip" when words.Length > 2:
-                    Console.WriteLine(((InventoryState)Game.Current.GameStateManager.ActiveState).InventoryLogic.EquipItem(
+                    Console.WriteLine((OpenInventory() ?? throw new InvalidOperationException("No inventory screen is open.")).EquipItem(
                         MBObjectManager.Instance.GetObject<ItemObject>(words[1]), (EquipmentIndex)Enum.Parse(typeof(EquipmentIndex), words[2], true))
                         ? "Equipped." : "That cannot be equipped there.");
                     ShowScreen();
@@ -260,7 +260,7 @@ namespace Host
                     }
                     else
                     {
-                        ((InventoryState)Game.Current.GameStateManager.ActiveState).InventoryLogic.DoneLogic();
+                        (OpenInventory() ?? throw new InvalidOperationException("No inventory screen is open.")).DoneLogic();
                     }
                     AfterAction(menus, conversation);
                     break;
@@ -457,10 +457,6 @@ namespace Host
             {
                 ShowLines(conversation);
             }
-            else if (Game.Current.GameStateManager.ActiveState is InventoryState)
-            {
-                ShowInventory();
-            }
             else
             {
                 ShowMenu(menus);
@@ -617,12 +613,19 @@ namespace Host
                     }
                     return;
             }
+            ViewModel dataSource = ShowScreenName() ? TopDataSource() : null;
+            if (dataSource != null)
+            {
+                ShowValues(dataSource, "");
+            }
+        }
+
+        /// <summary>Names the open screen; false when none is open.</summary>
+        private static bool ShowScreenName()
+        {
             ScreenBase screen = ScreenManager.TopScreen;
             Console.WriteLine(screen == null ? "No screen is open." : "Open screen: " + screen.GetType().Name);
-            if (screen != null && TopDataSource() != null)
-            {
-                ShowValues(TopDataSource(), "");
-            }
+            return screen != null;
         }
 
         private static void AfterScreenAction()
@@ -631,8 +634,7 @@ namespace Host
             {
                 ShowInquiry();
             }
-            ScreenBase screen = ScreenManager.TopScreen;
-            Console.WriteLine(screen == null ? "No screen is open." : "Open screen: " + screen.GetType().Name);
+            ShowScreenName();
         }
 
         private static ViewModel TopDataSource()

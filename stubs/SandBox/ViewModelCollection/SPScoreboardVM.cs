@@ -1,8 +1,6 @@
 // Stand-in for the game's SandBox.ViewModelCollection, not the game's code: just what ArmsDealer calls.
-using System.Linq;
 using System.Runtime.CompilerServices;
 using TaleWorlds.CampaignSystem;
-using TaleWorlds.Core;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.MountAndBlade.ViewModelCollection;
 using TaleWorlds.MountAndBlade.ViewModelCollection.Scoreboard;
