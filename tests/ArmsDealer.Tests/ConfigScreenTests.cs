@@ -65,14 +65,14 @@ namespace ArmsDealer.Tests
             screen.ExecuteCommand("ExecuteDone");
 
             Assert.Equal(before + 10, MBObjectManager.Instance.GetObject<ItemObject>("ad_chengying").PrimaryWeapon.ThrustDamage);
-            Assert.Contains("<ChengyingThrustDamage>" + (before + 10) + "</ChengyingThrustDamage>", File.ReadAllText(TestHome.ConfigPath));
+            Assert.Contains("<ChengyingThrustDamage>" + (before + 10) + "</ChengyingThrustDamage>", File.ReadAllText(TestConfig.ConfigPath));
         }
     
         [Fact]
         public void ExitClosesTheScreenWithoutSaving()
         {
             ConfigMenuVM screen = OpenScreen();
-            string file = File.ReadAllText(TestHome.ConfigPath);
+            string file = File.ReadAllText(TestConfig.ConfigPath);
             screen.MeleeOptions.Options.OfType<NumbericOptionDataVM>().First().OptionValue += 1;
 
             Input.PressKey(InputKey.Escape);
@@ -82,7 +82,7 @@ namespace ArmsDealer.Tests
 
             Assert.Null(ScreenManager.TopScreen);
             Assert.False(SubModule._configurationSettingsIsOpen);
-            Assert.Equal(file, File.ReadAllText(TestHome.ConfigPath));
+            Assert.Equal(file, File.ReadAllText(TestConfig.ConfigPath));
         }
     
 
@@ -101,7 +101,7 @@ namespace ArmsDealer.Tests
 
             Assert.Null(ScreenManager.TopScreen);
             Assert.Equal(120, MBObjectManager.Instance.GetObject<ItemObject>("ad_chengying").PrimaryWeapon.ThrustDamage);
-            Assert.Contains("<ChengyingThrustDamage>120</ChengyingThrustDamage>", File.ReadAllText(TestHome.ConfigPath));
+            Assert.Contains("<ChengyingThrustDamage>120</ChengyingThrustDamage>", File.ReadAllText(TestConfig.ConfigPath));
         }
 
         [Fact]

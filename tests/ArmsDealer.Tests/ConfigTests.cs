@@ -8,7 +8,7 @@ namespace ArmsDealer.Tests
         [Fact]
         public void ReadConfigWritesTheDefaultsWhenThereIsNoFileAndLoadsWhatTheFileHolds()
         {
-            string path = TestHome.ConfigPath;
+            string path = TestConfig.ConfigPath;
             if (File.Exists(path))
             {
                 File.Delete(path);

@@ -17,7 +17,7 @@ namespace ArmsDealer.Tests
         {
             TestGame.StartNewCampaign();
 
-            Assert.True(File.Exists(TestHome.ConfigPath));
+            Assert.True(File.Exists(TestConfig.ConfigPath));
             Assert.Contains(InformationManager.Messages, m => m.Information == "Use Ctrl + U to open config screen");
             GameModel[] models = Campaign.Current.CampaignGameStarter.Models.ToArray();
             Assert.Contains(models, m => m is TroopSpeedModel);

@@ -14,7 +14,7 @@ namespace ArmsDealer.Tests
             {
                 if (_module == null)
                 {
-                    _ = TestHome.Folder;
+                    _ = TestConfig.Folder;
                     _module = Module.Load();
                 }
                 return _module;
