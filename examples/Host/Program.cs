@@ -496,7 +496,11 @@ namespace Host
                 string side = agent.Team == null ? "" : agent.Team == mission.PlayerTeam ? "your team" : agent.Team.IsEnemyOf(mission.PlayerTeam) ? "enemy" : "ally";
                 string leader = agent.Team?.Leader == agent ? ", leader" : "";
                 string you = agent == Agent.Main ? " (you)" : "";
-                Console.WriteLine($"  {agent.Index}: {agent.Name}{you} ({agent.Character?.StringId}) {side}{leader}, health {agent.Health}/{agent.HealthLimit}, morale {agent.GetMorale()}");
+                EquipmentIndex wielded = agent.GetWieldedItemIndex(Agent.HandIndex.MainHand);
+                MissionWeapon weapon = wielded == EquipmentIndex.None ? MissionWeapon.Invalid : agent.Equipment[wielded];
+                string wields = agent != Agent.Main || weapon.Item == null ? ""
+                    : $", wields {weapon.Item.StringId}" + (weapon.ReloadPhaseCount > 0 ? $" (reload {weapon.ReloadPhase}/{weapon.ReloadPhaseCount}{(weapon.IsLoaded ? ", loaded" : "")})" : "");
+                Console.WriteLine($"  {agent.Index}: {agent.Name}{you} ({agent.Character?.StringId}) {side}{leader}, health {agent.Health}/{agent.HealthLimit}, morale {agent.GetMorale()}{wields}");
             }
         }
 
@@ -509,7 +513,17 @@ namespace Host
                 MissionWeapon weapon = shooter.Equipment[slot];
                 if (weapon.Item != null && (itemId == null ? weapon.CurrentUsageItem?.IsRangedWeapon == true : weapon.Item.StringId == itemId))
                 {
-                    Mission.Current.MissileHit(Mission.Current.ShootMissile(shooter, weapon), target, damage);
+                    if (shooter.GetWieldedItemIndex(Agent.HandIndex.MainHand) != slot)
+                    {
+                        shooter.TryToWieldWeaponInSlot(slot, Agent.WeaponWieldActionType.Instant, true);
+                    }
+                    int missile = Mission.Current.ShootMissile(shooter, slot);
+                    if (missile < 0)
+                    {
+                        Console.WriteLine($"Your {weapon.Item.Name} is not loaded yet.");
+                        return;
+                    }
+                    Mission.Current.MissileHit(missile, target, damage);
                     return;
                 }
             }

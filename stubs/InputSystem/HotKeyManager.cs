@@ -51,7 +51,8 @@ namespace TaleWorlds.InputSystem
         public HotKey GetHotKey(string hotKeyId) => _registeredHotKeys.Find(h => h.Id == hotKeyId);
     }
 
-    /// <summary>The key categories the game defines; the generic panel one closes a screen with Exit (Escape).</summary>
+    /// <summary>The key categories the game defines; the generic panel one closes a screen with Exit (Escape); the
+    /// combat one holds the keys of a mission.</summary>
     public static class HotKeyManager
     {
         private static readonly List<GameKeyContext> Categories = new List<GameKeyContext>();
@@ -61,6 +62,14 @@ namespace TaleWorlds.InputSystem
             GameKeyContext genericPanel = new GameKeyContext("GenericPanelGameKeyCategory");
             genericPanel.RegisterHotKey(new HotKey("Exit", InputKey.Escape));
             Categories.Add(genericPanel);
+            // The combat keys, by their number: moving, then (number 4) leaving the mission.
+            GameKeyContext combat = new GameKeyContext("CombatHotKeyCategory");
+            combat.RegisteredGameKeys.AddRange(new[]
+            {
+                new GameKey("Up", InputKey.W), new GameKey("Down", InputKey.S), new GameKey("Left", InputKey.A),
+                new GameKey("Right", InputKey.D), new GameKey("Leave", InputKey.Tab)
+            });
+            Categories.Add(combat);
         }
 
         /// <summary>The category with this id, or null when there is none.</summary>

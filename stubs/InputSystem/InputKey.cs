@@ -7,6 +7,11 @@ namespace TaleWorlds.InputSystem
         Escape,
         U,
         LeftControl,
-        RightControl
+        RightControl,
+        W,
+        A,
+        S,
+        D,
+        Tab
     }
 }

@@ -16,13 +16,21 @@ namespace TaleWorlds.MountAndBlade
         /// <summary>How far a crossbow in the slot is reloaded.</summary>
         public short ReloadPhase { get; set; }
 
+        /// <summary>The phases a crossbow goes through to reload; at the last it is loaded. Other weapons have none.</summary>
+        public short ReloadPhaseCount => CurrentUsageItem?.WeaponClass == WeaponClass.Crossbow ? (short)2 : (short)0;
+
+        /// <summary>Whether the weapon can shoot: a crossbow only once it is reloaded.</summary>
+        public bool IsLoaded => ReloadPhase >= ReloadPhaseCount;
+
         /// <summary>The way the weapon is used now: its item's first weapon use.</summary>
         public WeaponComponentData CurrentUsageItem => Item?.PrimaryWeapon;
 
+        /// <summary>A weapon as an agent spawns with it: a crossbow comes loaded.</summary>
         public MissionWeapon(ItemObject item)
         {
             Item = item;
             ReloadPhase = 0;
+            ReloadPhase = ReloadPhaseCount;
         }
     }
 

@@ -185,6 +185,10 @@ namespace TaleWorlds.MountAndBlade
         public void Tick(float dt)
         {
             CurrentTime += dt;
+            foreach (Agent agent in _agents)
+            {
+                agent.Equipment.Reload(agent.GetWieldedItemIndex(Agent.HandIndex.MainHand), dt);
+            }
             foreach (MissionBehaviour behaviour in _missionBehaviours.ToArray())
             {
                 behaviour.OnMissionTick(dt);
@@ -203,9 +207,16 @@ namespace TaleWorlds.MountAndBlade
             Hit(attacker, victim, weapon, ref collision);
         }
 
-        /// <summary>The shooter looses a missile; returns its index.</summary>
-        public int ShootMissile(Agent shooter, MissionWeapon weapon)
+        /// <summary>The shooter looses a missile from the weapon in the slot; returns its index, or -1 when the weapon
+        /// is a crossbow that is not loaded. The shot leaves a crossbow unloaded.</summary>
+        public int ShootMissile(Agent shooter, EquipmentIndex slot)
         {
+            MissionWeapon weapon = shooter.Equipment[slot];
+            if (!weapon.IsLoaded)
+            {
+                return -1;
+            }
+            shooter.Equipment.SetReloadPhaseOfSlot(slot, 0);
             int index = _nextMissileIndex++;
             _missiles[index] = new Missile(index, shooter, weapon);
             return index;

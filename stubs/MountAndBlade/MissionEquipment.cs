@@ -8,6 +8,8 @@ namespace TaleWorlds.MountAndBlade
     {
         private readonly MissionWeapon[] _weaponSlots = new MissionWeapon[(int)EquipmentIndex.NumAllWeaponSlots];
 
+        private readonly float[] _reloadSeconds = new float[(int)EquipmentIndex.NumAllWeaponSlots];
+
         public MissionEquipment()
         {
         }
@@ -30,6 +32,21 @@ namespace TaleWorlds.MountAndBlade
         public void SetReloadPhaseOfSlot(EquipmentIndex slotIndex, short reloadPhase)
         {
             _weaponSlots[(int)slotIndex].ReloadPhase = reloadPhase;
+        }
+
+        /// <summary>Time passes for the weapon in the slot: a crossbow that is not loaded reloads, a phase a second.</summary>
+        internal void Reload(EquipmentIndex slotIndex, float dt)
+        {
+            if (slotIndex == EquipmentIndex.None || _weaponSlots[(int)slotIndex].IsLoaded)
+            {
+                return;
+            }
+            _reloadSeconds[(int)slotIndex] += dt;
+            if (_reloadSeconds[(int)slotIndex] >= 1f)
+            {
+                _reloadSeconds[(int)slotIndex] -= 1f;
+                _weaponSlots[(int)slotIndex].ReloadPhase++;
+            }
         }
     }
 }

@@ -1,10 +1,12 @@
 // Stand-in for the game's launcher (TaleWorlds.MountAndBlade), not the game's code: it loads the
 // modules and makes the game's calls to them in the game's order, so that a host or a test can play.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Xml;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.GameMenus;
@@ -215,20 +217,87 @@ namespace TaleWorlds.MountAndBlade
                 Values = values ?? new Dictionary<string, object>();
             }
 
+            /// <summary>A save holds the values as they were when saved, and a load gives back a copy of them, as
+            /// the game's save file does. The world's objects (heroes, items, settlements, parties) stay shared:
+            /// the world is not saved here.</summary>
             public bool SyncData<T>(string key, ref T data)
             {
                 if (IsSaving)
                 {
-                    Values[key] = data;
+                    Values[key] = Copy(data, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
                     return true;
                 }
                 if (Values.TryGetValue(key, out object value))
                 {
-                    data = (T)value;
+                    data = (T)Copy(value, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
                     return true;
                 }
                 return false;
             }
+
+            private static object Copy(object value, Dictionary<object, object> copies)
+            {
+                Type type = value?.GetType();
+                if (value == null || type.IsPrimitive || type.IsEnum || value is string || value is MBObjectBase || value is PartyBase
+                    || value is Delegate)
+                {
+                    return value;
+                }
+                if (copies.TryGetValue(value, out object copy))
+                {
+                    return copy;
+                }
+                if (value is Array array)
+                {
+                    Array arrayCopy = (Array)array.Clone();
+                    copies[value] = arrayCopy;
+                    for (int i = 0; i < array.Length; i++)
+                    {
+                        arrayCopy.SetValue(Copy(array.GetValue(i), copies), i);
+                    }
+                    return arrayCopy;
+                }
+                if (value is IDictionary dictionary)
+                {
+                    IDictionary dictionaryCopy = (IDictionary)Activator.CreateInstance(type);
+                    copies[value] = dictionaryCopy;
+                    foreach (DictionaryEntry entry in dictionary)
+                    {
+                        dictionaryCopy.Add(Copy(entry.Key, copies), Copy(entry.Value, copies));
+                    }
+                    return dictionaryCopy;
+                }
+                if (value is IList list)
+                {
+                    IList listCopy = (IList)Activator.CreateInstance(type);
+                    copies[value] = listCopy;
+                    foreach (object item in list)
+                    {
+                        listCopy.Add(Copy(item, copies));
+                    }
+                    return listCopy;
+                }
+                // Any other object (a roster, an equipment, a time, a class of the mod's) field by field.
+                copy = FormatterServices.GetUninitializedObject(type);
+                copies[value] = copy;
+                for (Type declaring = type; declaring != null; declaring = declaring.BaseType)
+                {
+                    foreach (FieldInfo field in declaring.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        field.SetValue(copy, Copy(field.GetValue(value), copies));
+                    }
+                }
+                return copy;
+            }
+        }
+
+        private sealed class ReferenceEqualityComparer : IEqualityComparer<object>
+        {
+            public static readonly ReferenceEqualityComparer Instance = new ReferenceEqualityComparer();
+
+            public new bool Equals(object x, object y) => ReferenceEquals(x, y);
+
+            public int GetHashCode(object obj) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
         }
     }
 }

@@ -258,6 +258,9 @@ namespace ArmsDealer.Tests
             {
                 WorkAShift();
             }
+            // The work menu tells the rank and the performance that promotion needs.
+            Assert.Contains("Your rank is Teller.", Menus.CurrentMenu.MenuTitle.ToString());
+            Assert.Contains("Your performance is 10.", Menus.CurrentMenu.MenuTitle.ToString());
             Choose("promotion_rank");
 
             Assert.Equal(2, Bank.BankJobLevel);

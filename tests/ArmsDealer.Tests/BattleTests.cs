@@ -101,7 +101,7 @@ namespace ArmsDealer.Tests
 
             try
             {
-                mission.MissileHit(mission.ShootMissile(Agent.Main, Agent.Main.Equipment[EquipmentIndex.Weapon0]), Find("lord_vlandia_2"), 10);
+                mission.MissileHit(mission.ShootMissile(Agent.Main, EquipmentIndex.Weapon0), Find("lord_vlandia_2"), 10);
             }
             finally
             {
@@ -150,14 +150,18 @@ namespace ArmsDealer.Tests
             Assert.Equal(1, MBObjectManager.Instance.GetObject<MobileParty>("lord_vlandia_2_party").MemberRoster.TotalManCount);
         }
 
-        [Fact]
-        public void TheZhugeCrossbowStaysLoaded()
+        [Theory]
+        [InlineData("crossbow_zhuge", true)]
+        [InlineData("imperial_crossbow", false)]
+        public void TheZhugeCrossbowShootsAgainAtOnceWhereAnotherCrossbowMustReload(string crossbow, bool secondShotFires)
         {
             TestGame.StartNewCampaign();
-            Equip("crossbow_zhuge");
-            Attack();
+            Equip(crossbow);
+            Mission mission = Attack();
 
-            Assert.Equal(2, Agent.Main.Equipment[EquipmentIndex.Weapon0].ReloadPhase);
+            Assert.True(mission.ShootMissile(Agent.Main, EquipmentIndex.Weapon0) >= 0);
+            TestGame.Module.Tick();
+            Assert.Equal(secondShotFires, mission.ShootMissile(Agent.Main, EquipmentIndex.Weapon0) >= 0);
         }
 
         [Fact]
@@ -251,6 +255,12 @@ namespace ArmsDealer.Tests
                     TestGame.Module.Tick();
                 }
             }
+            // Once the duel is won, the hint names the key that leaves it.
+            for (int i = 0; i < 300; i++)
+            {
+                TestGame.Module.Tick();
+            }
+            Assert.Equal("Press Tab to exit the challenge", LastMessage);
             Assert.True(mission.EndMissionRequest());
 
             Assert.Equal(19500, Hero.MainHero.Gold);

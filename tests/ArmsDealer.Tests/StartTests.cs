@@ -38,16 +38,29 @@ namespace ArmsDealer.Tests
         }
 
         [Fact]
-        public void AValueSavedBySyncDataIsThereAfterLoading()
+        public void ALoadGivesBackTheValuesAsTheyWereWhenSaved()
         {
             TestGame.StartNewCampaign();
             NewEvents.instance.allowBetray = false;
+            Settlement town = MBObjectManager.Instance.GetObject<Settlement>("town_empire_1");
+            town.OwnerClan = Clan.PlayerClan;
+            PlayerEncounter.EnterSettlement(town);
+            Campaign.Current.GameMenuManager.ChooseOption("town_keep");
+            Campaign.Current.GameMenuManager.ChooseOption("AD_Manage_DIY_Troops");
+            Campaign.Current.GameMenuManager.ChooseOption("DIY_Troops_1");
+            InformationManager.AnswerTextInquiry("Tiger");
 
             TestGame.Module.SaveGame();
             NewEvents.instance.allowBetray = true;
+            Campaign.Current.GameMenuManager.ChooseOption("DIY_Name");
+            InformationManager.AnswerTextInquiry("Wolf");
             TestGame.Module.LoadGame();
 
             Assert.False(NewEvents.instance.allowBetray);
+            PlayerEncounter.EnterSettlement(town);
+            Campaign.Current.GameMenuManager.ChooseOption("town_keep");
+            Campaign.Current.GameMenuManager.ChooseOption("AD_Manage_DIY_Troops");
+            Assert.Equal("Manage Tiger", Campaign.Current.GameMenuManager.GetShownOptions().Single(o => o.Key.IdString == "DIY_Troops_1").Key.Text.ToString());
         }
     }
 }
