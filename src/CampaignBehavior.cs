@@ -1,4 +1,5 @@
 using ArmsDealer.HookPatch;
+using ArmsDealer.MissionLogics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -380,7 +381,7 @@ namespace ArmsDealer
                             // Candidates are grouped by character StringId, so the choice is per
                             // troop type, not per individual agent.
                             List<BasicCharacterObject> list = (from agent in Mission.Current.PlayerTeam.ActiveAgents
-                                                               select agent.Character).GroupBy((BasicCharacterObject characterObject) => characterObject.StringId).Select(g => g.First()).ToList();
+                                                               select agent.Character).DistinctBy((BasicCharacterObject characterObject) => characterObject.StringId).ToList();
                             // With only one troop type left, a random active agent of it takes
                             // control without asking.
                             if (list.Count == 1)

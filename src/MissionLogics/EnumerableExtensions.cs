@@ -25,5 +25,20 @@ namespace ArmsDealer.MissionLogics
 			}
 			return list;
 		}
+
+		/// <summary>
+		/// The first element of each key, in the order they come.
+		/// </summary>
+		public static IEnumerable<T> DistinctBy<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector)
+		{
+			HashSet<TKey> seenKeys = new HashSet<TKey>();
+			foreach (T element in source)
+			{
+				if (seenKeys.Add(keySelector(element)))
+				{
+					yield return element;
+				}
+			}
+		}
 	}
 }
