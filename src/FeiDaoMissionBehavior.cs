@@ -2,7 +2,6 @@ using ArmsDealer.Utils;
 using TaleWorlds.Core;
 using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
-using static TaleWorlds.MountAndBlade.HumanAIComponent;
 
 namespace ArmsDealer
 {

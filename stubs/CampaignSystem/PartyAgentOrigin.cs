@@ -11,6 +11,9 @@ namespace TaleWorlds.CampaignSystem
 
         public BasicCharacterObject Troop { get; }
 
+        /// <summary>The stand-in's parties carry no banner.</summary>
+        public Banner Banner => null;
+
         public PartyAgentOrigin(PartyBase party, CharacterObject character)
         {
             Party = party;

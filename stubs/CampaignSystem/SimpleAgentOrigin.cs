@@ -9,9 +9,13 @@ namespace TaleWorlds.CampaignSystem
     {
         public BasicCharacterObject Troop { get; }
 
-        public SimpleAgentOrigin(BasicCharacterObject character)
+        public Banner Banner { get; }
+
+        /// <summary>The stand-in has no troop ranks and no unique troops, so only the character and banner are kept.</summary>
+        public SimpleAgentOrigin(BasicCharacterObject character, int rank = -1, Banner banner = null, UniqueTroopDescriptor uniqueNo = default(UniqueTroopDescriptor))
         {
             Troop = character;
+            Banner = banner;
         }
     }
 }

@@ -58,7 +58,7 @@ namespace TaleWorlds.Core
 
         public int MissileSpeed { get; set; }
 
-        /// <summary>For ammunition, how many make a stack.</summary>
+        /// <summary>For ammunition, how many make a stack; for a shield, its hit points.</summary>
         public short MaxDataValue { get; set; }
     }
 }

@@ -17,6 +17,26 @@ namespace TaleWorlds.Library
             this.u = u;
         }
 
+        public static Mat3 Identity => new Mat3(new Vec3(1f), new Vec3(0f, 1f), new Vec3(0f, 0f, 1f));
+
+        /// <summary>Keeps the forward direction and makes side and up square to it and to each other, all of length 1.</summary>
+        public void Orthonormalize()
+        {
+            f = f.NormalizedCopy();
+            s = Vec3.CrossProduct(f, u).NormalizedCopy();
+            u = Vec3.CrossProduct(s, f);
+        }
+
+        /// <summary>Turns side and forward about the up direction by the angle (radians).</summary>
+        public void RotateAboutUp(float a)
+        {
+            float cos = (float)Math.Cos(a);
+            float sin = (float)Math.Sin(a);
+            Vec3 side = s * cos + f * sin;
+            f = f * cos - s * sin;
+            s = side;
+        }
+
         /// <summary>Keeps the forward direction on the ground, with up along Z and side square to both.</summary>
         public void OrthonormalizeAccordingToForwardAndKeepUpAsZAxis()
         {

@@ -61,6 +61,11 @@ namespace TaleWorlds.MountAndBlade
 
         public Vec3 Position { get; set; }
 
+        /// <summary>Where the agent looks: the direction it was spawned facing.</summary>
+        public Vec3 LookDirection { get; set; }
+
+        public bool IsMainAgent => Mission.MainAgent == this;
+
         public string Name => Character?.Name?.ToString() ?? "";
 
         public bool IsHuman => Character != null;

@@ -8,6 +8,9 @@ namespace TaleWorlds.MountAndBlade
     public interface IAgentOriginBase
     {
         BasicCharacterObject Troop { get; }
+
+        /// <summary>The banner the agent fights under, if any.</summary>
+        Banner Banner { get; }
     }
 
     /// <summary>What a new agent is made of, set step by step before Mission.SpawnAgent.</summary>

@@ -19,10 +19,19 @@ namespace TaleWorlds.MountAndBlade
         /// <summary>The way the weapon is used now: its item's first weapon use.</summary>
         public WeaponComponentData CurrentUsageItem => Item?.PrimaryWeapon;
 
+        /// <summary>What a shield can take before it breaks.</summary>
+        public short HitPoints { get; set; }
+
         public MissionWeapon(ItemObject item)
         {
             Item = item;
             ReloadPhase = 0;
+            HitPoints = item != null && item.ItemType == ItemObject.ItemTypeEnum.Shield ? item.PrimaryWeapon?.MaxDataValue ?? 0 : (short)0;
+        }
+
+        /// <summary>The stand-in's weapons have no modifiers, banners or ammunition counts: the item is what is kept.</summary>
+        public MissionWeapon(ItemObject item, ItemModifier itemModifier, Banner banner, short ammoAmount = 0) : this(item)
+        {
         }
     }
 

@@ -16,7 +16,7 @@ namespace TaleWorlds.MountAndBlade
     /// </summary>
     public class Mission : IMission
     {
-        /// <summary>A missile in flight, by its index in the mission.</summary>
+        /// <summary>A missile in flight, by its index in the mission; its entity is where it was launched.</summary>
         public class Missile
         {
             public int Index { get; }
@@ -25,11 +25,14 @@ namespace TaleWorlds.MountAndBlade
 
             public MissionWeapon Weapon { get; }
 
-            public Missile(int index, Agent shooterAgent, MissionWeapon weapon)
+            public GameEntity Entity { get; }
+
+            public Missile(int index, Agent shooterAgent, MissionWeapon weapon, GameEntity entity)
             {
                 Index = index;
                 ShooterAgent = shooterAgent;
                 Weapon = weapon;
+                Entity = entity;
             }
         }
 
@@ -47,6 +50,9 @@ namespace TaleWorlds.MountAndBlade
 
         /// <summary>The agents still in the mission.</summary>
         public IReadOnlyList<Agent> Agents => _agents;
+
+        /// <summary>The missiles in flight.</summary>
+        public IReadOnlyList<Missile> Missiles => _missiles.Values.ToList();
 
         public Agent MainAgent { get; set; }
 
@@ -99,6 +105,7 @@ namespace TaleWorlds.MountAndBlade
             Agent agent = new Agent(this, agentBuildData.AgentCharacter, agentBuildData.AgentTeam, 100f)
             {
                 Position = agentBuildData.AgentInitialPosition,
+                LookDirection = new Vec3(agentBuildData.AgentInitialDirection.x, agentBuildData.AgentInitialDirection.y),
                 Origin = agentBuildData.AgentOrigin
             };
             agent.SpawnEquipment = agentBuildData.AgentOverridenSpawnEquipment ?? agentBuildData.AgentCharacter?.Equipment ?? new Equipment();
@@ -203,12 +210,40 @@ namespace TaleWorlds.MountAndBlade
             Hit(attacker, victim, weapon, ref collision);
         }
 
-        /// <summary>The shooter looses a missile; returns its index.</summary>
+        /// <summary>The shooter looses a missile where it looks and tells the behaviours (with the slot the weapon is in); returns its index.</summary>
         public int ShootMissile(Agent shooter, MissionWeapon weapon)
         {
+            Mat3 orientation = Mat3.Identity;
+            orientation.f = shooter.LookDirection;
+            orientation.Orthonormalize();
             int index = _nextMissileIndex++;
-            _missiles[index] = new Missile(index, shooter, weapon);
+            _missiles[index] = new Missile(index, shooter, weapon, new GameEntity(new MatrixFrame(orientation, shooter.Position)));
+            EquipmentIndex slot = EquipmentIndex.None;
+            for (EquipmentIndex i = EquipmentIndex.WeaponItemBeginSlot; i < EquipmentIndex.NumAllWeaponSlots && slot == EquipmentIndex.None; i++)
+            {
+                if (weapon.Item != null && shooter.Equipment[i].Item == weapon.Item)
+                {
+                    slot = i;
+                }
+            }
+            Vec3 velocity = shooter.LookDirection * (weapon.CurrentUsageItem?.MissileSpeed ?? 0);
+            foreach (MissionBehaviour behaviour in _missionBehaviours.ToArray())
+            {
+                behaviour.OnAgentShootMissile(shooter, slot, shooter.Position, velocity, orientation, false, -1);
+            }
             return index;
+        }
+
+        /// <summary>
+        /// A missile the mission launches for the shooter (the behaviours are not told): it starts at
+        /// the position with the orientation, under the forced index when one is given. No flight here,
+        /// so the speeds are not kept.
+        /// </summary>
+        public void AddCustomMissile(Agent shooterAgent, MissionWeapon missileWeapon, Vec3 position, Vec3 direction, Mat3 orientation,
+            float baseSpeed, float speed, bool addRigidBody, MissionObject missionObjectToIgnore, int forcedMissileIndex = -1)
+        {
+            int index = forcedMissileIndex >= 0 ? forcedMissileIndex : _nextMissileIndex++;
+            _missiles[index] = new Missile(index, shooterAgent, missileWeapon, new GameEntity(new MatrixFrame(orientation, position)));
         }
 
         /// <summary>The missile hits the victim for this much damage; for an area missile the engine's area-damage callback runs.</summary>
@@ -313,5 +348,10 @@ namespace TaleWorlds.MountAndBlade
                 MainAgent = null;
             }
         }
+    }
+
+    /// <summary>A thing of the scene that a mission uses (a door, a siege engine); the stand-in's scenes have none.</summary>
+    public class MissionObject
+    {
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the game's TaleWorlds.MountAndBlade, not the game's code: just what ArmsDealer calls.
 using TaleWorlds.Core;
+using TaleWorlds.Library;
 
 namespace TaleWorlds.MountAndBlade
 {
@@ -13,6 +14,11 @@ namespace TaleWorlds.MountAndBlade
         }
 
         public virtual void OnAgentHit(Agent affectedAgent, Agent affectorAgent, int damage, in MissionWeapon affectorWeapon)
+        {
+        }
+
+        /// <summary>The agent shot the weapon in the slot: the missile starts at the position, with this velocity and orientation.</summary>
+        public virtual void OnAgentShootMissile(Agent shooterAgent, EquipmentIndex weaponIndex, Vec3 position, Vec3 velocity, Mat3 orientation, bool hasRigidBody, int forcedMissileIndex)
         {
         }
 
