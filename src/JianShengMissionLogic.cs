@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TaleWorlds.CampaignSystem;
-using TaleWorlds.CampaignSystem.AgentOrigins;
-using TaleWorlds.CampaignSystem.Extensions;
 using TaleWorlds.Core;
 using TaleWorlds.Engine;
 using TaleWorlds.Library;
@@ -56,7 +54,7 @@ namespace ArmsDealer
 		{
 
 			_duelCharacter = CharacterObject.Find("lord_ad_npc_jianjiu");
-			_feiJianItem = Items.All.FirstOrDefault((ItemObject l) => l.StringId == "ad_feijian");
+			_feiJianItem = ItemObject.All.FirstOrDefault((ItemObject l) => l.StringId == "ad_feijian");
 
 			InitializeMissionTeams();
 
@@ -384,12 +382,12 @@ namespace ArmsDealer
 							JianShengTournament.IsSuccess = true;
 							ADInfo.Display("{=adJianShengSuccessInfoFirst}", Colors.Green);
 						}
-						MBInformationManager.AddQuickInformation(new TextObject("{=strExitTournament}{leave_key}"));
+						InformationManager.AddQuickInformation(new TextObject("{=strExitTournament}{leave_key}"));
 					}
 					else if (affectedAgent.IsMainAgent)
 					{
 						ADInfo.Display("挑战失败", Colors.Red);
-						MBInformationManager.AddQuickInformation(new TextObject("{=strExitTournament}{leave_key}"));
+						InformationManager.AddQuickInformation(new TextObject("{=strExitTournament}{leave_key}"));
 					}
 				}
 			}

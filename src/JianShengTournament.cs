@@ -3,12 +3,8 @@ using TaleWorlds.CampaignSystem.GameMenus;
 using ArmsDealer.Utils;
 using TaleWorlds.MountAndBlade.Source.Missions.Handlers;
 using SandBox;
-using SandBox.Missions.MissionLogics;
+using SandBox.Source.Missions;
 using TaleWorlds.CampaignSystem.Actions;
-using TaleWorlds.CampaignSystem.Encounters;
-using SandBox.Missions.MissionLogics.Arena;
-using TaleWorlds.CampaignSystem.Settlements;
-using TaleWorlds.CampaignSystem.Settlements.Locations;
 using TaleWorlds.Engine;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.MountAndBlade.Source.Missions;
@@ -17,7 +13,6 @@ using System;
 using TaleWorlds.Core;
 using TaleWorlds.ObjectSystem;
 using System.Linq;
-using TaleWorlds.CampaignSystem.LogEntries;
 
 namespace ArmsDealer
 {
@@ -101,9 +96,9 @@ namespace ArmsDealer
             // 1.
             int wallLevel = Settlement.CurrentSettlement.IsTown ? Settlement.CurrentSettlement.Town.GetWallLevel() : 1;
 
-            MissionState.OpenNew("ArenaDuelMission", SandBoxMissions.CreateSandBoxMissionInitializerRecord(LocationComplex.Current.GetLocationWithId("arena").GetSceneName(wallLevel), "", false, DecalAtlasGroup.All), delegate (Mission mission)
+            MissionState.OpenNew("ArenaDuelMission", SandBoxMissions.CreateSandBoxMissionInitializerRecord(LocationComplex.Current.GetLocationWithId("arena").GetSceneName(wallLevel), "", false), delegate (Mission mission)
             {
-                return new MissionBehavior[]
+                return new MissionBehaviour[]
                 {
                     new MissionOptionsComponent(),
                     new JianShengMissionLogic(),

@@ -11,6 +11,7 @@ namespace TaleWorlds.Core
         Weapon3 = 3,
         ExtraWeaponSlot = 4,
         NumAllWeaponSlots = 5,
+        NonWeaponItemBeginSlot = 5,
         Head = 5,
         Body = 6,
         Leg = 7,

@@ -16,6 +16,9 @@ namespace TaleWorlds.Core
             return list[(int)MBRandom.RandomFloatRanged(0f, list.Count - 0.001f)];
         }
 
+        /// <summary>A random element of the sequence (read whole), or the default value when it is empty.</summary>
+        public static T GetRandomElementInefficiently<T>(this IEnumerable<T> enumerable) => enumerable.ToList().GetRandomElement();
+
         public static bool IsEmpty<T>(this IEnumerable<T> source) => !source.Any();
 
         public static bool HasAnyFlag(this WeaponFlags flags, WeaponFlags anyFlag) => (flags & anyFlag) != 0;

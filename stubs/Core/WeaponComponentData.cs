@@ -36,7 +36,8 @@ namespace TaleWorlds.Core
         Consumable = 4,
         HasString = 8,
         /// <summary>The missile hurts everyone around where it lands (a bomb).</summary>
-        AffectsArea = 16
+        AffectsArea = 16,
+        CanKnockDown = 32
     }
 
     /// <summary>One way an item can be used as a weapon.</summary>

@@ -1,4 +1,5 @@
 // Stand-in for the game's TaleWorlds.InputSystem, not the game's code: just what ArmsDealer calls.
+using System;
 using System.Collections.Generic;
 
 namespace TaleWorlds.InputSystem
@@ -17,12 +18,17 @@ namespace TaleWorlds.InputSystem
         }
 
         /// <summary>True when the key of a registered hot key with this id was released this frame.</summary>
-        public bool IsHotKeyReleased(string hotKeyId)
+        public bool IsHotKeyReleased(string hotKeyId) => IsHotKey(hotKeyId, Input.IsKeyReleased);
+
+        /// <summary>True when the key of a registered hot key with this id was pressed this frame.</summary>
+        public bool IsHotKeyPressed(string hotKeyId) => IsHotKey(hotKeyId, Input.IsKeyPressed);
+
+        private bool IsHotKey(string hotKeyId, Func<InputKey, bool> keyState)
         {
             foreach (GameKeyContext category in _categories)
             {
                 HotKey hotKey = category.GetHotKey(hotKeyId);
-                if (hotKey != null && Input.IsKeyReleased(hotKey.Key))
+                if (hotKey != null && keyState(hotKey.Key))
                 {
                     return true;
                 }

@@ -57,6 +57,9 @@ namespace TaleWorlds.MountAndBlade
 
         public float HealthLimit { get; set; }
 
+        /// <summary>The health limit the agent was made with, before anything raised it.</summary>
+        public float BaseHealthLimit { get; set; }
+
         public AgentState State { get; internal set; } = AgentState.Active;
 
         public Vec3 Position { get; set; }
@@ -99,10 +102,13 @@ namespace TaleWorlds.MountAndBlade
             Team = team;
             Health = health;
             HealthLimit = health;
+            BaseHealthLimit = health;
             _controller = ControllerType.AI;
         }
 
         public bool IsActive() => State == AgentState.Active;
+
+        public void TeleportToPosition(Vec3 position) => Position = position;
 
         public bool IsEnemyOf(Agent otherAgent) => Team != null && otherAgent?.Team != null && Team.IsEnemyOf(otherAgent.Team);
 

@@ -13,6 +13,8 @@ namespace TaleWorlds.MountAndBlade
 
         public ItemObject Item { get; }
 
+        public bool IsEmpty => Item == null;
+
         /// <summary>How far a crossbow in the slot is reloaded.</summary>
         public short ReloadPhase { get; set; }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using TaleWorlds.Core;
 using TaleWorlds.Engine;
+using TaleWorlds.InputSystem;
 using TaleWorlds.Library;
 
 namespace TaleWorlds.MountAndBlade
@@ -64,6 +65,9 @@ namespace TaleWorlds.MountAndBlade
 
         /// <summary>The first team that is the player team's enemy.</summary>
         public Team PlayerEnemyTeam => Teams.FirstOrDefault(t => t.IsEnemyOf(PlayerTeam));
+
+        /// <summary>The hot keys a player presses in the mission.</summary>
+        public InputContext InputManager { get; } = new InputContext();
 
         /// <summary>A mission with no fight in it, such as a walk in town.</summary>
         public bool IsFriendlyMission { get; set; }
@@ -186,6 +190,12 @@ namespace TaleWorlds.MountAndBlade
         public IEnumerable<Agent> GetAgentsInRange(Vec2 position, float range, bool excludeMounts = false)
         {
             return _agents.Where(a => a.Position.AsVec2.Distance(position) <= range && (!excludeMounts || a.IsHuman)).ToList();
+        }
+
+        /// <summary>The agent turns to look at the other agent.</summary>
+        public void AgentLookingAtAgent(Agent agent1, Agent agent2)
+        {
+            agent1.LookDirection = (agent2.Position - agent1.Position).NormalizedCopy();
         }
 
         /// <summary>Time passes in the mission.</summary>
@@ -328,6 +338,12 @@ namespace TaleWorlds.MountAndBlade
             foreach (MissionBehaviour behaviour in _missionBehaviours.ToArray())
             {
                 behaviour.OnAgentHit(victim, attacker, damage, in attackerWeapon);
+            }
+            // Nothing is blocked and no siege engine is hit here, and no shot difficulty is worked out.
+            float hitDistance = attacker != null ? attacker.Position.Distance(victim.Position) : 0f;
+            foreach (MissionBehaviour behaviour in _missionBehaviours.ToArray())
+            {
+                behaviour.OnScoreHit(victim, attacker, attackerWeapon.CurrentUsageItem, false, false, in b, in collisionData, damage, hitDistance, 0f);
             }
             if (victim.Health <= 0f)
             {

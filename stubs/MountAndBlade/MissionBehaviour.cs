@@ -17,6 +17,12 @@ namespace TaleWorlds.MountAndBlade
         {
         }
 
+        /// <summary>A hit that counts for the score: what it took from the victim, and how far apart the two were.</summary>
+        public virtual void OnScoreHit(Agent affectedAgent, Agent affectorAgent, WeaponComponentData attackerWeapon, bool isBlocked, bool isSiegeEngineHit,
+            in Blow blow, in AttackCollisionData collisionData, float damagedHp, float hitDistance, float shotDifficulty)
+        {
+        }
+
         /// <summary>The agent shot the weapon in the slot: the missile starts at the position, with this velocity and orientation.</summary>
         public virtual void OnAgentShootMissile(Agent shooterAgent, EquipmentIndex weaponIndex, Vec3 position, Vec3 velocity, Mat3 orientation, bool hasRigidBody, int forcedMissileIndex)
         {

@@ -8,6 +8,16 @@ namespace TaleWorlds.MountAndBlade
     {
     }
 
+    /// <summary>The AI of the human agents; here the player moves every agent, so it adds nothing.</summary>
+    public class AgentHumanAILogic : MissionLogic
+    {
+    }
+
+    /// <summary>The winners cheer; no 3D here, so it adds nothing.</summary>
+    public class AgentVictoryLogic : MissionLogic
+    {
+    }
+
     /// <summary>Something that follows the fight (such as the scoreboard).</summary>
     public interface IBattleObserver
     {

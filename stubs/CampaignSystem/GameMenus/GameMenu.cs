@@ -141,7 +141,8 @@ namespace TaleWorlds.CampaignSystem.GameMenus
             DonateTroops,
             DonatePrisoners,
             SiegeAmbush,
-            Warefare
+            Warefare,
+            TakeHostage
         }
 
         public delegate bool OnConditionDelegate(MenuCallbackArgs args);
