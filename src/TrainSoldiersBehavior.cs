@@ -1,23 +1,17 @@
 using TaleWorlds.Core;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.GameMenus;
-using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.Engine;
 using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
 using ArmsDealer.Utils;
 using SandBox;
-using SandBox.Missions.MissionLogics;
+using SandBox.Source.Missions;
 using TaleWorlds.MountAndBlade.Source.Missions;
 using TaleWorlds.MountAndBlade.Source.Missions.Handlers;
-using TaleWorlds.CampaignSystem.Settlements;
-using TaleWorlds.CampaignSystem.Settlements.Locations;
-using TaleWorlds.CampaignSystem.Encounters;
-using SandBox.Missions.MissionLogics.Arena;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TaleWorlds.CampaignSystem.Roster;
 using TaleWorlds.ObjectSystem;
 
 namespace ArmsDealer
@@ -98,12 +92,12 @@ namespace ArmsDealer
 
                 // Exactly one troop can be chosen, because both the minimum and maximum selection
                 // are 1.
-                MBInformationManager.ShowMultiSelectionInquiry(new MultiSelectionInquiryData(new TextObject("{=adInquiryChooseSoldier}Choose Soldier", null).ToString(), "", inquiryElements, true, 1, new TextObject("{=adConfirm}DONE", null).ToString(), "", new Action<List<InquiryElement>>(delegate (List<InquiryElement> obj)
+                InformationManager.ShowMultiSelectionInquiry(new MultiSelectionInquiryData(new TextObject("{=adInquiryChooseSoldier}Choose Soldier", null).ToString(), "", inquiryElements, true, 1, new TextObject("{=adConfirm}DONE", null).ToString(), "", new Action<List<InquiryElement>>(delegate (List<InquiryElement> obj)
                 {
                     TroopRosterElement troopRosterElement = (TroopRosterElement)obj.FirstOrDefault().Identifier;
                     CreateNewMission(troopRosterElement);
               
-                }), null, ""), true, false);
+                }), null, ""), true);
             }, 0); 
         }
        
@@ -115,9 +109,9 @@ namespace ArmsDealer
             _isCanTrainSoldier = false;
             int wallLevel = Settlement.CurrentSettlement.IsTown ? Settlement.CurrentSettlement.Town.GetWallLevel() : 1;
 
-            MissionState.OpenNew("ArenaDuelMission", SandBoxMissions.CreateSandBoxMissionInitializerRecord(LocationComplex.Current.GetLocationWithId("arena").GetSceneName(wallLevel), "", false, DecalAtlasGroup.All), delegate (Mission mission)
+            MissionState.OpenNew("ArenaDuelMission", SandBoxMissions.CreateSandBoxMissionInitializerRecord(LocationComplex.Current.GetLocationWithId("arena").GetSceneName(wallLevel), "", false), delegate (Mission mission)
             {
-                return new MissionBehavior[]
+                return new MissionBehaviour[]
                 {
                     new MissionOptionsComponent(),
                     new TrainSoldiersMissionLogic(troopRosterElement),

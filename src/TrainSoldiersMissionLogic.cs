@@ -2,9 +2,6 @@ using ArmsDealer.Utils;
 using System;
 using System.Collections.Generic;
 using TaleWorlds.CampaignSystem;
-using TaleWorlds.CampaignSystem.AgentOrigins;
-using TaleWorlds.CampaignSystem.Party;
-using TaleWorlds.CampaignSystem.Roster;
 using TaleWorlds.Core;
 using TaleWorlds.Engine;
 using TaleWorlds.Library;
@@ -175,7 +172,7 @@ namespace ArmsDealer
 					// troop's id is removed. Other removals are ignored unless the player dies.
 					if (affectedAgent.Character.StringId == _troopRosterElement.Character.StringId && Mission.Current.PlayerEnemyTeam.ActiveAgents.Count == 0)
 					{
-						MBInformationManager.AddQuickInformation(new TextObject("{=strExitTournament}{leave_key}"));
+						InformationManager.AddQuickInformation(new TextObject("{=strExitTournament}{leave_key}"));
 						foreach (var troopRosterElement in MobileParty.MainParty.MemberRoster.GetTroopRoster())
 						{
 							if (troopRosterElement.Character.StringId == _troopRosterElement.Character.StringId)
@@ -196,7 +193,7 @@ namespace ArmsDealer
 					else if (affectedAgent.IsMainAgent)
 					{
 						ADInfo.Display("挑战失败", Colors.Red);
-						MBInformationManager.AddQuickInformation(new TextObject("{=strExitTournament}{leave_key}"));
+						InformationManager.AddQuickInformation(new TextObject("{=strExitTournament}{leave_key}"));
 					}
 				}
 			}

@@ -11,6 +11,7 @@ namespace TaleWorlds.CampaignSystem
         public static MbEvent<CampaignGameStarter> OnSessionLaunchedEvent { get; private set; } = new MbEvent<CampaignGameStarter>();
         public static MbEvent OnNewGameCreatedEvent3 { get; private set; } = new MbEvent();
         public static MbEvent HourlyTickEvent { get; private set; } = new MbEvent();
+        public static MbEvent DailyTickEvent { get; private set; } = new MbEvent();
         public static MbEvent AfterDailyTickEvent { get; private set; } = new MbEvent();
         public static MbEvent WeeklyTickEvent { get; private set; } = new MbEvent();
         public static MbEvent<IMission> OnMissionStartedEvent { get; private set; } = new MbEvent<IMission>();
@@ -31,6 +32,7 @@ namespace TaleWorlds.CampaignSystem
             OnSessionLaunchedEvent = new MbEvent<CampaignGameStarter>();
             OnNewGameCreatedEvent3 = new MbEvent();
             HourlyTickEvent = new MbEvent();
+            DailyTickEvent = new MbEvent();
             AfterDailyTickEvent = new MbEvent();
             WeeklyTickEvent = new MbEvent();
             OnMissionStartedEvent = new MbEvent<IMission>();

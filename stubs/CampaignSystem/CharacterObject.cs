@@ -152,6 +152,10 @@ namespace TaleWorlds.CampaignSystem
                         }
                     }
                 }
+                else if (child.Name == "upgrade_targets")
+                {
+                    _upgradeTargetIds = child.ChildNodes.OfType<XmlElement>().Select(e => e.GetAttribute("id")).Select(id => id.Substring(id.IndexOf('.') + 1)).ToList();
+                }
                 else if (child.Name == "Equipments")
                 {
                     ResetEquipments();
@@ -202,6 +206,11 @@ namespace TaleWorlds.CampaignSystem
                 ChildTemplates.Add(this);
             }
         }
+
+        private List<string> _upgradeTargetIds = new List<string>();
+
+        /// <summary>The troops this one can be upgraded to (upgrade_targets in its data), found by id when asked for.</summary>
+        public CharacterObject[] UpgradeTargets => _upgradeTargetIds.Select(Find).Where(c => c != null).ToArray();
 
         public CultureObject Culture { get; set; }
 

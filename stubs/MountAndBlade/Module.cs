@@ -192,6 +192,7 @@ namespace TaleWorlds.MountAndBlade
                     {
                         clan.Influence += Campaign.Current.Models.ClanPoliticsModel.CalculateInfluenceChange(clan);
                     }
+                    CampaignEvents.DailyTickEvent.Invoke();
                     CampaignEvents.AfterDailyTickEvent.Invoke();
                 }
                 if (hour % (24 * 7) == 0)
