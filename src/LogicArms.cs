@@ -285,6 +285,12 @@ namespace ArmsDealer
             return fieldInfo.GetValue(instance);
         }
 
+        // SetNotPublicVar under the name that Utils/GuardTroopState.cs uses.
+        public static object SetNonPublicField(object instance, string fieldName, object value)
+        {
+            return SetNotPublicVar(instance, fieldName, value);
+        }
+
         public void InitAllNewWeapon()
         {
             // Items can only be listed once a game is loaded. A LogicArms built earlier ends up

@@ -214,7 +214,13 @@ namespace TaleWorlds.CampaignSystem
 
         public CultureObject Culture { get; set; }
 
-        public Occupation Occupation { get; set; }
+        private Occupation _occupation;
+
+        public Occupation Occupation
+        {
+            get => _occupation;
+            set => _occupation = value;
+        }
 
         /// <summary>The main hero's character.</summary>
         public static CharacterObject PlayerCharacter => Hero.MainHero?.CharacterObject;

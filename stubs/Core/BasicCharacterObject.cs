@@ -63,6 +63,19 @@ namespace TaleWorlds.Core
             _equipmentsAsReadOnlyList = _equipments.GetReadOnlyList();
         }
 
+        /// <summary>The sets a character is loaded with; InitializeEquipmentsOnLoad takes them.</summary>
+        private MBEquipmentRoster _equipmentRoster = null;
+
+        /// <summary>The character's sets become those of that character's equipment roster, when it has one.</summary>
+        public void InitializeEquipmentsOnLoad(BasicCharacterObject character)
+        {
+            if (character._equipmentRoster != null)
+            {
+                _equipments = character._equipmentRoster.AllEquipments.ToList();
+                _equipmentsAsReadOnlyList = _equipments.GetReadOnlyList();
+            }
+        }
+
         /// <summary>Every equipment set of the character, battle and civilian.</summary>
         public virtual MBReadOnlyList<Equipment> AllEquipments => _equipmentsAsReadOnlyList;
 

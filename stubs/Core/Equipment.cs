@@ -25,13 +25,25 @@ namespace TaleWorlds.Core
     /// <summary>A set of items by slot: four weapon slots and an extra one, armour, and a horse.</summary>
     public class Equipment
     {
-        private readonly EquipmentElement[] _items = new EquipmentElement[(int)EquipmentIndex.NumEquipmentSetSlots];
+        public enum EquipmentType
+        {
+            Battle,
+            Civilian
+        }
 
-        public bool IsCivilian { get; }
+        private readonly EquipmentElement[] _items = new EquipmentElement[(int)EquipmentIndex.NumEquipmentSetSlots];
+        private EquipmentType _equipmentType;
+
+        public bool IsCivilian => _equipmentType == EquipmentType.Civilian;
 
         public Equipment(bool isCivilian = false)
         {
-            IsCivilian = isCivilian;
+            _equipmentType = isCivilian ? EquipmentType.Civilian : EquipmentType.Battle;
+        }
+
+        public Equipment(EquipmentType equipmentType)
+        {
+            _equipmentType = equipmentType;
         }
 
         public EquipmentElement this[EquipmentIndex index]
@@ -43,7 +55,7 @@ namespace TaleWorlds.Core
         /// <summary>A copy of the set; without its weapons if asked.</summary>
         public Equipment Clone(bool cloneWithoutWeapons = false)
         {
-            Equipment equipment = new Equipment(IsCivilian);
+            Equipment equipment = new Equipment(_equipmentType);
             for (int i = cloneWithoutWeapons ? (int)EquipmentIndex.NumAllWeaponSlots : 0; i < _items.Length; i++)
             {
                 equipment._items[i] = _items[i];

@@ -16,6 +16,7 @@ namespace TaleWorlds.Core
         RuralNotable,
         Headman,
         Villager,
-        Townsfolk
+        Townsfolk,
+        Guard
     }
 }
