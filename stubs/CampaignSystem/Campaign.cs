@@ -13,7 +13,18 @@ namespace TaleWorlds.CampaignSystem
     /// <summary>The running campaign: its starter, menus, conversations and world.</summary>
     public class Campaign : GameType
     {
+        public enum GameLoadingType
+        {
+            NewCampaign,
+            SavedCampaign
+        }
+
         public static Campaign Current { get; set; }
+
+        /// <summary>Whether this campaign is a new one or a loaded save.</summary>
+        public GameLoadingType CampaignGameLoadingType { get; }
+
+        public CampaignObjectManager CampaignObjectManager { get; } = new CampaignObjectManager();
 
         public CampaignGameStarter CampaignGameStarter { get; }
 
@@ -48,8 +59,9 @@ namespace TaleWorlds.CampaignSystem
             party.PrisonRoster.Clear();
         }
 
-        public Campaign()
+        public Campaign(GameLoadingType gameLoadingType)
         {
+            CampaignGameLoadingType = gameLoadingType;
             GameMenuManager = new GameMenuManager();
             ConversationManager = new ConversationManager();
             CampaignGameStarter = new CampaignGameStarter(GameMenuManager, ConversationManager);
@@ -65,5 +77,12 @@ namespace TaleWorlds.CampaignSystem
             Models = new GameModels(CampaignGameStarter);
             CampaignBehaviorManager = new CampaignBehaviorManager(CampaignGameStarter);
         }
+    }
+
+    /// <summary>The campaign's objects, as they are now.</summary>
+    public class CampaignObjectManager
+    {
+        /// <summary>The heroes registered with the object manager that are not dead.</summary>
+        public MBReadOnlyList<Hero> AliveHeroes { get; } = new MBReadOnlyList<Hero>(() => Hero.All.Where(hero => hero.IsAlive).ToList());
     }
 }

@@ -35,6 +35,18 @@ namespace TaleWorlds.Core
         }
     }
 
+    /// <summary>Something a module adds to the game to hear of its start, its frames and its saves.</summary>
+    public abstract class GameHandler
+    {
+        protected abstract void OnGameStart();
+
+        protected abstract void OnTick(float dt);
+
+        public abstract void OnBeforeSave();
+
+        public abstract void OnAfterSave();
+    }
+
     public abstract class GameState
     {
         public virtual bool IsMission => false;

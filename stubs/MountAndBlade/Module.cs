@@ -74,7 +74,7 @@ namespace TaleWorlds.MountAndBlade
         {
             // The campaign's calendar starts a year in, not at hour zero.
             CampaignTime.CurrentHours = 24 * 7 * 52;
-            CampaignGameStarter starter = StartGame();
+            CampaignGameStarter starter = StartGame(Campaign.GameLoadingType.NewCampaign);
             WorldLoader.LoadNewWorld(ModuleDataFiles);
             foreach (MBSubModuleBase subModule in SubModules)
             {
@@ -101,7 +101,7 @@ namespace TaleWorlds.MountAndBlade
         /// modules add new behaviours (OnGameLoaded), which read their saved values.</summary>
         public void LoadGame()
         {
-            CampaignGameStarter starter = StartGame();
+            CampaignGameStarter starter = StartGame(Campaign.GameLoadingType.SavedCampaign);
             foreach (MBSubModuleBase subModule in SubModules)
             {
                 subModule.OnGameLoaded(Game.Current, starter);
@@ -115,7 +115,7 @@ namespace TaleWorlds.MountAndBlade
             LaunchSession(starter);
         }
 
-        private CampaignGameStarter StartGame()
+        private CampaignGameStarter StartGame(Campaign.GameLoadingType gameLoadingType)
         {
             while (ScreenManager.TopScreen != null)
             {
@@ -125,7 +125,7 @@ namespace TaleWorlds.MountAndBlade
             Mission.Current = null;
             StoryMode.StoryModeEvents.Reset();
             InformationManager.CloseInquiry();
-            Campaign campaign = new Campaign();
+            Campaign campaign = new Campaign(gameLoadingType);
             Campaign.Current = campaign;
             Game.Current = new Game(campaign);
             foreach (MBSubModuleBase subModule in SubModules)
