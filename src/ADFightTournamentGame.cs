@@ -2,15 +2,10 @@ using System;
 using System.Collections.Generic;
 using Helpers;
 using TaleWorlds.CampaignSystem;
-using TaleWorlds.CampaignSystem.Encounters;
-using TaleWorlds.CampaignSystem.Roster;
-using TaleWorlds.CampaignSystem.Settlements;
-using TaleWorlds.CampaignSystem.TournamentGames;
 using TaleWorlds.Core;
 using TaleWorlds.Library;
 using TaleWorlds.Localization;
 using SandBox;
-using TaleWorlds.CampaignSystem.Settlements.Locations;
 using TaleWorlds.CampaignSystem.Actions;
 using ArmsDealer;
 
@@ -39,7 +34,7 @@ namespace ArmsDealer
         public override bool CanBeAParticipant(CharacterObject character, bool considerSkills)
         {
             // Tier caps: novice up to 2, middle up to 4, any other level up to 7.
-            if (TournamentGameLevel == TournamentGameLevel.NOVICE)
+            if (TournamentGameLevel == TournamentGameLevel.LOW)
             {
                 return character.Tier <= 2;
             }
@@ -59,7 +54,7 @@ namespace ArmsDealer
         {
             // Settlements that are not towns use arena scene level 1.
             int upgradeLevel = (settlement.IsTown ? settlement.Town.GetWallLevel() : 1);
-            SandBoxMission.OpenTournamentFightMission(LocationComplex.Current.GetScene("arena", upgradeLevel), this, settlement, settlement.Culture, isPlayerParticipating);
+            SandBoxMissions.OpenTournamentFightMission(LocationComplex.Current.GetScene("arena", upgradeLevel), this, settlement, settlement.Culture, isPlayerParticipating);
         }
         public override List<CharacterObject> GetParticipantCharacters(Settlement settlement, bool includePlayer = false)
         {

@@ -10,5 +10,8 @@ namespace TaleWorlds.CampaignSystem
         public uint Color { get; set; }
 
         public uint Color2 { get; set; }
+
+        /// <summary>The troop that the culture's recruits start as.</summary>
+        public CharacterObject BasicTroop { get; set; }
     }
 }

@@ -38,5 +38,8 @@ namespace TaleWorlds.CampaignSystem
         public List<Location> Locations { get; } = new List<Location>();
 
         public Location GetLocationWithId(string id) => Locations.FirstOrDefault(l => l.StringId == id);
+
+        /// <summary>The scene of the place with this id at the upgrade level.</summary>
+        public string GetScene(string stringId, int upgradeLevel) => GetLocationWithId(stringId).GetSceneName(upgradeLevel);
     }
 }

@@ -65,6 +65,10 @@ namespace TaleWorlds.CampaignSystem
                 character.Deserialize(objects, element);
                 objects.RegisterObject(character);
             }
+            foreach (XmlElement element in Named(elements, "Culture"))
+            {
+                objects.GetObject<CultureObject>(element.GetAttribute("id")).BasicTroop = Ref<CharacterObject>(element, "basic_troop");
+            }
             foreach (XmlElement element in Named(elements, "Kingdom"))
             {
                 objects.RegisterObject(new Kingdom { StringId = element.GetAttribute("id"), Name = new TextObject(element.GetAttribute("name")) });

@@ -34,8 +34,12 @@ namespace SandBox
             return mission;
         }
 
-        /// <summary>A tournament match in the arena scene.</summary>
-        public static Mission OpenTournamentFightMission(string scene)
+        /// <summary>
+        /// A tournament match in the arena scene. The stand-in's match is the player against men of the
+        /// party, whatever the tournament, settlement and culture.
+        /// </summary>
+        public static Mission OpenTournamentFightMission(string scene, TournamentGame tournamentGame = null, Settlement settlement = null,
+            CultureObject culture = null, bool isPlayerParticipating = true)
         {
             return MissionState.OpenNew("TournamentFight", CreateSandBoxMissionInitializerRecord(scene), m => new MissionBehaviour[]
             {
