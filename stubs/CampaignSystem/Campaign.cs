@@ -85,4 +85,11 @@ namespace TaleWorlds.CampaignSystem
         /// <summary>The heroes registered with the object manager that are not dead.</summary>
         public MBReadOnlyList<Hero> AliveHeroes { get; } = new MBReadOnlyList<Hero>(() => Hero.All.Where(hero => hero.IsAlive).ToList());
     }
+
+    /// <summary>The options the player chose for the campaign.</summary>
+    public static class CampaignOptions
+    {
+        /// <summary>Ironman: the campaign keeps one save.</summary>
+        public static bool IsIronmanMode { get; set; }
+    }
 }
