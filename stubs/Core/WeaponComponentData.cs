@@ -36,7 +36,8 @@ namespace TaleWorlds.Core
         Consumable = 4,
         HasString = 8,
         /// <summary>The missile hurts everyone around where it lands (a bomb).</summary>
-        AffectsArea = 16
+        AffectsArea = 16,
+        CanKnockDown = 32
     }
 
     /// <summary>One way an item can be used as a weapon.</summary>
@@ -58,7 +59,7 @@ namespace TaleWorlds.Core
 
         public int MissileSpeed { get; set; }
 
-        /// <summary>For ammunition, how many make a stack.</summary>
+        /// <summary>For ammunition, how many make a stack; for a shield, its hit points.</summary>
         public short MaxDataValue { get; set; }
     }
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using TaleWorlds.Core;
 using TaleWorlds.Engine;
+using TaleWorlds.InputSystem;
 using TaleWorlds.Library;
 
 namespace TaleWorlds.MountAndBlade
@@ -16,7 +17,7 @@ namespace TaleWorlds.MountAndBlade
     /// </summary>
     public class Mission : IMission
     {
-        /// <summary>A missile in flight, by its index in the mission.</summary>
+        /// <summary>A missile in flight, by its index in the mission; its entity is where it was launched.</summary>
         public class Missile
         {
             public int Index { get; }
@@ -25,11 +26,14 @@ namespace TaleWorlds.MountAndBlade
 
             public MissionWeapon Weapon { get; }
 
-            public Missile(int index, Agent shooterAgent, MissionWeapon weapon)
+            public GameEntity Entity { get; }
+
+            public Missile(int index, Agent shooterAgent, MissionWeapon weapon, GameEntity entity)
             {
                 Index = index;
                 ShooterAgent = shooterAgent;
                 Weapon = weapon;
+                Entity = entity;
             }
         }
 
@@ -48,6 +52,9 @@ namespace TaleWorlds.MountAndBlade
         /// <summary>The agents still in the mission.</summary>
         public IReadOnlyList<Agent> Agents => _agents;
 
+        /// <summary>The missiles in flight.</summary>
+        public IReadOnlyList<Missile> Missiles => _missiles.Values.ToList();
+
         public Agent MainAgent { get; set; }
 
         public Team PlayerTeam { get; set; }
@@ -58,6 +65,9 @@ namespace TaleWorlds.MountAndBlade
 
         /// <summary>The first team that is the player team's enemy.</summary>
         public Team PlayerEnemyTeam => Teams.FirstOrDefault(t => t.IsEnemyOf(PlayerTeam));
+
+        /// <summary>The hot keys a player presses in the mission.</summary>
+        public InputContext InputManager { get; } = new InputContext();
 
         /// <summary>A mission with no fight in it, such as a walk in town.</summary>
         public bool IsFriendlyMission { get; set; }
@@ -99,6 +109,7 @@ namespace TaleWorlds.MountAndBlade
             Agent agent = new Agent(this, agentBuildData.AgentCharacter, agentBuildData.AgentTeam, 100f)
             {
                 Position = agentBuildData.AgentInitialPosition,
+                LookDirection = new Vec3(agentBuildData.AgentInitialDirection.x, agentBuildData.AgentInitialDirection.y),
                 Origin = agentBuildData.AgentOrigin
             };
             agent.SpawnEquipment = agentBuildData.AgentOverridenSpawnEquipment ?? agentBuildData.AgentCharacter?.Equipment ?? new Equipment();
@@ -181,6 +192,12 @@ namespace TaleWorlds.MountAndBlade
             return _agents.Where(a => a.Position.AsVec2.Distance(position) <= range && (!excludeMounts || a.IsHuman)).ToList();
         }
 
+        /// <summary>The agent turns to look at the other agent.</summary>
+        public void AgentLookingAtAgent(Agent agent1, Agent agent2)
+        {
+            agent1.LookDirection = (agent2.Position - agent1.Position).NormalizedCopy();
+        }
+
         /// <summary>Time passes in the mission.</summary>
         public void Tick(float dt)
         {
@@ -207,8 +224,8 @@ namespace TaleWorlds.MountAndBlade
             Hit(attacker, victim, weapon, ref collision);
         }
 
-        /// <summary>The shooter looses a missile from the weapon in the slot; returns its index, or -1 when the weapon
-        /// is a crossbow that is not loaded. The shot leaves a crossbow unloaded.</summary>
+        /// <summary>The shooter looses a missile from the weapon in the slot where it looks, and tells the behaviours;
+        /// returns its index, or -1 when the weapon is a crossbow that is not loaded. The shot leaves a crossbow unloaded.</summary>
         public int ShootMissile(Agent shooter, EquipmentIndex slot)
         {
             MissionWeapon weapon = shooter.Equipment[slot];
@@ -217,9 +234,29 @@ namespace TaleWorlds.MountAndBlade
                 return -1;
             }
             shooter.Equipment.SetReloadPhaseOfSlot(slot, 0);
+            Mat3 orientation = Mat3.Identity;
+            orientation.f = shooter.LookDirection;
+            orientation.Orthonormalize();
             int index = _nextMissileIndex++;
-            _missiles[index] = new Missile(index, shooter, weapon);
+            _missiles[index] = new Missile(index, shooter, weapon, new GameEntity(new MatrixFrame(orientation, shooter.Position)));
+            Vec3 velocity = shooter.LookDirection * (weapon.CurrentUsageItem?.MissileSpeed ?? 0);
+            foreach (MissionBehaviour behaviour in _missionBehaviours.ToArray())
+            {
+                behaviour.OnAgentShootMissile(shooter, slot, shooter.Position, velocity, orientation, false, -1);
+            }
             return index;
+        }
+
+        /// <summary>
+        /// A missile the mission launches for the shooter (the behaviours are not told): it starts at
+        /// the position with the orientation, under the forced index when one is given. No flight here,
+        /// so the speeds are not kept.
+        /// </summary>
+        public void AddCustomMissile(Agent shooterAgent, MissionWeapon missileWeapon, Vec3 position, Vec3 direction, Mat3 orientation,
+            float baseSpeed, float speed, bool addRigidBody, MissionObject missionObjectToIgnore, int forcedMissileIndex = -1)
+        {
+            int index = forcedMissileIndex >= 0 ? forcedMissileIndex : _nextMissileIndex++;
+            _missiles[index] = new Missile(index, shooterAgent, missileWeapon, new GameEntity(new MatrixFrame(orientation, position)));
         }
 
         /// <summary>The missile hits the victim for this much damage; for an area missile the engine's area-damage callback runs.</summary>
@@ -305,6 +342,12 @@ namespace TaleWorlds.MountAndBlade
             {
                 behaviour.OnAgentHit(victim, attacker, damage, in attackerWeapon);
             }
+            // Nothing is blocked and no siege engine is hit here, and no shot difficulty is worked out.
+            float hitDistance = attacker != null ? attacker.Position.Distance(victim.Position) : 0f;
+            foreach (MissionBehaviour behaviour in _missionBehaviours.ToArray())
+            {
+                behaviour.OnScoreHit(victim, attacker, attackerWeapon.CurrentUsageItem, false, false, in b, in collisionData, damage, hitDistance, 0f);
+            }
             if (victim.Health <= 0f)
             {
                 RemoveAgent(victim, attacker);
@@ -324,5 +367,10 @@ namespace TaleWorlds.MountAndBlade
                 MainAgent = null;
             }
         }
+    }
+
+    /// <summary>A thing of the scene that a mission uses (a door, a siege engine); the stand-in's scenes have none.</summary>
+    public class MissionObject
+    {
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the game's TaleWorlds.MountAndBlade, not the game's code: just what ArmsDealer calls.
 using TaleWorlds.Core;
+using TaleWorlds.Library;
 
 namespace TaleWorlds.MountAndBlade
 {
@@ -13,6 +14,17 @@ namespace TaleWorlds.MountAndBlade
         }
 
         public virtual void OnAgentHit(Agent affectedAgent, Agent affectorAgent, int damage, in MissionWeapon affectorWeapon)
+        {
+        }
+
+        /// <summary>A hit that counts for the score: what it took from the victim, and how far apart the two were.</summary>
+        public virtual void OnScoreHit(Agent affectedAgent, Agent affectorAgent, WeaponComponentData attackerWeapon, bool isBlocked, bool isSiegeEngineHit,
+            in Blow blow, in AttackCollisionData collisionData, float damagedHp, float hitDistance, float shotDifficulty)
+        {
+        }
+
+        /// <summary>The agent shot the weapon in the slot: the missile starts at the position, with this velocity and orientation.</summary>
+        public virtual void OnAgentShootMissile(Agent shooterAgent, EquipmentIndex weaponIndex, Vec3 position, Vec3 velocity, Mat3 orientation, bool hasRigidBody, int forcedMissileIndex)
         {
         }
 

@@ -76,7 +76,7 @@ namespace TaleWorlds.MountAndBlade
         {
             // The campaign's calendar starts a year in, not at hour zero.
             CampaignTime.CurrentHours = 24 * 7 * 52;
-            CampaignGameStarter starter = StartGame();
+            CampaignGameStarter starter = StartGame(Campaign.GameLoadingType.NewCampaign);
             WorldLoader.LoadNewWorld(ModuleDataFiles);
             foreach (MBSubModuleBase subModule in SubModules)
             {
@@ -103,7 +103,7 @@ namespace TaleWorlds.MountAndBlade
         /// modules add new behaviours (OnGameLoaded), which read their saved values.</summary>
         public void LoadGame()
         {
-            CampaignGameStarter starter = StartGame();
+            CampaignGameStarter starter = StartGame(Campaign.GameLoadingType.SavedCampaign);
             foreach (MBSubModuleBase subModule in SubModules)
             {
                 subModule.OnGameLoaded(Game.Current, starter);
@@ -117,7 +117,7 @@ namespace TaleWorlds.MountAndBlade
             LaunchSession(starter);
         }
 
-        private CampaignGameStarter StartGame()
+        private CampaignGameStarter StartGame(Campaign.GameLoadingType gameLoadingType)
         {
             while (ScreenManager.TopScreen != null)
             {
@@ -127,7 +127,7 @@ namespace TaleWorlds.MountAndBlade
             Mission.Current = null;
             StoryMode.StoryModeEvents.Reset();
             InformationManager.CloseInquiry();
-            Campaign campaign = new Campaign();
+            Campaign campaign = new Campaign(gameLoadingType);
             Campaign.Current = campaign;
             Game.Current = new Game(campaign);
             foreach (MBSubModuleBase subModule in SubModules)
@@ -194,6 +194,7 @@ namespace TaleWorlds.MountAndBlade
                     {
                         clan.Influence += Campaign.Current.Models.ClanPoliticsModel.CalculateInfluenceChange(clan);
                     }
+                    CampaignEvents.DailyTickEvent.Invoke();
                     CampaignEvents.AfterDailyTickEvent.Invoke();
                 }
                 if (hour % (24 * 7) == 0)
