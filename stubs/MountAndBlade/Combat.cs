@@ -34,7 +34,6 @@ namespace TaleWorlds.MountAndBlade
         public MissionWeapon(ItemObject item)
         {
             Item = item;
-            ReloadPhase = 0;
             ReloadPhase = ReloadPhaseCount;
             HitPoints = item != null && item.ItemType == ItemObject.ItemTypeEnum.Shield ? item.PrimaryWeapon?.MaxDataValue ?? 0 : (short)0;
         }

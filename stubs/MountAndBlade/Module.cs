@@ -225,16 +225,18 @@ namespace TaleWorlds.MountAndBlade
             {
                 if (IsSaving)
                 {
-                    Values[key] = Copy(data, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
+                    Values[key] = Copy(data);
                     return true;
                 }
                 if (Values.TryGetValue(key, out object value))
                 {
-                    data = (T)Copy(value, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
+                    data = (T)Copy(value);
                     return true;
                 }
                 return false;
             }
+
+            private static object Copy(object value) => Copy(value, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
 
             private static object Copy(object value, Dictionary<object, object> copies)
             {
