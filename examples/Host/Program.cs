@@ -31,7 +31,7 @@ namespace Host
   menu                      show the current menu and its options
   choose OPTION_ID          pick a menu option
   enter SETTLEMENT_ID       enter a town, castle or village; settlements lists them
-  settlements | heroes      list the world's settlements or heroes (and where they stay)
+  settlements | heroes      list the world's settlements (a hideout: free, or infested by its owner) or heroes
   parties | attack PARTY_ID list the parties on the map; attack one (the side with more fit men wins)
   own SETTLEMENT_ID         the player's clan takes the settlement (as after a siege)
   talk HERO_ID              talk to a hero; say N picks a line; lines shows them
@@ -64,7 +64,7 @@ namespace Host
   fief SETTLEMENT_ID        the settlement and its villages become your clan's
   set gold|influence|renown|tier N         set what you have earned
   set skill|attribute|trait NAME N         set one of your skills, attributes or traits
-  set relation HERO_ID N    set a hero's relation with you
+  set relation HERO_ID [OTHER_HERO_ID] N   set a hero's relation with you (or with another hero)
   join HERO_ID KINGDOM_ID   the hero's clan leaves its kingdom and joins another
   expel HERO_ID             your kingdom votes the hero's clan out
   siege SETTLEMENT_ID HERO_ID | raid VILLAGE_ID HERO_ID   the hero's party attacks
@@ -125,7 +125,7 @@ namespace Host
                 case "settlements":
                     foreach (Settlement settlement in MBObjectManager.Instance.GetObjectTypeList<Settlement>())
                     {
-                        Console.WriteLine($"  {settlement.StringId}: {settlement.Name} ({SettlementMenus.MenuOf(settlement)}, owner {settlement.OwnerClan?.Name})");
+                        Console.WriteLine($"  {settlement.StringId}: {settlement.Name} ({SettlementMenus.MenuOf(settlement)}, owner {settlement.OwnerClan?.Name}{(settlement.IsHideout ? settlement.Hideout.IsInfested ? ", infested" : ", free" : "")})");
                     }
                     break;
                 case "own":
@@ -422,7 +422,7 @@ namespace Host
                 case "skill": Hero.MainHero.SetSkillValue((SkillObject)typeof(DefaultSkills).GetProperty(words[2]).GetValue(null), value); break;
                 case "attribute": Hero.MainHero.SetAttributeValue((CharacterAttributesEnum)Enum.Parse(typeof(CharacterAttributesEnum), words[2], true), value); break;
                 case "trait": Hero.MainHero.SetTraitLevel((TraitObject)typeof(DefaultTraits).GetProperty(words[2]).GetValue(null), value); break;
-                case "relation": HeroOf(words[2]).SetPersonalRelation(Hero.MainHero, value); break;
+                case "relation": HeroOf(words[2]).SetPersonalRelation(words.Length > 4 ? HeroOf(words[3]) : Hero.MainHero, value); break;
                 default: throw new ArgumentException("cannot set " + words[1]);
             }
             Console.WriteLine($"Set {string.Join(" ", words.Skip(1))}.");

@@ -1,11 +1,10 @@
 using HarmonyLib;
 using ArmsDealer.Utils;
 using TaleWorlds.CampaignSystem.GameMenus;
-using TaleWorlds.CampaignSystem.CampaignBehaviors;
-using TaleWorlds.CampaignSystem.CampaignBehaviors.BarterBehaviors;
+using TaleWorlds.CampaignSystem.SandBox.CampaignBehaviors;
+using TaleWorlds.CampaignSystem.SandBox.CampaignBehaviors.BarterBehaviors;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.CampaignSystem;
-using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
 using TaleWorlds.Library;
 using System;
@@ -13,10 +12,7 @@ using System;
 namespace ArmsDealer.HookPatch
 {
     #region 城市
-    [HarmonyPatch(typeof(HideoutCampaignBehavior), new string[]
-   {
-                "game_menu_hideout_place_on_init"
-   })]
+    [HarmonyPatch(typeof(HideoutCampaignBehavior), "game_menu_hideout_place_on_init")]
     public class HideoutOnInit
     {
         private static void Postfix( MenuCallbackArgs args)
@@ -40,10 +36,7 @@ namespace ArmsDealer.HookPatch
     #endregion
 
     #region 任务
-    [HarmonyPatch(typeof(Mission), new string[]
-   {
-                "KillCheats"
-   })]
+    [HarmonyPatch(typeof(Mission), "KillCheats")]
     public class KillCheatsHook
     {
         // Assigning __result here does not reach the caller, because it is not passed by ref.
@@ -75,10 +68,7 @@ namespace ArmsDealer.HookPatch
     /// <summary>
     /// 谈判劝降领主后领主会脱离主公家族/王国独立原因：判定所行使的派系领袖不是玩家
     /// </summary>
-    [HarmonyPatch(typeof(DiplomaticBartersBehavior), new string[]
-     {
-                "ConsiderClanLeaveAsMercenary"
-     })]
+    [HarmonyPatch(typeof(DiplomaticBartersBehavior), "ConsiderClanLeaveAsMercenary")]
     public class ConsiderClanLeaveAsMercenary
     {
         public static bool Prefix( Clan clan)
@@ -90,9 +80,9 @@ namespace ArmsDealer.HookPatch
                 return true;
             }
 
-            // The AllowBetray setting lets the player's clans leave anyway; otherwise the original
+            // The allowBetray flag lets the player's clans leave anyway; otherwise the original
             // is skipped and the clan stays.
-            if (LogicArms.instance.AllowBetray)
+            if (NewEvents.instance.allowBetray)
             {
                 return true;
             }
@@ -103,22 +93,19 @@ namespace ArmsDealer.HookPatch
     /// <summary>
     /// 谈判劝降领主后领主会脱离主公家族/王国独立原因：判定所行使的派系领袖不是玩家
     /// </summary>
-    [HarmonyPatch(typeof(DiplomaticBartersBehavior), new string[]
-     {
-                "ConsiderClanLeaveKingdom"
-     })]
+    [HarmonyPatch(typeof(DiplomaticBartersBehavior), "ConsiderClanLeaveKingdom")]
     public class ConsiderClanLeaveKingdom
     {
         public static bool Prefix(Clan clan)
         {
             // Same rule as ConsiderClanLeaveAsMercenary: the player's kingdom is protected unless
-            // AllowBetray is set.
+            // allowBetray is set.
             if (clan.Kingdom.RulingClan != Clan.PlayerClan && clan.Kingdom.MapFaction.Leader != Hero.MainHero)
             {
                 return true;
             }
 
-            if (LogicArms.instance.AllowBetray)
+            if (NewEvents.instance.allowBetray)
             {
                 return true;
             }
@@ -126,22 +113,19 @@ namespace ArmsDealer.HookPatch
         }
     }
 
-    [HarmonyPatch(typeof(DiplomaticBartersBehavior), new string[]
-     {
-                "ConsiderDefection"
-     })]
+    [HarmonyPatch(typeof(DiplomaticBartersBehavior), "ConsiderDefection")]
     public class ConsiderDefection
     {
         public static bool Prefix(Clan clan1, Kingdom kingdom)
         {
             // Same rule as for leaving: defection out of the player's kingdom is blocked unless
-            // AllowBetray is set.
+            // allowBetray is set.
             if (clan1.Kingdom.RulingClan != Clan.PlayerClan && clan1.Kingdom.MapFaction.Leader != Hero.MainHero)
             {
                 return true;
             }
 
-            if (LogicArms.instance.AllowBetray)
+            if (NewEvents.instance.allowBetray)
             {
                 return true;
             }

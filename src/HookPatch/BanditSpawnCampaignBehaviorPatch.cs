@@ -1,8 +1,7 @@
 using System.Linq;
 using HarmonyLib;
 using TaleWorlds.CampaignSystem;
-using TaleWorlds.CampaignSystem.CampaignBehaviors;
-using TaleWorlds.CampaignSystem.Settlements;
+using TaleWorlds.CampaignSystem.SandBox.CampaignBehaviors;
 
 namespace ArmsDealer.HookPatch
 {

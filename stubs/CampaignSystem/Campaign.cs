@@ -76,6 +76,10 @@ namespace TaleWorlds.CampaignSystem
             CampaignGameStarter.AddModel(new DefaultCharacterDevelopmentModel());
             Models = new GameModels(CampaignGameStarter);
             CampaignBehaviorManager = new CampaignBehaviorManager(CampaignGameStarter);
+            // The game's own behaviours, before the modules add theirs.
+            CampaignGameStarter.AddBehavior(new SandBox.CampaignBehaviors.BarterBehaviors.DiplomaticBartersBehavior());
+            CampaignGameStarter.AddBehavior(new SandBox.CampaignBehaviors.HideoutCampaignBehavior());
+            CampaignGameStarter.AddBehavior(new SandBox.CampaignBehaviors.BanditSpawnCampaignBehavior());
         }
     }
 

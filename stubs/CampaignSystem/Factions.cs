@@ -78,6 +78,8 @@ namespace TaleWorlds.CampaignSystem
 
         public bool IsBanditFaction { get; set; }
 
+        public CultureObject Culture { get; set; }
+
         public bool IsEliminated { get; set; }
 
         public uint Color { get; set; }
@@ -99,6 +101,8 @@ namespace TaleWorlds.CampaignSystem
         public Hero Ruler => RulingClan?.Leader;
 
         public Clan RulingClan { get; set; }
+
+        public IFaction MapFaction => this;
 
         public bool IsEliminated { get; set; }
 

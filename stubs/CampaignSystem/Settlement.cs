@@ -1,5 +1,6 @@
 // Stand-in for the game's TaleWorlds.CampaignSystem, not the game's code: just what ArmsDealer calls.
 using System.Collections.Generic;
+using System.Linq;
 using TaleWorlds.Core;
 using TaleWorlds.Localization;
 using TaleWorlds.ObjectSystem;
@@ -49,6 +50,24 @@ namespace TaleWorlds.CampaignSystem
 
         public bool IsVillage => Village != null;
 
+        private Hideout _hideout;
+
+        /// <summary>Setting it also makes this the hideout's settlement.</summary>
+        public Hideout Hideout
+        {
+            get => _hideout;
+            set
+            {
+                _hideout = value;
+                if (value != null)
+                {
+                    value.Settlement = this;
+                }
+            }
+        }
+
+        public bool IsHideout => Hideout != null;
+
         public Clan OwnerClan { get; set; }
 
         public PartyBase Party { get; }
@@ -81,7 +100,7 @@ namespace TaleWorlds.CampaignSystem
         /// <summary>The settlement's places.</summary>
         public LocationComplex LocationComplex { get; } = new LocationComplex();
 
-        public T GetComponent<T>() where T : SettlementComponent => (Town as T) ?? (Village as T);
+        public T GetComponent<T>() where T : SettlementComponent => (Town as T) ?? (Village as T) ?? (Hideout as T);
 
         public Settlement()
         {
@@ -121,6 +140,17 @@ namespace TaleWorlds.CampaignSystem
         }
 
         public int FoodStocksUpperLimit() => FoodStocksLimit;
+    }
+
+    /// <summary>A bandits' hideout: infested while a bandit clan holds it.</summary>
+    public class Hideout : SettlementComponent
+    {
+        public static List<Hideout> All => Settlement.All.Where(s => s.IsHideout).Select(s => s.Hideout).ToList();
+
+        public bool IsInfested => Settlement.OwnerClan != null;
+
+        /// <summary>The bandit clan that holds the hideout, if any.</summary>
+        public IFaction MapFaction => Settlement.OwnerClan?.MapFaction;
     }
 
     public enum VillageStates

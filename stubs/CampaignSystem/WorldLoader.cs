@@ -84,7 +84,8 @@ namespace TaleWorlds.CampaignSystem
                     Renown = Float(element, "renown"),
                     Influence = Float(element, "influence"),
                     IsMinorFaction = Bool(element, "is_minor_faction"),
-                    IsBanditFaction = Bool(element, "is_bandit")
+                    IsBanditFaction = Bool(element, "is_bandit"),
+                    Culture = Ref<CultureObject>(element, "culture")
                 });
             }
             // Towns and castles first, so that their villages find them.
@@ -233,7 +234,7 @@ namespace TaleWorlds.CampaignSystem
         /// <summary>
         /// A settlement: id, name, owner (a clan), culture, and under Components a Town (is_castle,
         /// prosperity, security, loyalty, food_stocks, food_stocks_limit, food_change, wall_level,
-        /// gold) or a Village (bound, the town or castle it belongs to, hearth, state, gold); the
+        /// gold), a Village (bound, the town or castle it belongs to, hearth, state, gold) or a Hideout; the
         /// goods of its market under Market; its places (arena, ...) under Locations (Location: id, scenes, one
         /// per upgrade level). A village without owner or culture takes its town's.
         /// </summary>
@@ -274,6 +275,10 @@ namespace TaleWorlds.CampaignSystem
                 bound.BoundVillages.Add(settlement.Village);
                 settlement.OwnerClan = settlement.OwnerClan ?? bound.OwnerClan;
                 settlement.Culture = settlement.Culture ?? bound.Culture;
+            }
+            else if (element.SelectSingleNode("Components/Hideout") != null)
+            {
+                settlement.Hideout = new Hideout();
             }
             settlement.OwnerClan?.Settlements.Add(settlement);
             ReadItems(element, "Market", settlement.ItemRoster);

@@ -354,6 +354,27 @@ namespace TaleWorlds.MountAndBlade
             }
         }
 
+        /// <summary>The cheat kills the player's agent (killYourself), or its enemies: all of them
+        /// (killAll) or the first one (killEnemy); there are no horses here. True when one was killed.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool KillCheats(bool killAll, bool killEnemy, bool killHorse, bool killYourself)
+        {
+            List<Agent> enemies = _agents.Where(a => MainAgent != null && a.Team != null && a.Team.IsEnemyOf(MainAgent.Team)).ToList();
+            List<Agent> victims = killYourself ? new List<Agent> { MainAgent } : killAll ? enemies : enemies.Take(killEnemy ? 1 : 0).ToList();
+            foreach (Agent victim in victims.Where(v => v != null))
+            {
+                KillAgentCheat(victim);
+            }
+            return victims.Any(v => v != null);
+        }
+
+        /// <summary>The agent dies at once, killed by nobody.</summary>
+        public void KillAgentCheat(Agent agent)
+        {
+            agent.Health = 0f;
+            RemoveAgent(agent, null);
+        }
+
         private void RemoveAgent(Agent agent, Agent affectorAgent)
         {
             agent.State = AgentState.Killed;

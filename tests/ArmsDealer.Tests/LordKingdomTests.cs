@@ -300,6 +300,39 @@ namespace ArmsDealer.Tests
         }
 
         [Fact]
+        public void LoyaltyEnforcementStopsTheKingdomsClansFromLeavingOrDefecting()
+        {
+            TestGame.StartNewCampaign();
+            Kingdom kingdom = RuleKingdom();
+            Clan varro = HeroOf("lord_empire_2").Clan;
+            Clan yanyang = HeroOf("lord_ad_yanyang_leader").Clan;
+            Clan rowan = HeroOf("lord_vlandia_2").Clan;
+            ChangeKingdomAction.ApplyByJoinToKingdom(varro, kingdom);
+            ChangeKingdomAction.ApplyByJoinToKingdom(yanyang, kingdom);
+            // Varro's leader would go over to Vlandia, the mercenaries would leave, and Rowan,
+            // unhappy in Vlandia, would come over to the player.
+            HeroOf("lord_empire_2").SetPersonalRelation(Hero.MainHero, -50);
+            HeroOf("lord_empire_2").SetPersonalRelation(HeroOf("lord_vlandia_1"), 60);
+            HeroOf("lord_ad_yanyang_leader").SetPersonalRelation(Hero.MainHero, -50);
+            HeroOf("lord_vlandia_2").SetPersonalRelation(HeroOf("lord_vlandia_1"), -50);
+            HeroOf("lord_vlandia_2").SetPersonalRelation(Hero.MainHero, 60);
+            TalkToCompanion("allow_betray");
+            Clan.PlayerClan.Influence = 1000;
+
+            TestGame.Module.PassHours(24);
+
+            Assert.Equal(kingdom, varro.Kingdom);
+            Assert.Equal(kingdom, yanyang.Kingdom);
+            Assert.Equal(kingdom, rowan.Kingdom);
+
+            NewEvents.instance.allowBetray = true;
+            TestGame.Module.PassHours(24);
+
+            Assert.Equal(Get<Kingdom>("vlandia"), varro.Kingdom);
+            Assert.Null(yanyang.Kingdom);
+        }
+
+        [Fact]
         public void NegativeInfluenceSwitchesEnforcementOffAndBlocksSwitchingItOn()
         {
             TestGame.StartNewCampaign();

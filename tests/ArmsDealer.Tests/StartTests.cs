@@ -25,6 +25,7 @@ namespace ArmsDealer.Tests
             Assert.Contains(models, m => m is ClanInfluenceModel);
             Assert.DoesNotContain(models, m => m.GetType() == typeof(DefaultPartySpeedCalculatingModel)
                 || m.GetType() == typeof(DefaultPartyMoraleModel) || m.GetType() == typeof(DefaultClanPoliticsModel));
+            Assert.Contains(HarmonyLib.Harmony.GetAllPatchedMethods(), m => m.Name == "KillCheats");
             Assert.Equal(ConfigManager.Instance.Config.ChengyingThrustDamage,
                 MBObjectManager.Instance.GetObject<ItemObject>("ad_chengying").PrimaryWeapon.ThrustDamage);
 

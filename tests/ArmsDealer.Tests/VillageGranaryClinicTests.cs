@@ -36,6 +36,21 @@ namespace ArmsDealer.Tests
 
         private static string Text(string id) => new TextObject(id).ToString();
 
+        [Fact]
+        public void EachBanditClanInfestsOneHideoutAndTheBlackFlagCampHasItsOwnText()
+        {
+            TestGame.StartNewCampaign();
+
+            TestGame.Module.PassHours(24 * 3);
+
+            Assert.Equal("ad_bandit_blackflag", Get<Settlement>("hideout_ad_blackflag_1").OwnerClan?.StringId);
+            Assert.Single(Hideout.All, h => h.IsInfested && h.Settlement.Culture.StringId == "looters");
+            Enter("hideout_ad_blackflag_1");
+            Assert.StartsWith("You spy though the trees", Menus.CurrentMenu.MenuTitle.ToString());
+            Enter("hideout_forest_2");
+            Assert.DoesNotContain("You spy", Menus.CurrentMenu.MenuTitle.ToString());
+        }
+
         private static TroopRosterElement Troop(string id) => MobileParty.MainParty.MemberRoster.GetTroopRoster().Single(e => e.Character.StringId == id);
 
         [Fact]

@@ -33,6 +33,10 @@ namespace TaleWorlds.CampaignSystem.GameMenus
             {
                 return settlement.Village.VillageState == VillageStates.Looted ? "village_looted" : "village";
             }
+            if (settlement.IsHideout)
+            {
+                return "hideout_place";
+            }
             return settlement.IsCastle ? "castle" : "town";
         }
 
@@ -46,7 +50,7 @@ namespace TaleWorlds.CampaignSystem.GameMenus
             starter.AddGameMenuOption(menuId, optionId, "{=!}" + text, args => true, args => GameMenu.SwitchToMenu(target));
         }
 
-        private static void AddLeave(CampaignGameStarter starter, string menuId, string optionId)
+        internal static void AddLeave(CampaignGameStarter starter, string menuId, string optionId)
         {
             starter.AddGameMenuOption(menuId, optionId, "{=!}Leave", args =>
             {
