@@ -1,5 +1,4 @@
 using TaleWorlds.CampaignSystem;
-using TaleWorlds.CampaignSystem.TournamentGames;
 using TaleWorlds.Core;
 using TaleWorlds.MountAndBlade;
 

@@ -1,4 +1,4 @@
-using TaleWorlds.CampaignSystem.TournamentGames;
+using TaleWorlds.CampaignSystem;
 
 namespace ArmsDealer
 {

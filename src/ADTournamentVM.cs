@@ -1,3 +1,4 @@
+using ArmsDealer.MissionLogics;
 using ArmsDealer.Utils;
 using SandBox.View.Missions;
 using System;
@@ -5,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.Core;
-using TaleWorlds.Core.ViewModelCollection.Selector;
+using TaleWorlds.Core.ViewModelCollection;
 using TaleWorlds.Library;
 using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
@@ -19,7 +20,7 @@ namespace ArmsDealer
     public class ADTournamentVM : ViewModel
     {
         public Action DisableUI { get; }
-        public ADFightTournamentBehavior TournamentBehavior { get; }
+        public ADFightTournamentMissionLogic TournamentBehavior { get; }
 
         /// <summary>
         /// Holds the same four objects as Round1 to Round4 in order, so code can reach a round by
@@ -42,7 +43,7 @@ namespace ArmsDealer
         /// The tea fee can therefore only be paid before the first of those actions.
         /// </summary>
         private bool canPlaceTeaCost = true;
-        public ADTournamentVM(Action disableUI, ADFightTournamentBehavior tournamentBehavior)
+        public ADTournamentVM(Action disableUI, ADFightTournamentMissionLogic tournamentBehavior)
         {
             DisableUI = disableUI;
             CurrentMatch = new ADTournamentMatchVM();

@@ -1,16 +1,11 @@
+using ArmsDealer.MissionLogics;
 using ArmsDealer.Utils;
 using Helpers;
 using SandBox;
-using SandBox.Missions.MissionLogics;
-using SandBox.Missions.MissionLogics.Arena;
 using System.Collections.Generic;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Actions;
 using TaleWorlds.CampaignSystem.GameMenus;
-using TaleWorlds.CampaignSystem.Party;
-using TaleWorlds.CampaignSystem.Roster;
-using TaleWorlds.CampaignSystem.Settlements;
-using TaleWorlds.CampaignSystem.Settlements.Locations;
 using TaleWorlds.Core;
 using TaleWorlds.Library;
 using TaleWorlds.Localization;
@@ -218,14 +213,14 @@ namespace ArmsDealer
                     SandBoxMissions.CreateSandBoxMissionInitializerRecord(scene),
                     missionController =>
                     {
-                        // The same controller instance is handed to ADFightTournamentBehavior, so
+                        // ADFightTournamentMissionLogic finds this controller in the mission, so
                         // both work on one object.
                         ADTournamentFightMissionController behavior = new ADTournamentFightMissionController(Settlement.CurrentSettlement.Culture);
-                        return new MissionBehavior[] {
+                        return new MissionBehaviour[] {
                             new CampaignMissionComponent(),
                             new EquipmentControllerLeaveLogic(),
                             behavior,
-                            new ADFightTournamentBehavior(game, Settlement.CurrentSettlement, behavior),
+                            new ADFightTournamentMissionLogic(game, Settlement.CurrentSettlement),
                             new AgentVictoryLogic(),
                             new MissionAgentPanicHandler(),
                             new AgentHumanAILogic(),

@@ -4,8 +4,6 @@ using System.Linq;
 using ArmsDealer.Utils;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Actions;
-using TaleWorlds.CampaignSystem.Party;
-using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
 using TaleWorlds.Library;
 using TaleWorlds.Localization;
@@ -116,7 +114,7 @@ namespace ArmsDealer.MissionLogics
         public override void OnMissionTick(float dt)
         {
             var missionController =
-                Mission.Current.GetMissionBehavior<ADTournamentFightMissionController>();
+                Mission.Current.GetMissionBehaviour<ADTournamentFightMissionController>();
 
             var currentMatch = CurrentMatch;
             // Only a match in the Started state is ended here, so a match already closed by
@@ -132,7 +130,7 @@ namespace ArmsDealer.MissionLogics
             CurrentMatch.Start();
             Mission.SetMissionMode(MissionMode.Tournament, true);
             var missionBehavior =
-                Mission.Current.GetMissionBehavior<ADTournamentFightMissionController>();
+                Mission.Current.GetMissionBehaviour<ADTournamentFightMissionController>();
             missionBehavior.StartMatch(CurrentMatch, isPlayerJoining, NextRound == null);
         }
 
@@ -141,7 +139,7 @@ namespace ArmsDealer.MissionLogics
             // Started first so EndCurrentMatch receives a started match, just as after a played
             // one.
             CurrentMatch.Start();
-            var missionBehavior = Mission.Current.GetMissionBehavior<ADTournamentFightMissionController>();
+            var missionBehavior = Mission.Current.GetMissionBehaviour<ADTournamentFightMissionController>();
             missionBehavior?.SkipMatch(CurrentMatch);
             EndCurrentMatch(isLeave);
         }
@@ -159,7 +157,7 @@ namespace ArmsDealer.MissionLogics
                 HandleNonWinnerParticipant(participant);
             }
 
-            var missionBehavior = Mission.Current.GetMissionBehavior<ADTournamentFightMissionController>();
+            var missionBehavior = Mission.Current.GetMissionBehaviour<ADTournamentFightMissionController>();
             missionBehavior?.OnMatchEnded();
 
             if (NextRound != null)
@@ -254,7 +252,7 @@ namespace ArmsDealer.MissionLogics
             {
                 int loanAmount = totalWager - Hero.MainHero.Gold;
                 Hero.MainHero.Gold = 0;
-                Campaign.Current.GetCampaignBehavior<Behaviors.BankCampaignBehavior>().BankLoan += loanAmount;
+                Campaign.Current.GetCampaignBehavior<BankCampaignBehavior>().BankLoan += loanAmount;
                 MBTextManager.SetTextVariable("AD_FINISH_MONEY", totalWager);
                 MBTextManager.SetTextVariable("AD_FINISH_MORE_MONEY", loanAmount);
                 ADInfo.Display("{=adMsgCreateTournamentGiveMoreMoney}You acted as the banker for this tournament and needed to pay out {AD_FINISH_MONEY}{GOLD_ICON}. Since your funds were depleted, a bank loan of {AD_FINISH_MORE_MONEY}{GOLD_ICON} was taken to cover the shortfall.",Colors.Red,"");

@@ -23,5 +23,11 @@ namespace ArmsDealer.Utils
             }
             InformationManager.DisplayMessage(new InformationMessage(new TextObject(text).ToString(), color));
         }
+
+        /// <summary>Shows the text (a "{=id}" text id may be given) as a quick notice in the middle of the screen.</summary>
+        public static void QuickDisplay(string text)
+        {
+            InformationManager.AddQuickInformation(new TextObject(text));
+        }
     }
 }

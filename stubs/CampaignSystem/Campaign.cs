@@ -40,6 +40,9 @@ namespace TaleWorlds.CampaignSystem
 
         public CampaignBehaviorManager CampaignBehaviorManager { get; }
 
+        /// <summary>The campaign's behaviour of this type (CampaignBehaviorManager.GetBehavior).</summary>
+        public T GetCampaignBehavior<T>() where T : CampaignBehaviorBase => CampaignBehaviorManager.GetBehavior<T>();
+
         /// <summary>The encounter the player is in, if any (PlayerEncounter.Current).</summary>
         public PlayerEncounter PlayerEncounter { get; internal set; }
 

@@ -225,6 +225,8 @@ namespace TaleWorlds.CampaignSystem
         /// <summary>The main hero's character.</summary>
         public static CharacterObject PlayerCharacter => Hero.MainHero?.CharacterObject;
 
+        public bool IsPlayerCharacter => this == PlayerCharacter;
+
         /// <summary>How strong one such troop is: it grows with the tier.</summary>
         public float GetPower() => Tier + 1f;
     }

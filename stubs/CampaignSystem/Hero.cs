@@ -57,6 +57,12 @@ namespace TaleWorlds.CampaignSystem
 
         public bool IsPlayerCompanion => IsWanderer && Clan != null && Clan == Clan.PlayerClan;
 
+        public bool IsArtisan => CharacterObject?.Occupation == Occupation.Artisan;
+
+        public bool IsGangLeader => CharacterObject?.Occupation == Occupation.GangLeader;
+
+        public bool IsMerchant => CharacterObject?.Occupation == Occupation.Merchant;
+
         public bool CanBeCompanion => IsWanderer && Clan == null;
 
         /// <summary>The player has talked with the hero before (set when a conversation with the hero ends).</summary>

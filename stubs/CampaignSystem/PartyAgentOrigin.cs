@@ -14,6 +14,9 @@ namespace TaleWorlds.CampaignSystem
         /// <summary>The stand-in's parties carry no banner.</summary>
         public Banner Banner => null;
 
+        /// <summary>A party's troops are counted, not named, so the agent names no single troop.</summary>
+        public int UniqueSeed => 0;
+
         public PartyAgentOrigin(PartyBase party, CharacterObject character)
         {
             Party = party;

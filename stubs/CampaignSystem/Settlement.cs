@@ -1,5 +1,6 @@
 // Stand-in for the game's TaleWorlds.CampaignSystem, not the game's code: just what ArmsDealer calls.
 using System.Collections.Generic;
+using System.Linq;
 using TaleWorlds.Core;
 using TaleWorlds.Localization;
 using TaleWorlds.ObjectSystem;
@@ -62,6 +63,9 @@ namespace TaleWorlds.CampaignSystem
         public List<Hero> Notables { get; } = new List<Hero>();
 
         public List<Village> BoundVillages { get; } = new List<Village>();
+
+        /// <summary>The parties on the map that are in the settlement now.</summary>
+        public List<MobileParty> Parties => MobileParty.All.Where(p => p.CurrentSettlement == this).ToList();
 
         /// <summary>The siege laid to the settlement, if any.</summary>
         public SiegeEvent SiegeEvent { get; set; }

@@ -11,11 +11,14 @@ namespace TaleWorlds.CampaignSystem
 
         public Banner Banner { get; }
 
-        /// <summary>The stand-in has no troop ranks and no unique troops, so only the character and banner are kept.</summary>
+        public int UniqueSeed { get; }
+
+        /// <summary>The stand-in has no troop ranks, so the character, banner and troop's seed are kept.</summary>
         public SimpleAgentOrigin(BasicCharacterObject character, int rank = -1, Banner banner = null, UniqueTroopDescriptor uniqueNo = default(UniqueTroopDescriptor))
         {
             Troop = character;
             Banner = banner;
+            UniqueSeed = uniqueNo.UniqueSeed;
         }
     }
 }

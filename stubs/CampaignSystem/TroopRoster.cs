@@ -44,6 +44,9 @@ namespace TaleWorlds.CampaignSystem
             OwnerParty = ownerParty;
         }
 
+        /// <summary>A loose roster, of no party.</summary>
+        public static TroopRoster CreateDummyTroopRoster() => new TroopRoster();
+
         /// <summary>The party whose roster this is; null for a loose roster.</summary>
         public PartyBase OwnerParty { get; }
 
@@ -169,6 +172,15 @@ namespace TaleWorlds.CampaignSystem
         }
 
         public TroopRosterElement GetElementCopyAtIndex(int index) => _elements[index];
+
+        /// <summary>Adds every troop of the other roster (counts, wounded and experience).</summary>
+        public void Add(TroopRoster troopRoster)
+        {
+            foreach (TroopRosterElement element in troopRoster.GetTroopRoster())
+            {
+                AddToCounts(element.Character, element.Number, false, element.WoundedNumber, element.Xp);
+            }
+        }
 
         /// <summary>Walks a copy of the elements, so the roster may change meanwhile.</summary>
         public IEnumerator<TroopRosterElement> GetEnumerator() => _elements.ToList().GetEnumerator();

@@ -29,6 +29,11 @@ namespace TaleWorlds.Core
 
         public GameTextManager GameTextManager { get; } = new GameTextManager();
 
+        private int _lastUniqueTroopSeed;
+
+        /// <summary>A new seed each time it is read (1, 2, ...), to name one troop.</summary>
+        public int NextUniqueTroopSeed => ++_lastUniqueTroopSeed;
+
         public Game(GameType gameType)
         {
             GameType = gameType;

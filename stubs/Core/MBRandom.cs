@@ -11,6 +11,8 @@ namespace TaleWorlds.Core
         /// <summary>A random whole number from min up to, not including, max.</summary>
         public static int RandomInt(int min, int max) => Random.Next(min, max);
 
+        public static int RandomInt(int max) => Random.Next(max);
+
         /// <summary>A random number from 0 up to, not including, 1.</summary>
         public static float RandomFloat => (float)Random.NextDouble();
 

@@ -8,6 +8,11 @@ namespace TaleWorlds.Library
         public static float Clamp(float value, float minValue, float maxValue) => Math.Max(minValue, Math.Min(maxValue, value));
 
         public static int Ceiling(float f) => (int)Math.Ceiling(f);
+
+        public static int Min(int a, int b) => Math.Min(a, b);
+
+        /// <summary>2 to the power n.</summary>
+        public static int PowTwo32(int n) => 1 << n;
     }
 
     public static class MBMath

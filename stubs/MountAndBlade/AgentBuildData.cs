@@ -11,6 +11,9 @@ namespace TaleWorlds.MountAndBlade
 
         /// <summary>The banner the agent fights under, if any.</summary>
         Banner Banner { get; }
+
+        /// <summary>The seed of the troop the agent stands for (0 when it names none).</summary>
+        int UniqueSeed { get; }
     }
 
     /// <summary>What a new agent is made of, set step by step before Mission.SpawnAgent.</summary>

@@ -79,6 +79,9 @@ namespace TaleWorlds.MountAndBlade
 
         public bool MissionEnded { get; private set; }
 
+        /// <summary>What the mission is doing now (a battle, a tournament match, ...).</summary>
+        public MissionMode Mode { get; private set; }
+
         public Mission(Scene scene)
         {
             Scene = scene;
@@ -91,6 +94,9 @@ namespace TaleWorlds.MountAndBlade
         }
 
         public T GetMissionBehaviour<T>() where T : class => _missionBehaviours.OfType<T>().FirstOrDefault();
+
+        /// <summary>The mission goes into the mode; no camera or interface here, so nothing else changes.</summary>
+        public void SetMissionMode(MissionMode newMode, bool atStart) => Mode = newMode;
 
         /// <summary>Puts a new agent into the mission and tells the behaviours.</summary>
         internal void AddAgent(Agent agent)
@@ -367,6 +373,14 @@ namespace TaleWorlds.MountAndBlade
                 MainAgent = null;
             }
         }
+    }
+
+    /// <summary>What a mission is doing.</summary>
+    public enum MissionMode
+    {
+        StartUp,
+        Battle,
+        Tournament
     }
 
     /// <summary>A thing of the scene that a mission uses (a door, a siege engine); the stand-in's scenes have none.</summary>

@@ -18,6 +18,26 @@ namespace TaleWorlds.MountAndBlade
     {
     }
 
+    /// <summary>Frightened agents run; here the player moves every agent, so it adds nothing.</summary>
+    public class MissionAgentPanicHandler : MissionLogic
+    {
+    }
+
+    /// <summary>Keeps agents inside the scene's hard border; no 3D here, so it adds nothing.</summary>
+    public class MissionHardBorderPlacer : MissionLogic
+    {
+    }
+
+    /// <summary>Sets the mission's boundaries from the scene; no 3D here, so it adds nothing.</summary>
+    public class MissionBoundaryPlacer : MissionLogic
+    {
+    }
+
+    /// <summary>Records a mission's highlights as video; no recording here, so it adds nothing.</summary>
+    public class HighlightsController : MissionLogic
+    {
+    }
+
     /// <summary>Something that follows the fight (such as the scoreboard).</summary>
     public interface IBattleObserver
     {

@@ -56,6 +56,16 @@ namespace SandBox
     {
     }
 
+    /// <summary>Lets the player leave an arena mission from the equipment screen; the stand-in has no such screen, so it adds nothing.</summary>
+    public class EquipmentControllerLeaveLogic : MissionLogic
+    {
+    }
+
+    /// <summary>The campaign's highlights of a mission; no recording here, so it adds nothing.</summary>
+    public class SandboxHighlightsController : MissionLogic
+    {
+    }
+
     /// <summary>Ties a mission to the campaign (its conversations and time); the stand-in needs nothing more.</summary>
     public class CampaignMissionComponent : MissionLogic
     {

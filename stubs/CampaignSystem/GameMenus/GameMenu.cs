@@ -1,5 +1,7 @@
 // Stand-in for the game's TaleWorlds.CampaignSystem.GameMenus, not the game's code: just what ArmsDealer calls.
+using System;
 using System.Collections.Generic;
+using TaleWorlds.Core;
 using TaleWorlds.Localization;
 
 namespace TaleWorlds.CampaignSystem.GameMenus
@@ -198,6 +200,34 @@ namespace TaleWorlds.CampaignSystem.GameMenus
         public MenuContext(GameMenu gameMenu)
         {
             GameMenu = gameMenu;
+        }
+
+        /// <summary>
+        /// The player picks up to the most men of the full roster, shown as a multi-selection inquiry
+        /// with an element for each man (greyed out when his troop's status may not change); the men
+        /// picked go to onDone as a new roster. The answer names the whole selection, so the initial
+        /// selections are not kept.
+        /// </summary>
+        public void OpenTroopSelection(TroopRoster fullRoster, TroopRoster initialSelections, Func<CharacterObject, bool> canChangeStatusOfTroop,
+            Action<TroopRoster> onDone, int maxSelectableTroopCount)
+        {
+            List<InquiryElement> elements = new List<InquiryElement>();
+            foreach (TroopRosterElement element in fullRoster.GetTroopRoster())
+            {
+                for (int i = 0; i < element.Number; i++)
+                {
+                    elements.Add(new InquiryElement(element.Character, element.Character.Name.ToString(), null, canChangeStatusOfTroop(element.Character), null));
+                }
+            }
+            InformationManager.ShowMultiSelectionInquiry(new MultiSelectionInquiryData("", "", elements, true, maxSelectableTroopCount, "", "", chosen =>
+            {
+                TroopRoster selected = TroopRoster.CreateDummyTroopRoster();
+                foreach (InquiryElement element in chosen)
+                {
+                    selected.AddToCounts((CharacterObject)element.Identifier, 1);
+                }
+                onDone(selected);
+            }, null));
         }
     }
 }

@@ -42,6 +42,12 @@ namespace TaleWorlds.Engine.GauntletUI
             return movie;
         }
 
+        /// <summary>The movie is no longer shown.</summary>
+        public void ReleaseMovie(GauntletMovie movie)
+        {
+            _movies.Remove(movie);
+        }
+
         private static string FindPrefab(string movieName)
         {
             string modules = Path.Combine(BasePath.Name, "Modules");
