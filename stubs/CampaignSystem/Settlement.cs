@@ -82,6 +82,9 @@ namespace TaleWorlds.CampaignSystem
 
         public List<Village> BoundVillages { get; } = new List<Village>();
 
+        /// <summary>The parties on the map that are in the settlement now.</summary>
+        public List<MobileParty> Parties => MobileParty.All.Where(p => p.CurrentSettlement == this).ToList();
+
         /// <summary>The siege laid to the settlement, if any.</summary>
         public SiegeEvent SiegeEvent { get; set; }
 
