@@ -365,13 +365,14 @@ namespace TaleWorlds.MountAndBlade
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool KillCheats(bool killAll, bool killEnemy, bool killHorse, bool killYourself)
         {
-            List<Agent> enemies = _agents.Where(a => MainAgent != null && a.Team != null && a.Team.IsEnemyOf(MainAgent.Team)).ToList();
+            List<Agent> enemies = MainAgent == null ? new List<Agent>() : _agents.Where(a => a.Team != null && a.Team.IsEnemyOf(MainAgent.Team)).ToList();
             List<Agent> victims = killYourself ? new List<Agent> { MainAgent } : killAll ? enemies : enemies.Take(killEnemy ? 1 : 0).ToList();
-            foreach (Agent victim in victims.Where(v => v != null))
+            victims.RemoveAll(v => v == null);
+            foreach (Agent victim in victims)
             {
                 KillAgentCheat(victim);
             }
-            return victims.Any(v => v != null);
+            return victims.Count > 0;
         }
 
         /// <summary>The agent dies at once, killed by nobody.</summary>

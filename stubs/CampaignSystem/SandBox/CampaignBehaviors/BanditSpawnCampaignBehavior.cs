@@ -24,8 +24,12 @@ namespace TaleWorlds.CampaignSystem.SandBox.CampaignBehaviors
         {
             foreach (Clan clan in Clan.BanditFactions.ToList())
             {
+                if (GetInfestedHideoutCount(clan) >= InfestedHideoutLimit)
+                {
+                    continue;
+                }
                 Hideout free = Hideout.All.FirstOrDefault(h => !h.IsInfested && h.Settlement.Culture == clan.Culture);
-                if (free != null && GetInfestedHideoutCount(clan) < InfestedHideoutLimit)
+                if (free != null)
                 {
                     free.Settlement.OwnerClan = clan;
                     clan.Settlements.Add(free.Settlement);

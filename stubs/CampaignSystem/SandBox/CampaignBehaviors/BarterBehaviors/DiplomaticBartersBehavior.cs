@@ -34,11 +34,15 @@ namespace TaleWorlds.CampaignSystem.SandBox.CampaignBehaviors.BarterBehaviors
                             ConsiderDefection(clan, other);
                         }
                     }
-                    if (clan.Kingdom == kingdom && clan.IsMinorFaction)
+                    if (clan.Kingdom != kingdom)
+                    {
+                        continue;
+                    }
+                    if (clan.IsMinorFaction)
                     {
                         ConsiderClanLeaveAsMercenary(clan);
                     }
-                    else if (clan.Kingdom == kingdom)
+                    else
                     {
                         ConsiderClanLeaveKingdom(clan);
                     }
