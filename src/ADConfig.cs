@@ -117,8 +117,10 @@ namespace ArmsDealer
                         //detect comments
                         else if (chr == '/' && str.Count > 0 && str.Last() == '/') 
                         {
+                            // skip the rest of the commented line
+                            while ((chr = configFile.ReadByte()) != -1 && chr != '\n') { }
                             str.Clear();
-                            lineClear = false;
+                            lineClear = chr == '\n';
                             continue;
                         }
                         //end of text
