@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using ArmsDealer.Utils;
 using HarmonyLib;
 using Helpers;
@@ -121,10 +120,13 @@ namespace ArmsDealer {
                     sentence.OnCondition = () => condition() && (sentenceCondition?.Invoke() ?? true);
                 } else {
                     // A sentence that is not registered yet is looked up again about five seconds
-                    // later, on a thread pool task. If it is still absent at that point, it is
+                    // later, on a campaign tick. If it is still absent at that point, it is
                     // left unchanged.
-                    Task.Run(async () => {
-                        await Task.Delay(5000);
+                    var retryAt = DateTime.Now.AddSeconds(5);
+                    var retried = false;
+                    CampaignEvents.TickEvent.AddNonSerializedListener(this, (float dt) => {
+                        if (retried || DateTime.Now < retryAt) return;
+                        retried = true;
                         sentence = GetSentence(gameInitializer, sentenceId);
                         if (sentence != null) {
                             var sentenceCondition = sentence.OnCondition;

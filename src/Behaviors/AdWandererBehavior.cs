@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Threading.Tasks;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Actions;
 using TaleWorlds.CampaignSystem.Conversation;
@@ -150,11 +149,14 @@ public class AdWandererBehavior : CampaignBehaviorBase
             else
             {
                 // If the sentence is not registered yet, this retries once, five seconds later, on
-                // a thread-pool thread. If it is still missing then, the block is never applied
+                // a campaign tick. If it is still missing then, the block is never applied
                 // for that id.
-                Task.Run(async () =>
+                var retryAt = DateTime.Now.AddSeconds(5);
+                var retried = false;
+                CampaignEvents.TickEvent.AddNonSerializedListener(this, (float dt) =>
                 {
-                    await Task.Delay(5000);
+                    if (retried || DateTime.Now < retryAt) return;
+                    retried = true;
                     var delayedSentence = GetSentence(gameInitializer, sentenceId);
                     if (delayedSentence != null)
                     {

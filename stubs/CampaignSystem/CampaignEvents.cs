@@ -10,6 +10,7 @@ namespace TaleWorlds.CampaignSystem
     {
         public static MbEvent<CampaignGameStarter> OnSessionLaunchedEvent { get; private set; } = new MbEvent<CampaignGameStarter>();
         public static MbEvent OnNewGameCreatedEvent3 { get; private set; } = new MbEvent();
+        public static MbEvent<float> TickEvent { get; private set; } = new MbEvent<float>();
         public static MbEvent HourlyTickEvent { get; private set; } = new MbEvent();
         public static MbEvent DailyTickEvent { get; private set; } = new MbEvent();
         public static MbEvent AfterDailyTickEvent { get; private set; } = new MbEvent();
@@ -31,6 +32,7 @@ namespace TaleWorlds.CampaignSystem
         {
             OnSessionLaunchedEvent = new MbEvent<CampaignGameStarter>();
             OnNewGameCreatedEvent3 = new MbEvent();
+            TickEvent = new MbEvent<float>();
             HourlyTickEvent = new MbEvent();
             DailyTickEvent = new MbEvent();
             AfterDailyTickEvent = new MbEvent();

@@ -151,7 +151,7 @@ namespace TaleWorlds.MountAndBlade
             Game.Current.GameStateManager.PushState(new MapState());
         }
 
-        /// <summary>One application frame: the modules' ticks, the running mission's, then the screens'.</summary>
+        /// <summary>One application frame: the modules' ticks, the running mission's (or else the campaign's), then the screens'.</summary>
         public void Tick(float dt = 0.016f)
         {
             foreach (MBSubModuleBase subModule in SubModules)
@@ -159,6 +159,10 @@ namespace TaleWorlds.MountAndBlade
                 subModule.OnApplicationTick(dt);
             }
             Mission.Current?.Tick(dt);
+            if (Mission.Current == null && Campaign.Current != null)
+            {
+                CampaignEvents.TickEvent.Invoke(dt);
+            }
             ScreenManager.Tick(dt);
         }
 

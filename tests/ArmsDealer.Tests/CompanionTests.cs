@@ -137,11 +137,12 @@ namespace ArmsDealer.Tests
             Assert.DoesNotContain("wanderer_meet_player_response1", Options());
             Say("ad_zhangsan_story_recruit_1_option_1", "ad_zhangsan_story_recruit_1_option_2", "ad_zhangsan_story_recruit_1_option_4");
             PassDay();
-            // "cheat_choice" is added after the wanderer behaviour; its wrap comes about five seconds later.
+            // "cheat_choice" is added after the wanderer behaviour; its wrap comes on a campaign frame about five seconds later.
             Stopwatch clock = Stopwatch.StartNew();
             do
             {
                 Thread.Sleep(250);
+                TestGame.Module.Tick();
                 Talk(ZhangSan);
             } while (Options().Contains("cheat_choice") && clock.ElapsedMilliseconds < 10000);
             Assert.DoesNotContain("cheat_choice", Options());
