@@ -50,11 +50,18 @@ namespace ArmsDealer
         public bool IsRemind = false; // 是否已经提醒过上班了
         public bool IsFinalWork = false; // 是否已经提醒过下班了
 
+        private static BankCampaignBehavior _configSubscriber;
+
         public override void RegisterEvents()
         {
             CampaignEvents.OnSessionLaunchedEvent.AddNonSerializedListener(this, OnSessionLaunched);
             CampaignEvents.WeeklyTickEvent.AddNonSerializedListener(this, HandleBankWeeklyTickEvent);
             StoryMode.StoryModeEvents.OnStoryModeTutorialEndedEvent.AddNonSerializedListener(this, ActionForLegacyIssue);
+            if (_configSubscriber != null)
+            {
+                ConfigMenuVM.SaveConfigAction -= _configSubscriber.ActionForLegacyIssue;
+            }
+            _configSubscriber = this;
             ConfigMenuVM.SaveConfigAction += ActionForLegacyIssue;
             CampaignEvents.HourlyTickEvent.AddNonSerializedListener(this, HandleStartWorkTips);
 
@@ -216,6 +223,10 @@ namespace ArmsDealer
         /// </summary>
         public void ActionForLegacyIssue()
         {
+            if (Campaign.Current == null)
+            {
+                return;
+            }
             // 如果配置了要开启传说简单任务
             if (ConfigManager.Instance.Config.ToggleLegacyTask)
             {
@@ -687,8 +698,13 @@ namespace ArmsDealer
                     ADInfo.Display("{=adBankEroorNumber}", Colors.Red);
                     return;
                 }
-                // Negative amounts pass every check here. Bounds are compared only against the
-                // upper limit.
+                // Negative amounts are rejected as invalid numbers. The upper limit is the
+                // hero's gold.
+                if (depositMoney < 0)
+                {
+                    ADInfo.Display("{=adBankEroorNumber}", Colors.Red);
+                    return;
+                }
                 if (depositMoney > Hero.MainHero.Gold)
                 {
                     ADInfo.Display("{=adBankNotEnoughMoney}", Colors.Red);
@@ -711,7 +727,7 @@ namespace ArmsDealer
             else
             {
                 int drawMoney = 0;
-                if (!int.TryParse(inputText, out drawMoney))
+                if (!int.TryParse(inputText, out drawMoney) || drawMoney < 0)
                 {
                     ADInfo.Display("{=adBankEroorNumber}", Colors.Red);
                     return;
@@ -738,14 +754,14 @@ namespace ArmsDealer
             else
             {
                 int loanMoney = 0;
-                if (!int.TryParse(inputText, out loanMoney))
+                if (!int.TryParse(inputText, out loanMoney) || loanMoney < 0)
                 {
                     ADInfo.Display("{=adBankEroorNumber}", Colors.Red);
                     return;
                 }
-                // Only the upper bound is checked. Because the loan option is shown only while
-                // BankLoan == 0, this assignment replaces a zero balance rather than adding to an
-                // existing one.
+                // Past the negative check, only the upper bound is checked. Because the loan option
+                // is shown only while BankLoan == 0, this assignment replaces a zero balance rather
+                // than adding to an existing one.
                 if (loanMoney > BankMaxLoan)
                 {
                     ADInfo.Display("{=adBankMoreLoanThanLimit}", Colors.Red);
@@ -775,6 +791,11 @@ namespace ArmsDealer
                 }
                 // Cash is checked before the loan balance, so the player gets the "not enough
                 // money" message first when both checks fail.
+                if (payMoney < 0)
+                {
+                    ADInfo.Display("{=adBankEroorNumber}", Colors.Red);
+                    return;
+                }
                 if (payMoney > Hero.MainHero.Gold)
                 {
                     ADInfo.Display("{=adBankNotEnoughMoney}", Colors.Red);

@@ -200,6 +200,13 @@ namespace ArmsDealer.Tests
             Choose("draw");
             Type("1");
             Assert.Equal("Your balance is insufficient.", LastMessage);
+            // A negative amount would move gold the other way past these checks.
+            Choose("deposit");
+            Type("-1000");
+            Assert.Equal("Invalid amount entered.", LastMessage);
+            Choose("draw");
+            Type("-1000");
+            Assert.Equal("Invalid amount entered.", LastMessage);
 
             Assert.Equal(10000, Hero.MainHero.Gold);
             Assert.Equal(0, Bank.BankDeposit);
@@ -217,6 +224,9 @@ namespace ArmsDealer.Tests
             Choose("pay");
             Type("1001");
             Assert.Equal("The repayment amount exceeds the loan balance. Please enter a valid amount.", LastMessage);
+            Choose("pay");
+            Type("-5000");
+            Assert.Equal("Invalid amount entered.", LastMessage);
 
             Assert.Equal(1000, Bank.BankLoan);
             Assert.Equal(11000, Hero.MainHero.Gold);
