@@ -95,9 +95,8 @@ namespace ArmsDealer.Behaviors
 
         private void HandleMercenaryClanChangedKingdom(Hero hero, Clan clan)
         {
-            // Any report of the player's clan through this event dismisses staff, whichever hero
-            // moved.
-            if (clan == Hero.MainHero.Clan && IsBankStaff())
+            // Only a clan change of the player hero dismisses staff.
+            if (hero == Hero.MainHero && IsBankStaff())
             {
                 TerminateEmployment("{=adBankWorkWarFired}Your actions have violated the neutrality principles of the Calradia Bank, and as a result, you have been dismissed by the bank.");
             }
@@ -312,6 +311,7 @@ namespace ArmsDealer.Behaviors
                     // Joining binds the job to this town and marks today's work as done, so the
                     // 22:00 check does not penalise the day of joining.
                     _bankJobLevel = 1;
+                    _performance = 5;
                     _workSettlementId = Settlement.CurrentSettlement.StringId;
                     _isEndWork = true;
                     GameMenu.SwitchToMenu("ad_menu_bank");
@@ -458,15 +458,15 @@ namespace ArmsDealer.Behaviors
             int time2 = random.Next(3, 5);
             int sumTime = time1 + time2;
 
-            // The expected answer compounds at 0.25% over time2 only, while the prompt shows time1
-            // and the sum. For example, an amount of 2000 with time2 = 3 gives 2000 × 1.0025³ ≈
-            // 2015.04, truncated to 2015.
-            int answer = (int)(amount * Math.Pow(1.0025, time2));
+            // The expected answer compounds at 0.25% over time1 + time2, both shown in the prompt.
+            // For example, an amount of 2000 with a sum of 4 gives 2000 × 1.0025⁴ ≈ 2020.08,
+            // truncated to 2020.
+            int answer = (int)(amount * Math.Pow(1.0025, sumTime));
 
             MBTextManager.SetTextVariable("EVENT_MAN_NAME", notable.Name);
             MBTextManager.SetTextVariable("AD_VALUE", time1);
             MBTextManager.SetTextVariable("AD_VALUE1", amount);
-            MBTextManager.SetTextVariable("AD_VALUE2", sumTime);
+            MBTextManager.SetTextVariable("AD_VALUE2", time2);
 
             ShowBankWorkInquiry(
                 "{=adInquiryBankWorkEvent2}Account Reconciliation",
