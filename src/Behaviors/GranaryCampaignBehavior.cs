@@ -297,6 +297,7 @@ namespace ArmsDealer.Behaviors {
 
         private void UpdateHoardingProgress(MenuCallbackArgs args, CampaignTime dt, List<ItemObject> foodItems) {
             // Ticks arrive as campaign time, and the schedule is counted in days.
+            int previousDay = (int)_waitTime;
             _waitTime += (float)dt.ToDays;
             args.MenuContext.GameMenu.SetProgressOfWaitingInMenu(_waitTime / _costTime);
             Town town = Settlement.CurrentSettlement.Town;
@@ -306,16 +307,16 @@ namespace ArmsDealer.Behaviors {
             // also removes 5 households per village, and day 3 removes 25. Once _costTime (4 days)
             // is reached, the plan ends with a forced sale at no markup and a 50-point relation
             // penalty.
-            if (_waitTime >= 1 && waitTimeInInt == 1) {
+            if (_waitTime >= 1 && waitTimeInInt == 1 && previousDay < 1) {
                 town.Security -= 20;
                 ADInfo.Display("{=adMenuStoreForSellStepResult1}The price of grain in {AD_TOWN_NAME} has skyrocketed.", "");
                 ADInfo.Display("{=adMenuStoreForSellStepResultDown}The public order in {AD_TOWN_NAME} has decreased by 20.", "");
-            } else if (_waitTime >= 2 && waitTimeInInt == 2) {
+            } else if (_waitTime >= 2 && waitTimeInInt == 2 && previousDay < 2) {
                 town.Security -= 20;
                 ADInfo.Display("{=adMenuStoreForSellStepResult2}The skyrocketing grain prices in {AD_TOWN_NAME} have begun to cause starvation, and people are dying from hunger.", "");
                 ADInfo.Display("{=adMenuStoreForSellStepResultDown}The public order in {AD_TOWN_NAME} has decreased by 20.", "");
                 ReduceVillageHearths(5);
-            } else if (_waitTime >= 3 && waitTimeInInt == 3) { 
+            } else if (_waitTime >= 3 && waitTimeInInt == 3 && previousDay < 3) { 
                 town.Security -= 20;
                 ADInfo.Display("{=adMenuStoreForSellStepResult3}The officials in {AD_TOWN_NAME} have begun searching for those hoarding grain.", "");
                 ADInfo.Display("{=adMenuStoreForSellStepResultDown}The public order in {AD_TOWN_NAME} has decreased by 20.", "");
@@ -368,7 +369,7 @@ namespace ArmsDealer.Behaviors {
             }
             ADInfo.Display("{=adStore4SellSell4MoreFood}Start shipping in batches");
             // Sells every food stack the party carries, including food it had before the plan.
-            foreach (var itemRosterElement in MobileParty.MainParty.ItemRoster.Where(itemRosterElement => itemRosterElement.EquipmentElement.Item.IsFood)) {
+            foreach (var itemRosterElement in MobileParty.MainParty.ItemRoster.Where(itemRosterElement => itemRosterElement.EquipmentElement.Item.IsFood).ToList()) {
                 SellItemsAction.Apply(MobileParty.MainParty.Party, Settlement.CurrentSettlement.Party, itemRosterElement, itemRosterElement.Amount);
             }
             if (Hero.MainHero.GetSkillValue(DefaultSkills.Trade) < 480) {

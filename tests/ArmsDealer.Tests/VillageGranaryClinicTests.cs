@@ -144,13 +144,19 @@ namespace ArmsDealer.Tests
         {
             TestGame.StartNewCampaign();
             ItemObject wine = Get<ItemObject>("wine");
+            ItemObject sword = Get<ItemObject>("imperial_sword");
             MobileParty.MainParty.ItemRoster.AddToCounts(wine, 2);
+            MobileParty.MainParty.ItemRoster.AddToCounts(sword, 1);
             Settlement castle = Enter("castle_empire_1", "go_granary", "denote_food");
 
             InventoryLogic inventory = ((InventoryState)Game.Current.GameStateManager.ActiveState).InventoryLogic;
             Assert.True(inventory.TransferItem(Get<ItemObject>("grain"), 10, true));
             Assert.False(inventory.TransferItem(wine, 2, true));
+            // What is not food goes back to the party, not lost with the stash.
+            Assert.True(inventory.TransferItem(sword, 1, true));
             inventory.DoneLogic();
+
+            Assert.Equal(1, MobileParty.MainParty.ItemRoster.GetItemNumber(sword));
 
             Assert.Equal(70f, castle.Town.FoodStocks);
             Assert.Equal(51f, Clan.PlayerClan.Renown);
