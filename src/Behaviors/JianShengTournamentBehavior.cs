@@ -37,6 +37,11 @@ namespace ArmsDealer.Behaviors
         /// </summary>
         public static bool IsSuccess = false;
 
+        public JianShengTournamentBehavior()
+        {
+            IsSuccess = false;
+        }
+
 
         public override void RegisterEvents()
         {
