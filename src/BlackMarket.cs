@@ -151,7 +151,12 @@ namespace ArmsDealer
             // 从当前城镇寻找最赚钱的商品
             ItemBusinessModel best_business = this.GetBestBusinessInCurrentSettlement();
             // GetBestBusinessInCurrentSettlement returns null when no item in town shows a profit
-            // or is affordable, so these lines assume at least one such item exists.
+            // or is affordable, in which case no tip is given and nothing is charged.
+            if (best_business == null)
+            {
+                InformationManager.DisplayMessage(new InformationMessage("当前城镇没有适合您的生意", Colors.Red));
+                return;
+            }
             string business_name = best_business.TargetSettlement.Name.ToString();
             string item_name = best_business.ItemRosterElement.EquipmentElement.Item.Name.ToString();
             // 构造出提示语

@@ -91,6 +91,13 @@ namespace ArmsDealer.Tests
             Assert.Contains("是把" + best.Item.Name + "卖到" + best.Town.Name + "，利润为" + best.Profit, Menus.CurrentMenu.MenuTitle.ToString());
             Assert.Equal(9900, Hero.MainHero.Gold);
             Assert.Equal(townGold + 100, Marmora.Town.Gold);
+
+            // With nothing in the market there is no tip, and nothing is charged.
+            Menus.ChooseOption("resume");
+            Marmora.ItemRoster.Clear();
+            Menus.ChooseOption("buy_a_message");
+            Assert.Equal("当前城镇没有适合您的生意", LastMessage);
+            Assert.Equal(9900, Hero.MainHero.Gold);
         }
 
         [Fact]
