@@ -72,25 +72,19 @@ namespace ArmsDealer
                 args =>
                 {
                     _tournamentGameLevel = TournamentGameLevel.LOW;
-                    // The tier price is paid as soon as a tier is picked, before choosing who runs
-                    // the tournament.
-                    GiveGoldAction.ApplyBetweenCharacters(Hero.MainHero, null, LOW_PRICE);
+                    // The tier price is paid once who runs the tournament is chosen.
                     GameMenu.SwitchToMenu("ad_menu_banker_tournament_zhuang");
                 });
             addMenu.AddConditionOption("ad_menu_create_tournament", "middle", "{=addMenuCreateTournamentMiddlePrice}", GameMenuOption.LeaveType.Trade, MiddlePriceConditon,
                 args =>
                 {
                     _tournamentGameLevel = TournamentGameLevel.MIDDLE;
-
-                    GiveGoldAction.ApplyBetweenCharacters(Hero.MainHero, null, MIDDLE_PRICE);
                     GameMenu.SwitchToMenu("ad_menu_banker_tournament_zhuang");
                 });
             addMenu.AddConditionOption("ad_menu_create_tournament", "high", "{=addMenuCreateTournamentHighPrice}", GameMenuOption.LeaveType.Trade, HighPriceConditon,
                 args =>
                 {
                     _tournamentGameLevel = TournamentGameLevel.HIGH;
-
-                    GiveGoldAction.ApplyBetweenCharacters(Hero.MainHero, null, HIGH_PRICE);
                     GameMenu.SwitchToMenu("ad_menu_banker_tournament_zhuang");
                 });
             addMenu.AddResumeOption("ad_menu_create_tournament", "town_arena");
@@ -100,6 +94,7 @@ namespace ArmsDealer
             addMenu.AddConditionOption("ad_menu_banker_tournament_zhuang", "other", "{=addMenuCreateTournamentByBank}", GameMenuOption.LeaveType.Continue, NoCondition,
                 args =>
                 {
+                    GiveGoldAction.ApplyBetweenCharacters(Hero.MainHero, null, GetTierPrice(_tournamentGameLevel));
                     // The banker route pays back a fixed 1000 gold, whatever tier was paid for.
                     Hero.MainHero.ChangeHeroGold(1000);
 
@@ -108,11 +103,12 @@ namespace ArmsDealer
 
                     GameMenu.SwitchToMenu("ad_menu_banker_tournament_finish");
                 });
-            // The self-run route needs more than MINE_PRICE gold, but nothing is charged on this
-            // path.
+            // The self-run route needs more than MINE_PRICE gold, but only the tier price is
+            // charged on this path.
             addMenu.AddConditionOption("ad_menu_banker_tournament_zhuang", "mine", "{=addMenuCreateTournamentByMySelf}", GameMenuOption.LeaveType.Continue, MinePanConditon,
                 args =>
                 {
+                    GiveGoldAction.ApplyBetweenCharacters(Hero.MainHero, null, GetTierPrice(_tournamentGameLevel));
                     _isCanCreateTournament = false;
                     // The finish menu is switched to before the mission opens, so it is the
                     // current menu when the mission ends.
@@ -283,6 +279,13 @@ namespace ArmsDealer
         private bool NoCondition(MenuCallbackArgs args)
         {
             return true;
+        }
+
+        private int GetTierPrice(TournamentGameLevel level)
+        {
+            if (level == TournamentGameLevel.LOW) return LOW_PRICE;
+            if (level == TournamentGameLevel.MIDDLE) return MIDDLE_PRICE;
+            return HIGH_PRICE;
         }
 
         public override void SyncData(IDataStore dataStore)
