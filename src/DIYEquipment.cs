@@ -118,6 +118,7 @@ namespace ArmsDealer
             // it to find what changed.
             ItemRoster roster = new ItemRoster(MobileParty.MainParty.ItemRoster);
             var originItem = new Dictionary<ItemRosterElement, ItemObject.ItemTypeEnum>();
+            var copiedItems = new List<ItemRosterElement>();
             try
             {
                 LocationEncounter locationEncounter = PlayerEncounter.LocationEncounter;
@@ -136,6 +137,7 @@ namespace ArmsDealer
                     if (itemRosterElement.Amount > 0 && !itemRosterElement.IsEmpty)
                     {
                         MobileParty.MainParty.ItemRoster.AddToCounts(itemRosterElement.EquipmentElement, itemRosterElement.Amount);
+                        copiedItems.Add(itemRosterElement);
                     }
                 }
                 // Goods and items above the troop tier get type Invalid while the screen is open,
@@ -169,16 +171,9 @@ namespace ArmsDealer
                         // the items are compared in their normal state.
                         foreach (ItemRosterElement itemRosterElement in originItem.Keys)
                         {
-                            foreach (ItemRosterElement item in MobileParty.MainParty.ItemRoster)
-                            {
-                                if (itemRosterElement.Equals(item))
-                                {
-                                    ItemObject.ItemTypeEnum itemTypeEnum = ItemObject.ItemTypeEnum.Goods;
-                                    originItem.TryGetValue(itemRosterElement, out itemTypeEnum);
-                                    LogicArms.SetNotPublicPro(item.EquipmentElement.Item, "ItemType", itemTypeEnum);
-                                    break;
-                                }
-                            }
+                            ItemObject.ItemTypeEnum itemTypeEnum = ItemObject.ItemTypeEnum.Goods;
+                            originItem.TryGetValue(itemRosterElement, out itemTypeEnum);
+                            LogicArms.SetNotPublicPro(itemRosterElement.EquipmentElement.Item, "ItemType", itemTypeEnum);
                         }
                         var itemRosterElementsEdit = new List<ItemRosterElement>();
                         // If the player had no items before trading, everything now in the
@@ -188,6 +183,14 @@ namespace ArmsDealer
                             foreach (ItemRosterElement _item in MobileParty.MainParty.ItemRoster)
                             {
                                 itemRosterElementsEdit.Add(_item);
+                                foreach (ItemRosterElement itemRosterElement2 in MainTroopLogic.instance.roster)
+                                {
+                                    if (!itemRosterElement2.IsEmpty && itemRosterElement2.EquipmentElement.Item.Equals(_item.EquipmentElement.Item))
+                                    {
+                                        MainTroopLogic.instance.roster.Remove(itemRosterElement2, true);
+                                        break;
+                                    }
+                                }
                                 MainTroopLogic.instance.roster.Add(_item);
                             }
                         }
@@ -324,6 +327,19 @@ namespace ArmsDealer
                             LogicArms.SetNotPublicPro(item.EquipmentElement.Item, "ItemType", itemTypeEnum);
                             break;
                         }
+                    }
+                }
+                foreach (ItemRosterElement itemRosterElement in copiedItems)
+                {
+                    MobileParty.MainParty.ItemRoster.AddToCounts(itemRosterElement.EquipmentElement, -itemRosterElement.Amount);
+                }
+                TroopRoster memberRoster = MobileParty.MainParty.MemberRoster;
+                foreach (TroopRosterElement troopRosterElement in memberRoster)
+                {
+                    if (troopRosterElement.Character.StringId.Equals(MainTroopLogic.AD_DIY_TROOP_ID[index]))
+                    {
+                        memberRoster.RemoveTroop(troopRosterElement.Character, 1, default(UniqueTroopDescriptor));
+                        break;
                     }
                 }
                 for (int i = 0; i < MobileParty.MainParty.MemberRoster.Count; i++)

@@ -176,6 +176,26 @@ namespace ArmsDealer.Tests
         }
 
         [Fact]
+        public void GearBoughtAndNotWornIsKeptForTheTroopOnceHoweverOftenItsScreenOpens()
+        {
+            OpenManager();
+            Promote(3);
+            MobileParty.MainParty.ItemRoster.Clear();
+            ItemObject coat = MBObjectManager.Instance.GetObject<ItemObject>("imperial_padded_coat");
+            for (int i = 0; i < 2; i++)
+            {
+                Menus.ChooseOption("DIY_Equipment");
+                Menus.ChooseOption("AD_DIY_Equipment_Menu_Option_1");
+                InventoryLogic screen = ((InventoryState)Game.Current.GameStateManager.ActiveState).InventoryLogic;
+                Assert.True(i > 0 || screen.TransferItem(coat, 1, false));
+                screen.DoneLogic();
+            }
+
+            Assert.Equal(1, MainTroopLogic.instance.roster.GetItemNumber(coat));
+            Assert.Equal(0, MobileParty.MainParty.ItemRoster.GetItemNumber(coat));
+        }
+
+        [Fact]
         public void TrainingRaisesTheSkillForTenThousandThenWaitsForTheCooldown()
         {
             OpenManager();
