@@ -67,10 +67,14 @@ namespace ArmsDealer.Diplomacy
                     //决定说服是否成功
                     if (Hero.MainHero.Gold >= costThings)
                     {
-                        // isSuccess is only ever set to true here. The success and fail replies at
+                        // isSuccess is set on every attempt here. The success and fail replies at
                         // lines 102 and 106 read it afterwards, and the success reply sets it back
                         // to false.
                         isSuccess = true;
+                    }
+                    else
+                    {
+                        isSuccess = false;
                     }
                     //动态改变对话内容
                     MBTextManager.SetTextVariable("AD_Betray_Money", costThings.ToString());

@@ -164,6 +164,14 @@ namespace ArmsDealer.Tests
             HeroOf("lord_vlandia_2").SetPersonalRelation(Hero.MainHero, 50);
             Clan.PlayerClan.Renown = 500;
             Clan.PlayerClan.Influence = 100;
+            // A gold check passed once does not carry over to a later try without the gold.
+            Hero.MainHero.Gold = 100000;
+            Talk("lord_vlandia_2", "cheat_choice", "diplomacy_choice", "force_betray", "betray_resume_2");
+            Hero.MainHero.Gold = 1000;
+            Talk("lord_vlandia_2", "cheat_choice", "diplomacy_choice", "force_betray", "force_betray_Not_Enough_fiefs");
+            Assert.DoesNotContain(Conversation.GetPlayerOptions(), l => l.Id == "force_betray_Not_Less_fiefs");
+            Assert.Equal(1000, Hero.MainHero.Gold);
+
             Hero.MainHero.Gold = 100000;
             Talk("lord_vlandia_2", "cheat_choice", "diplomacy_choice", "force_betray");
             Assert.Equal("8Not Enough Fiefs", Reason("force_betray_need_fiefs"));
