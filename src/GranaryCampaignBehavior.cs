@@ -462,6 +462,13 @@ namespace ArmsDealer
                     }
                     // 施舍食物
                     DonateFoodToTown(stash);
+                    foreach (ItemRosterElement element in stash)
+                    {
+                        if (element.Amount > 0 && !element.EquipmentElement.Item.IsFood)
+                        {
+                            MobileParty.MainParty.ItemRoster.AddToCounts(element.EquipmentElement, element.Amount);
+                        }
+                    }
                     // 初始化
                     InitAllVar();
                 });
