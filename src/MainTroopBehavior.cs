@@ -762,6 +762,7 @@ internal class MainTroopBehavior : CampaignBehaviorBase
     private void TrainDIYConsequence(MenuCallbackArgs args)
     {
         var vlist = skillStringIds
+            .Where(skillId => Skills.All.Any(s => s.StringId == skillId))
             .Select(skillId =>
             {
                 var skill = Skills.All.FirstOrDefault(s => s.StringId == skillId);
