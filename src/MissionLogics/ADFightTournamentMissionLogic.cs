@@ -227,9 +227,12 @@ namespace ArmsDealer.MissionLogics
                     ADInfo.Display("{=adMsgCreateTournamentReceiveMoney}You acted as the banker for this tournament and earned a profit of {AD_FINISH_MONEY}{GOLD_ICON}",Colors.Green, "");
                 }
 
-                // The bank entry has no Hero, so only a hero-backed entry is paid its stake times
+                // The bank entry has no Hero, so only each hero-backed entry is paid its stake times
                 // the odds.
-                specialMan?.Hero?.ChangeHeroGold((int)(specialMan.BetWager * _winner.BetOdds));
+                foreach (var backer in SpecialManList.Where(sm => sm.ParticipantNumber == _winner.Number))
+                {
+                    backer.Hero?.ChangeHeroGold((int)(backer.BetWager * _winner.BetOdds));
+                }
                 // Leaving still settles the gold but does not raise TournamentEnd.
                 if (!isLeave)
                 {
@@ -360,6 +363,7 @@ namespace ArmsDealer.MissionLogics
                     {
                         // Increase the investment value of the target participant by a
                         participant.BetWager += a;
+                        _totalBet += a;
                     }
                     else
                     {
