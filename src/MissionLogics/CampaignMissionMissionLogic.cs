@@ -243,6 +243,11 @@ namespace ArmsDealer.MissionLogics
 				for (int i = _newAgents.Count - 1; i >= 0; i--)
 				{
 					Agent agent = _newAgents[i];
+					if (agent != null && agent.IsActive() && agent.Team != null && agent.Team.IsPlayerAlly)
+					{
+						_newAgents.RemoveAt(i);
+						continue;
+					}
 					// Only agents whose AI flags are exactly Cautious, or exactly Cautious plus
 					// Alarmed, are affected. Others stay queued for a later tick.
 					if (agent != null && agent.IsActive() && (agent.AIStateFlags == (Agent.AIStateFlag.Cautious | Agent.AIStateFlag.Alarmed) || agent.AIStateFlags == Agent.AIStateFlag.Cautious))
