@@ -91,7 +91,7 @@ namespace ArmsDealer.MissionLogics
         /// <param name="spawnPoints">The list of spawn points.</param>
         private void InitializeSpawnPoints(IReadOnlyList<GameEntity> spawnPoints)
         {
-            if (spawnPoints != null && spawnPoints.Count < 2)
+            if (spawnPoints == null || spawnPoints.Count < 2)
             {
                 ADInfo.Display(new TextObject("{=ADInvalidSpawnPoints}Invalid spawn points configuration.").ToString(), Colors.Red);
                 return;
