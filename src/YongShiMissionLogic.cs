@@ -144,7 +144,7 @@ public class YongShiMissionLogic : MissionLogic
         agent.HealthLimit = _customAgentHealth;
         // Enemies lose bows, crossbows and thrown items by item type; their ammo slots are not
         // removed by this test.
-        Equipment spawnEquipment = agent.Character.Equipment;
+        Equipment spawnEquipment = agent.SpawnEquipment;
         for (EquipmentIndex equipmentIndex = EquipmentIndex.WeaponItemBeginSlot; equipmentIndex < EquipmentIndex.NumAllWeaponSlots; equipmentIndex++)
         {
             if (!spawnEquipment[equipmentIndex].IsEmpty)

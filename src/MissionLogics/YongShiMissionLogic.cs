@@ -444,9 +444,9 @@ namespace ArmsDealer.MissionLogics
                 return;
             }
 
-            // If the removed agent is the wave's first enemy, the player is named winner.
+            // If the player still has active agents, the player is named winner.
             // Otherwise the current enemy character is.
-            CharacterObject winner = affectedAgent == _duelAgent ? CharacterObject.PlayerCharacter : _duelCharacter;
+            CharacterObject winner = Mission.PlayerTeam.ActiveAgents.Count > 0 ? CharacterObject.PlayerCharacter : _duelCharacter;
 
             // The callback runs before _duelHasEnded is set.
             _onDuelEnd?.Invoke(winner);
