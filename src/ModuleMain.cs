@@ -58,6 +58,12 @@ namespace ArmsDealer
       }
       catch (Exception ex)
       {
+        if (this.Config == null)
+        {
+          this.Config = new ArmsConfig();
+          this.Config.ResetToDefault();
+        }
+        this.WriteErrorLogEntry(ex.ToString());
       }
     }
 

@@ -23,6 +23,14 @@ namespace ArmsDealer.Tests
             ConfigManager.Instance.ReadConfig();
 
             Assert.Equal(7, ConfigManager.Instance.Config.AddMoneyToLord);
+
+            // A file that cannot be read leaves the defaults in use, not no config at all.
+            File.WriteAllText(path, "<ArmsConfig>");
+            ConfigManager.Instance.Config = null;
+            ConfigManager.Instance.ReadConfig();
+
+            Assert.Equal(5, ConfigManager.Instance.Config.AddMoneyToLord);
+            File.Delete(path);
         }
     }
 }
