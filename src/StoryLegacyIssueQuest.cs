@@ -81,6 +81,7 @@ namespace ArmsDealer
         {
             // Hooks the same handler through the quest's event registration, so the subscription
             // does not depend on the constructor alone.
+            BankCampaignBehavior.GetLegacySuccess -= HandleGetLegacySuccess;
             BankCampaignBehavior.GetLegacySuccess += HandleGetLegacySuccess;
         }
 
