@@ -102,6 +102,7 @@ namespace ArmsDealer.Utils
                     {
                         EquipmentElement equipmentElement = item.EquipmentElement;
                         if (!equipmentElement.Equals(EquipmentElement.Invalid) && 
+                            equipmentElement.Item.ItemType != ItemObject.ItemTypeEnum.Invalid &&
                             !equipmentElement.Item.IsCraftedByPlayer &&
                             equipmentElement.Item.ItemType != ItemObject.ItemTypeEnum.Goods)
                         {
@@ -190,8 +191,7 @@ namespace ArmsDealer.Utils
         }
 
         /// <summary>
-        /// Each recorded element is matched by equality against the current player roster, and the
-        /// first match ends the inner search.
+        /// Each recorded element has its type put back directly on its shared item object.
         /// </summary>
         private void RestoreOriginalItemTypes(Dictionary<ItemRosterElement, ItemObject.ItemTypeEnum> originalItemTypes)
         {
@@ -199,14 +199,7 @@ namespace ArmsDealer.Utils
             foreach (var item in originalItemTypes)
             {
                 ItemRosterElement diyEquipment = item.Key;
-                foreach (var PlayerEquipment in MobileParty.MainParty.ItemRoster)
-                {
-                    if (diyEquipment.Equals(PlayerEquipment))
-                    {
-                        LogicArms.SetNonPublicProperty(PlayerEquipment.EquipmentElement.Item, "ItemType", item.Value);
-                        break;
-                    }
-                }
+                LogicArms.SetNonPublicProperty(diyEquipment.EquipmentElement.Item, "ItemType", item.Value);
             }
         }
 
@@ -264,7 +257,7 @@ namespace ArmsDealer.Utils
                                 // The difference is negative. For example, backup 2 and now 5
                                 // gives -3, so AddToCounts trims currentRoster back to 2.
                                 int amount = item.Amount - item2.Amount;
-                                currentRoster.AddToCounts(equipmentElement2.Item, amount);
+                                currentRoster.AddToCounts(equipmentElement2, amount);
                             }
 
                         }
