@@ -427,8 +427,8 @@ internal class LogicArms
     {
         var hero = Hero.OneToOneConversationHero;
 
-        return hero != null && hero.IsPlayerCompanion
-                            || Hero.OneToOneConversationHero == Hero.MainHero.Spouse;
+        return hero != null && (hero.IsPlayerCompanion
+                            || hero == Hero.MainHero.Spouse);
     }
 
     /// <summary>
@@ -465,6 +465,7 @@ internal class LogicArms
             if (hero.CurrentSettlement != null)
             {
                 Hero.MainHero.PartyBelongedTo.CurrentSettlement = hero.CurrentSettlement;
+                party = hero.CurrentSettlement.Party;
             }
             else if (Hero.MainHero.CurrentSettlement != null)
             {
