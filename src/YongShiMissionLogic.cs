@@ -113,7 +113,7 @@ public class YongShiMissionLogic : MissionLogic
 
         // Ranged, ammunition and thrown items are stripped so the player fights melee only. The
         // check is on item weapon flags, which also catches ammo stacks.
-        Equipment spawnEquipment = agent.Character.Equipment;
+        Equipment spawnEquipment = agent.SpawnEquipment;
         for (EquipmentIndex equipmentIndex = EquipmentIndex.WeaponItemBeginSlot; equipmentIndex < EquipmentIndex.NumAllWeaponSlots; equipmentIndex++)
         {
             if (!spawnEquipment[equipmentIndex].IsEmpty)
@@ -237,10 +237,10 @@ public class YongShiMissionLogic : MissionLogic
                     // empty.
                     if(_level==4|| base.Mission.PlayerTeam.ActiveAgents.Count == 0)
                     {
-                        // The callback gets the player character if the tracked first enemy was
-                        // the last removed, else the enemy character; the callback is then cleared
+                        // The callback gets the player character if the player team still stands,
+                        // else the enemy character; the callback is then cleared
                         // so it fires only once.
-                        _onDuelEnd(affectedAgent == _duelAgent ? CharacterObject.PlayerCharacter : _duelCharacter);
+                        _onDuelEnd(base.Mission.PlayerTeam.ActiveAgents.Count != 0 ? CharacterObject.PlayerCharacter : _duelCharacter);
                         _onDuelEnd = null;
                         _duelHasEnded = true;
                         _duelEndTimer.Reset();
