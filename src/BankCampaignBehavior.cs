@@ -378,6 +378,7 @@ namespace ArmsDealer
                 // against this ID. IsEndWork starts true so the day of hiring is not penalized at
                 // 22:00.
                 BankJobLevel = 1;
+                performance = 5;
                 WorkSettlementID = Settlement.CurrentSettlement.StringId;
                 IsEndWork = true;
                 GameMenu.SwitchToMenu("ad_menu_bank");
@@ -549,15 +550,14 @@ namespace ArmsDealer
                 int value1 = rand.Next(1, 7);
                 int value2 = rand.Next(3, 5);
                 int value3 = value1 + value2;
-                // A level 2 task is compound growth at 0.25% per period over value2 periods (3 or
-                // 4), truncated to an int. Example: 2000 × 1.0025³ ≈ 2015.04, which becomes 2015.
-                // value3 adds a random number to value2 for display, so the displayed period count
-                // differs from the one used here.
-                int result = (int)(value * Math.Pow(1.0025, value2));
+                // A level 2 task is compound growth at 0.25% per period over value1 + value2
+                // periods, both shown in the prompt, truncated to an int. Example: 2000 × 1.0025⁴ ≈
+                // 2020.08, which becomes 2020.
+                int result = (int)(value * Math.Pow(1.0025, value3));
                 MBTextManager.SetTextVariable("EVENT_MAN_NAME", Settlement.CurrentSettlement.Notables.GetRandomElement().Name);
                 MBTextManager.SetTextVariable("AD_VALUE", value1);
                 MBTextManager.SetTextVariable("AD_VALUE1", value);
-                MBTextManager.SetTextVariable("AD_VALUE2", value3);
+                MBTextManager.SetTextVariable("AD_VALUE2", value2);
 
                 ShowBankWorkInquiry("{=adInquiryBankWorkEvent2}", "{=adInquiryTextBankWorkEvent2}", (string numStr) =>
                 {

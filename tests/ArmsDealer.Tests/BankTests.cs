@@ -87,7 +87,7 @@ namespace ArmsDealer.Tests
             switch (Bank.BankJobLevel)
             {
                 case 1: return (n[0] - n[1]).ToString();
-                case 2: return ((int)(n[0] * Math.Pow(1.0025, n[2] - n[1]))).ToString();
+                case 2: return ((int)(n[0] * Math.Pow(1.0025, n[1] + n[2]))).ToString();
                 case 3: return ((int)(n[0] * Math.Pow(1.004, n[1]))).ToString();
                 default: return Math.Min(n[1] * 5000 + n[2], n[0] * 5000).ToString();
             }
@@ -299,6 +299,9 @@ namespace ArmsDealer.Tests
             Assert.Equal(0, Bank.BankJobLevel);
             Assert.Equal("You have resigned from the Calradia Bank.", LastMessage);
             Assert.Contains("join_bank", Shown);
+            // Joining again starts from the starting performance, not from the 0 left at resigning.
+            Choose("join_bank", "konw_bank");
+            Assert.Equal(5, Bank.performance);
         }
 
         [Fact]
