@@ -24,6 +24,11 @@ namespace ArmsDealer
         /// </summary>
         public static bool IsSuccess = false;
 
+        public JianShengTournament()
+        {
+            IsSuccess = false;
+        }
+
         public override void RegisterEvents()
         {
             CampaignEvents.OnSessionLaunchedEvent.AddNonSerializedListener(this, new Action<CampaignGameStarter>(OnSessionLaunched));
