@@ -146,6 +146,7 @@ namespace ArmsDealer
                 foreach (ItemRosterElement itemRosterElement in MobileParty.MainParty.ItemRoster)
                 {
                     if (itemRosterElement.Amount > 0 && !itemRosterElement.EquipmentElement.Equals(EquipmentElement.Invalid)
+                       && itemRosterElement.EquipmentElement.Item.ItemType != ItemObject.ItemTypeEnum.Invalid
                        && (itemRosterElement.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.Goods
                        || GetItemTier(itemRosterElement.EquipmentElement.Item) > _tier))
                     {
@@ -226,7 +227,7 @@ namespace ArmsDealer
                                         }
                                         else
                                         {
-                                            MobileParty.MainParty.ItemRoster.AddToCounts(_item.EquipmentElement.Item, itemRosterElement.Amount - _item.Amount);
+                                            MobileParty.MainParty.ItemRoster.AddToCounts(_item.EquipmentElement, itemRosterElement.Amount - _item.Amount);
                                         }
                                         foreach (ItemRosterElement troopItem in MainTroopLogic.instance.roster)
                                         {
@@ -236,7 +237,7 @@ namespace ArmsDealer
                                                 break;
                                             }
                                         }
-                                        MainTroopLogic.instance.roster.AddToCounts(_item.EquipmentElement.Item, _item.Amount - itemRosterElement.Amount);
+                                        MainTroopLogic.instance.roster.AddToCounts(_item.EquipmentElement, _item.Amount - itemRosterElement.Amount);
                                     }
                                 }
                             }
