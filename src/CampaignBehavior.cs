@@ -192,10 +192,10 @@ namespace ArmsDealer
                 for (int i = 0; i < newAgents.Count; i++)
                 {
                     Agent newAgent = newAgents.ElementAt(i);
-                    // Queued agents are penalized only once they are active and alarmed or
-                    // guarding. Those that qualify are removed from the queue so they are not
-                    // penalized again.
-                    if (newAgent != null && newAgent.IsActive() && (newAgent.AIStateFlags == Agent.AIStateFlag.Alarmed || newAgent.AIStateFlags == Agent.AIStateFlag.Guard))
+                    // Queued agents are penalized only once they are active, not the player's
+                    // allies, and alarmed or guarding. Those that qualify are removed from the
+                    // queue so they are not penalized again.
+                    if (newAgent != null && newAgent.IsActive() && newAgent.Team?.IsPlayerAlly != true && (newAgent.AIStateFlags == Agent.AIStateFlag.Alarmed || newAgent.AIStateFlags == Agent.AIStateFlag.Guard))
                     {
                         newAgents.Remove(newAgent);
                         newAgent.SetMorale(newAgent.GetMorale() - 15.0f);
