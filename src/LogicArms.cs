@@ -541,8 +541,10 @@ namespace ArmsDealer
                 if (encounteredPartyBase2 == null && hero.CurrentSettlement != null)
                 {
                     // A lord sitting in a settlement with no party moves the player's party into
-                    // that settlement. This needs the player to have a party.
+                    // that settlement, whose party he is met with. This needs the player to have
+                    // a party.
                     mainHero.PartyBelongedTo.CurrentSettlement = hero.CurrentSettlement;
+                    encounteredPartyBase2 = hero.CurrentSettlement.Party;
                 }
                 if (encounteredPartyBase2 == null && hero.CurrentSettlement == null && mainHero.CurrentSettlement != null)
                     encounteredPartyBase2 = mainHero.CurrentSettlement.Party;
