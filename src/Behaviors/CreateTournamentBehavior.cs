@@ -41,6 +41,8 @@ namespace ArmsDealer.Behaviors
 
         private TournamentGameLevel _tournamentGameLevel;
 
+        private int _tournamentPrice;
+
         private const int LowPriceCost = 5000;
 
         private const int MiddlePriceCost = 10000;
@@ -128,6 +130,7 @@ namespace ArmsDealer.Behaviors
                 _ => true,
                 _ =>
                 {
+                    GiveGoldAction.ApplyBetweenCharacters(Hero.MainHero, null, _tournamentPrice);
                     // The bank route pays a fixed 1000 whatever tier was paid for, and no fight
                     // mission is opened.
                     Hero.MainHero.ChangeHeroGold(BankFundingReward);
@@ -150,6 +153,7 @@ namespace ArmsDealer.Behaviors
                     // day's tournament is spent even when CreateTournamentGame returns early for
                     // lack of a town, and the finish menu is the current menu while the fight
                     // runs.
+                    GiveGoldAction.ApplyBetweenCharacters(Hero.MainHero, null, _tournamentPrice);
                     _isCanCreateTournament = false;
                     GameMenu.SwitchToMenu("ad_menu_banker_tournament_finish");
                     CreateTournamentGame(_tournamentGameLevel);
@@ -189,9 +193,8 @@ namespace ArmsDealer.Behaviors
                     // The chosen tier is kept in a field because the self-funded option and
                     // CanBeAParticipant read it later.
                     _tournamentGameLevel = level;
-                    // The prize is paid as soon as a tier is chosen, before the betting choice is
-                    // made.
-                    GiveGoldAction.ApplyBetweenCharacters(Hero.MainHero, null, cost);
+                    // The prize is paid once the betting choice is made.
+                    _tournamentPrice = cost;
                     GameMenu.SwitchToMenu("ad_menu_banker_tournament_zhuang");
                 }
             );
