@@ -50,11 +50,18 @@ namespace ArmsDealer
         public bool IsRemind = false; // 是否已经提醒过上班了
         public bool IsFinalWork = false; // 是否已经提醒过下班了
 
+        private static BankCampaignBehavior _configSubscriber;
+
         public override void RegisterEvents()
         {
             CampaignEvents.OnSessionLaunchedEvent.AddNonSerializedListener(this, OnSessionLaunched);
             CampaignEvents.WeeklyTickEvent.AddNonSerializedListener(this, HandleBankWeeklyTickEvent);
             StoryMode.StoryModeEvents.OnStoryModeTutorialEndedEvent.AddNonSerializedListener(this, ActionForLegacyIssue);
+            if (_configSubscriber != null)
+            {
+                ConfigMenuVM.SaveConfigAction -= _configSubscriber.ActionForLegacyIssue;
+            }
+            _configSubscriber = this;
             ConfigMenuVM.SaveConfigAction += ActionForLegacyIssue;
             CampaignEvents.HourlyTickEvent.AddNonSerializedListener(this, HandleStartWorkTips);
 
@@ -216,6 +223,10 @@ namespace ArmsDealer
         /// </summary>
         public void ActionForLegacyIssue()
         {
+            if (Campaign.Current == null)
+            {
+                return;
+            }
             // 如果配置了要开启传说简单任务
             if (ConfigManager.Instance.Config.ToggleLegacyTask)
             {
@@ -367,6 +378,7 @@ namespace ArmsDealer
                 // against this ID. IsEndWork starts true so the day of hiring is not penalized at
                 // 22:00.
                 BankJobLevel = 1;
+                performance = 5;
                 WorkSettlementID = Settlement.CurrentSettlement.StringId;
                 IsEndWork = true;
                 GameMenu.SwitchToMenu("ad_menu_bank");
@@ -538,15 +550,14 @@ namespace ArmsDealer
                 int value1 = rand.Next(1, 7);
                 int value2 = rand.Next(3, 5);
                 int value3 = value1 + value2;
-                // A level 2 task is compound growth at 0.25% per period over value2 periods (3 or
-                // 4), truncated to an int. Example: 2000 × 1.0025³ ≈ 2015.04, which becomes 2015.
-                // value3 adds a random number to value2 for display, so the displayed period count
-                // differs from the one used here.
-                int result = (int)(value * Math.Pow(1.0025, value2));
+                // A level 2 task is compound growth at 0.25% per period over value1 + value2
+                // periods, both shown in the prompt, truncated to an int. Example: 2000 × 1.0025⁴ ≈
+                // 2020.08, which becomes 2020.
+                int result = (int)(value * Math.Pow(1.0025, value3));
                 MBTextManager.SetTextVariable("EVENT_MAN_NAME", Settlement.CurrentSettlement.Notables.GetRandomElement().Name);
                 MBTextManager.SetTextVariable("AD_VALUE", value1);
                 MBTextManager.SetTextVariable("AD_VALUE1", value);
-                MBTextManager.SetTextVariable("AD_VALUE2", value3);
+                MBTextManager.SetTextVariable("AD_VALUE2", value2);
 
                 ShowBankWorkInquiry("{=adInquiryBankWorkEvent2}", "{=adInquiryTextBankWorkEvent2}", (string numStr) =>
                 {
@@ -687,8 +698,13 @@ namespace ArmsDealer
                     ADInfo.Display("{=adBankEroorNumber}", Colors.Red);
                     return;
                 }
-                // Negative amounts pass every check here. Bounds are compared only against the
-                // upper limit.
+                // Negative amounts are rejected as invalid numbers. The upper limit is the
+                // hero's gold.
+                if (depositMoney < 0)
+                {
+                    ADInfo.Display("{=adBankEroorNumber}", Colors.Red);
+                    return;
+                }
                 if (depositMoney > Hero.MainHero.Gold)
                 {
                     ADInfo.Display("{=adBankNotEnoughMoney}", Colors.Red);
@@ -711,7 +727,7 @@ namespace ArmsDealer
             else
             {
                 int drawMoney = 0;
-                if (!int.TryParse(inputText, out drawMoney))
+                if (!int.TryParse(inputText, out drawMoney) || drawMoney < 0)
                 {
                     ADInfo.Display("{=adBankEroorNumber}", Colors.Red);
                     return;
@@ -738,14 +754,14 @@ namespace ArmsDealer
             else
             {
                 int loanMoney = 0;
-                if (!int.TryParse(inputText, out loanMoney))
+                if (!int.TryParse(inputText, out loanMoney) || loanMoney < 0)
                 {
                     ADInfo.Display("{=adBankEroorNumber}", Colors.Red);
                     return;
                 }
-                // Only the upper bound is checked. Because the loan option is shown only while
-                // BankLoan == 0, this assignment replaces a zero balance rather than adding to an
-                // existing one.
+                // Past the negative check, only the upper bound is checked. Because the loan option
+                // is shown only while BankLoan == 0, this assignment replaces a zero balance rather
+                // than adding to an existing one.
                 if (loanMoney > BankMaxLoan)
                 {
                     ADInfo.Display("{=adBankMoreLoanThanLimit}", Colors.Red);
@@ -775,6 +791,11 @@ namespace ArmsDealer
                 }
                 // Cash is checked before the loan balance, so the player gets the "not enough
                 // money" message first when both checks fail.
+                if (payMoney < 0)
+                {
+                    ADInfo.Display("{=adBankEroorNumber}", Colors.Red);
+                    return;
+                }
                 if (payMoney > Hero.MainHero.Gold)
                 {
                     ADInfo.Display("{=adBankNotEnoughMoney}", Colors.Red);

@@ -118,6 +118,7 @@ namespace ArmsDealer
             // it to find what changed.
             ItemRoster roster = new ItemRoster(MobileParty.MainParty.ItemRoster);
             var originItem = new Dictionary<ItemRosterElement, ItemObject.ItemTypeEnum>();
+            var copiedItems = new List<ItemRosterElement>();
             try
             {
                 LocationEncounter locationEncounter = PlayerEncounter.LocationEncounter;
@@ -136,6 +137,7 @@ namespace ArmsDealer
                     if (itemRosterElement.Amount > 0 && !itemRosterElement.IsEmpty)
                     {
                         MobileParty.MainParty.ItemRoster.AddToCounts(itemRosterElement.EquipmentElement, itemRosterElement.Amount);
+                        copiedItems.Add(itemRosterElement);
                     }
                 }
                 // Goods and items above the troop tier get type Invalid while the screen is open,
@@ -144,6 +146,7 @@ namespace ArmsDealer
                 foreach (ItemRosterElement itemRosterElement in MobileParty.MainParty.ItemRoster)
                 {
                     if (itemRosterElement.Amount > 0 && !itemRosterElement.EquipmentElement.Equals(EquipmentElement.Invalid)
+                       && itemRosterElement.EquipmentElement.Item.ItemType != ItemObject.ItemTypeEnum.Invalid
                        && (itemRosterElement.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.Goods
                        || GetItemTier(itemRosterElement.EquipmentElement.Item) > _tier))
                     {
@@ -169,16 +172,9 @@ namespace ArmsDealer
                         // the items are compared in their normal state.
                         foreach (ItemRosterElement itemRosterElement in originItem.Keys)
                         {
-                            foreach (ItemRosterElement item in MobileParty.MainParty.ItemRoster)
-                            {
-                                if (itemRosterElement.Equals(item))
-                                {
-                                    ItemObject.ItemTypeEnum itemTypeEnum = ItemObject.ItemTypeEnum.Goods;
-                                    originItem.TryGetValue(itemRosterElement, out itemTypeEnum);
-                                    LogicArms.SetNotPublicPro(item.EquipmentElement.Item, "ItemType", itemTypeEnum);
-                                    break;
-                                }
-                            }
+                            ItemObject.ItemTypeEnum itemTypeEnum = ItemObject.ItemTypeEnum.Goods;
+                            originItem.TryGetValue(itemRosterElement, out itemTypeEnum);
+                            LogicArms.SetNotPublicPro(itemRosterElement.EquipmentElement.Item, "ItemType", itemTypeEnum);
                         }
                         var itemRosterElementsEdit = new List<ItemRosterElement>();
                         // If the player had no items before trading, everything now in the
@@ -188,6 +184,14 @@ namespace ArmsDealer
                             foreach (ItemRosterElement _item in MobileParty.MainParty.ItemRoster)
                             {
                                 itemRosterElementsEdit.Add(_item);
+                                foreach (ItemRosterElement itemRosterElement2 in MainTroopLogic.instance.roster)
+                                {
+                                    if (!itemRosterElement2.IsEmpty && itemRosterElement2.EquipmentElement.Item.Equals(_item.EquipmentElement.Item))
+                                    {
+                                        MainTroopLogic.instance.roster.Remove(itemRosterElement2, true);
+                                        break;
+                                    }
+                                }
                                 MainTroopLogic.instance.roster.Add(_item);
                             }
                         }
@@ -223,7 +227,7 @@ namespace ArmsDealer
                                         }
                                         else
                                         {
-                                            MobileParty.MainParty.ItemRoster.AddToCounts(_item.EquipmentElement.Item, itemRosterElement.Amount - _item.Amount);
+                                            MobileParty.MainParty.ItemRoster.AddToCounts(_item.EquipmentElement, itemRosterElement.Amount - _item.Amount);
                                         }
                                         foreach (ItemRosterElement troopItem in MainTroopLogic.instance.roster)
                                         {
@@ -233,7 +237,7 @@ namespace ArmsDealer
                                                 break;
                                             }
                                         }
-                                        MainTroopLogic.instance.roster.AddToCounts(_item.EquipmentElement.Item, _item.Amount - itemRosterElement.Amount);
+                                        MainTroopLogic.instance.roster.AddToCounts(_item.EquipmentElement, _item.Amount - itemRosterElement.Amount);
                                     }
                                 }
                             }
@@ -324,6 +328,19 @@ namespace ArmsDealer
                             LogicArms.SetNotPublicPro(item.EquipmentElement.Item, "ItemType", itemTypeEnum);
                             break;
                         }
+                    }
+                }
+                foreach (ItemRosterElement itemRosterElement in copiedItems)
+                {
+                    MobileParty.MainParty.ItemRoster.AddToCounts(itemRosterElement.EquipmentElement, -itemRosterElement.Amount);
+                }
+                TroopRoster memberRoster = MobileParty.MainParty.MemberRoster;
+                foreach (TroopRosterElement troopRosterElement in memberRoster)
+                {
+                    if (troopRosterElement.Character.StringId.Equals(MainTroopLogic.AD_DIY_TROOP_ID[index]))
+                    {
+                        memberRoster.RemoveTroop(troopRosterElement.Character, 1, default(UniqueTroopDescriptor));
+                        break;
                     }
                 }
                 for (int i = 0; i < MobileParty.MainParty.MemberRoster.Count; i++)

@@ -87,7 +87,7 @@ namespace ArmsDealer.Tests
             switch (Bank.BankJobLevel)
             {
                 case 1: return (n[0] - n[1]).ToString();
-                case 2: return ((int)(n[0] * Math.Pow(1.0025, n[2] - n[1]))).ToString();
+                case 2: return ((int)(n[0] * Math.Pow(1.0025, n[1] + n[2]))).ToString();
                 case 3: return ((int)(n[0] * Math.Pow(1.004, n[1]))).ToString();
                 default: return Math.Min(n[1] * 5000 + n[2], n[0] * 5000).ToString();
             }
@@ -200,6 +200,13 @@ namespace ArmsDealer.Tests
             Choose("draw");
             Type("1");
             Assert.Equal("Your balance is insufficient.", LastMessage);
+            // A negative amount would move gold the other way past these checks.
+            Choose("deposit");
+            Type("-1000");
+            Assert.Equal("Invalid amount entered.", LastMessage);
+            Choose("draw");
+            Type("-1000");
+            Assert.Equal("Invalid amount entered.", LastMessage);
 
             Assert.Equal(10000, Hero.MainHero.Gold);
             Assert.Equal(0, Bank.BankDeposit);
@@ -217,6 +224,9 @@ namespace ArmsDealer.Tests
             Choose("pay");
             Type("1001");
             Assert.Equal("The repayment amount exceeds the loan balance. Please enter a valid amount.", LastMessage);
+            Choose("pay");
+            Type("-5000");
+            Assert.Equal("Invalid amount entered.", LastMessage);
 
             Assert.Equal(1000, Bank.BankLoan);
             Assert.Equal(11000, Hero.MainHero.Gold);
@@ -289,6 +299,9 @@ namespace ArmsDealer.Tests
             Assert.Equal(0, Bank.BankJobLevel);
             Assert.Equal("You have resigned from the Calradia Bank.", LastMessage);
             Assert.Contains("join_bank", Shown);
+            // Joining again starts from the starting performance, not from the 0 left at resigning.
+            Choose("join_bank", "konw_bank");
+            Assert.Equal(5, Bank.performance);
         }
 
         [Fact]
