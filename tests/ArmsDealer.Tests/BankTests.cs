@@ -14,7 +14,7 @@ using Xunit;
 
 namespace ArmsDealer.Tests
 {
-    /// <summary>The business street and the bank (X1, K1-K14), played as the host does.</summary>
+    /// <summary>The business street and the bank, played as the host does.</summary>
     public class BankTests
     {
         private static GameMenuManager Menus => Campaign.Current.GameMenuManager;

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ArmsDealer.Tests
 {
-    /// <summary>The story companions Zhang San and Yuenv (W1-W11) and Zhang San's wish to talk after a raid (C2).</summary>
+    /// <summary>The story companions Zhang San and Yuenv and Zhang San's wish to talk after a raid.</summary>
     public class CompanionTests
     {
         private const string ZhangSan = "lord_ad_npc_zhangsan";
@@ -106,7 +106,7 @@ namespace ArmsDealer.Tests
         }
 
         [Fact]
-        public void W1_BothStoryHeroesArePlacedInATownOfTheirCulture()
+        public void BothStoryHeroesArePlacedInATownOfTheirCulture()
         {
             Start();
             foreach (Hero hero in new[] { HeroOf(ZhangSan), HeroOf(Yuenv) })
@@ -120,7 +120,7 @@ namespace ArmsDealer.Tests
         }
 
         [Fact]
-        public void W2_TheGamesRecruitAndHireLinesAreHiddenForTheStoryHeroes()
+        public void TheGamesRecruitAndHireLinesAreHiddenForTheStoryHeroes()
         {
             Start();
             Talk("wanderer_empire_1");
@@ -150,7 +150,7 @@ namespace ArmsDealer.Tests
         }
 
         [Fact]
-        public void W3_ZhangSanJoinsThroughHisFirstMeetingLines()
+        public void ZhangSanJoinsThroughHisFirstMeetingLines()
         {
             Start();
             MeetAndRecruitZhangSan();
@@ -162,7 +162,7 @@ namespace ArmsDealer.Tests
         }
 
         [Fact]
-        public void W4_ZhangSanWalksOutOnTheNextDay()
+        public void ZhangSanWalksOutOnTheNextDay()
         {
             Start();
             MeetAndRecruitZhangSan();
@@ -177,7 +177,7 @@ namespace ArmsDealer.Tests
         }
 
         [Fact]
-        public void W5_ZhangSanRejoinsAfterTakingThePill()
+        public void ZhangSanRejoinsAfterTakingThePill()
         {
             Start();
             MeetAndRecruitZhangSan();
@@ -189,7 +189,7 @@ namespace ArmsDealer.Tests
         }
 
         [Fact]
-        public void W6_ZhangSanStealsTenThousandAndRuns()
+        public void ZhangSanStealsTenThousandAndRuns()
         {
             Start();
             MeetAndRecruitZhangSan();
@@ -205,7 +205,7 @@ namespace ArmsDealer.Tests
         }
 
         [Fact]
-        public void W7_ZhangSanJoinsForGoodAndStays()
+        public void ZhangSanJoinsForGoodAndStays()
         {
             Start();
             RecruitZhangSanForGood();
@@ -217,7 +217,7 @@ namespace ArmsDealer.Tests
         }
 
         [Fact]
-        public void W8_ZhangSanRemarksOnAWomanJoining()
+        public void ZhangSanRemarksOnAWomanJoining()
         {
             Start();
             MeetAndRecruitZhangSan();
@@ -227,7 +227,7 @@ namespace ArmsDealer.Tests
         }
 
         [Fact]
-        public void W9_YuenvJoinsForAGlassOfWine()
+        public void YuenvJoinsForAGlassOfWine()
         {
             Start();
             int gold = Hero.MainHero.Gold;
@@ -240,7 +240,7 @@ namespace ArmsDealer.Tests
         }
 
         [Fact]
-        public void W10_YuenvJoiningStartsAFeudWithYanyang()
+        public void YuenvJoiningStartsAFeudWithYanyang()
         {
             Start();
             BuyYuenvWine();
@@ -252,7 +252,7 @@ namespace ArmsDealer.Tests
         }
 
         [Fact]
-        public void W11_AfterADeclinedTalkZhangSanOpensTheNextConversationWithHisRemark()
+        public void AfterADeclinedTalkZhangSanOpensTheNextConversationWithHisRemark()
         {
             Start();
             RecruitZhangSanForGood();
@@ -267,7 +267,7 @@ namespace ArmsDealer.Tests
         }
 
         [Fact]
-        public void C2_AfterRobbingACaravanZhangSanAsksToTalk()
+        public void AfterRobbingACaravanZhangSanAsksToTalk()
         {
             Start();
             RecruitZhangSanForGood();

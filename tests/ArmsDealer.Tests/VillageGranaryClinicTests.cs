@@ -9,7 +9,7 @@ using Xunit;
 
 namespace ArmsDealer.Tests
 {
-    /// <summary>The clinic (Q1, Q2), village rebuild and donation (V1, V2) and the granary (G1-G5).</summary>
+    /// <summary>The clinic, village rebuild and donation, and the granary.</summary>
     public class VillageGranaryClinicTests
     {
         private static GameMenuManager Menus => Campaign.Current.GameMenuManager;
