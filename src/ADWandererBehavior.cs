@@ -54,8 +54,8 @@ namespace ArmsDealer {
                 // Rejoining therefore does not declare war twice or cut relation twice.
                 if (!yanyang.IsEliminated && !yanyang.IsAtWarWith(Clan.PlayerClan)) {
                     DeclareWarAction.Apply(yanyang, Clan.PlayerClan);
-                    // Passes the amount needed to bring the leader's relation down to -100. For
-                    // example, a relation of 20 gives a change of -80.
+                    // Passes the new relation, 100 below the leader's, which is -100 from the
+                    // usual 0. For example, a relation of 20 ends at -80.
                     LogicArms.instance.ArmDealerChangeRelation((int)yanyang.Leader.GetRelationWithPlayer() - 100, yanyang.Leader);
                 }
             }

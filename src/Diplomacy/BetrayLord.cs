@@ -67,9 +67,9 @@ namespace ArmsDealer.Diplomacy
                     //决定说服是否成功
                     if (Hero.MainHero.Gold >= costThings)
                     {
-                        // isSuccess is set on every attempt here. The success and fail replies at
-                        // lines 102 and 106 read it afterwards, and the success reply sets it back
-                        // to false.
+                        // isSuccess is set on every attempt here. The success and fail replies to
+                        // the gold option read it afterwards, and the success reply sets it back to
+                        // false.
                         isSuccess = true;
                     }
                     else
