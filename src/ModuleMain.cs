@@ -54,7 +54,7 @@ namespace ArmsDealer
         if (!File.Exists(this.configPath))
           this.WriteConfigWithDefaultValues(this.configPath);
         using (StreamReader streamReader = new StreamReader(this.configPath))
-          this.Config = (ArmsConfig) new XmlSerializer(typeof (ArmsConfig)).Deserialize((TextReader) streamReader);
+          this.Config = (ArmsConfig) new XmlSerializer(typeof (ArmsConfig)).Deserialize(streamReader);
       }
       catch (Exception ex)
       {
@@ -87,68 +87,68 @@ namespace ArmsDealer
       // its weapon list.
       if (LogicArms.instance != null)
       {
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_chengying").PrimaryWeapon, "ThrustDamage", (object) this.Config.ChengyingThrustDamage);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_chengying").PrimaryWeapon, "ThrustSpeed", (object) this.Config.ChengyingThrustSpeed);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_chengying").PrimaryWeapon, "SwingDamage", (object) this.Config.ChengyingSwingDamage);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_chengying").PrimaryWeapon, "SwingSpeed", (object) this.Config.ChengyingSwingSpeed);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_chengying").PrimaryWeapon, "ThrustDamage", this.Config.ChengyingThrustDamage);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_chengying").PrimaryWeapon, "ThrustSpeed", this.Config.ChengyingThrustSpeed);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_chengying").PrimaryWeapon, "SwingDamage", this.Config.ChengyingSwingDamage);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_chengying").PrimaryWeapon, "SwingSpeed", this.Config.ChengyingSwingSpeed);
         // Every usage of the item gets the same values, not just the primary weapon.
         foreach (WeaponComponentData weapon in this.GetNewItem("ad_yanyue").WeaponComponent.Weapons)
         {
-          LogicArms.SetNotPublicPro((object) weapon, "SwingDamage", (object) this.Config.ModaoSwingDamage);
-          LogicArms.SetNotPublicPro((object) weapon, "SwingSpeed", (object) this.Config.ModaoSwingSpeed);
-          LogicArms.SetNotPublicPro((object) weapon, "ThrustDamage", (object) this.Config.ModaoThrustDamage);
-          LogicArms.SetNotPublicPro((object) weapon, "ThrustSpeed", (object) this.Config.ModaoThrustSpeed);
+          LogicArms.SetNotPublicPro(weapon, "SwingDamage", this.Config.ModaoSwingDamage);
+          LogicArms.SetNotPublicPro(weapon, "SwingSpeed", this.Config.ModaoSwingSpeed);
+          LogicArms.SetNotPublicPro(weapon, "ThrustDamage", this.Config.ModaoThrustDamage);
+          LogicArms.SetNotPublicPro(weapon, "ThrustSpeed", this.Config.ModaoThrustSpeed);
         }
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_tulong").PrimaryWeapon, "ThrustDamage", (object) this.Config.TulongThrustDamage);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_tulong").PrimaryWeapon, "ThrustSpeed", (object) this.Config.TulongThrustSpeed);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_tulong").PrimaryWeapon, "SwingDamage", (object) this.Config.TulongSwingDamage);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_tulong").PrimaryWeapon, "SwingSpeed", (object) this.Config.TulongSwingSpeed);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_pishan_axe").PrimaryWeapon, "SwingDamage", (object) this.Config.PishanSwingDamage);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_pishan_axe").PrimaryWeapon, "SwingSpeed", (object) this.Config.PishanSwingSpeed);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_ruanjia").ArmorComponent, "HeadArmor", (object) this.Config.RuanjiaHeadArmor);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_ruanjia").ArmorComponent, "BodyArmor", (object) this.Config.RuanjiaBodyArmor);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_ruanjia").ArmorComponent, "LegArmor", (object) this.Config.RuanjiaLegArmor);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_ruanjia").ArmorComponent, "ArmArmor", (object) this.Config.RuanjiaArmArmor);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_tulong").PrimaryWeapon, "ThrustDamage", this.Config.TulongThrustDamage);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_tulong").PrimaryWeapon, "ThrustSpeed", this.Config.TulongThrustSpeed);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_tulong").PrimaryWeapon, "SwingDamage", this.Config.TulongSwingDamage);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_tulong").PrimaryWeapon, "SwingSpeed", this.Config.TulongSwingSpeed);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_pishan_axe").PrimaryWeapon, "SwingDamage", this.Config.PishanSwingDamage);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_pishan_axe").PrimaryWeapon, "SwingSpeed", this.Config.PishanSwingSpeed);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_ruanjia").ArmorComponent, "HeadArmor", this.Config.RuanjiaHeadArmor);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_ruanjia").ArmorComponent, "BodyArmor", this.Config.RuanjiaBodyArmor);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_ruanjia").ArmorComponent, "LegArmor", this.Config.RuanjiaLegArmor);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_ruanjia").ArmorComponent, "ArmArmor", this.Config.RuanjiaArmArmor);
         // Weight is configured in tenths, so a BoomWeight of 25 becomes 2.5.
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_boom"), "Weight", (object) (0.1f * (float) this.Config.BoomWeight));
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_boom"), "Weight", 0.1f * this.Config.BoomWeight);
         // MaxDataValue is a short, so stack amounts above 32767 wrap when cast.
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_boom").PrimaryWeapon, "MaxDataValue", (object) (short) this.Config.BoomStackAmount);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_boom").PrimaryWeapon, "ThrustDamage", (object) this.Config.BoomDamage);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_boom").PrimaryWeapon, "MissileSpeed", (object) this.Config.BoomMissileSpeed);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("crossbow_zhuge_jian"), "Weight", (object) (0.1f * (float) this.Config.ZhugeWeight));
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("crossbow_zhuge_jian").PrimaryWeapon, "MaxDataValue", (object) (short) this.Config.ZhugejianStackAmount);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("crossbow_zhuge").PrimaryWeapon, "MaxDataValue", (object) (short) this.Config.ZhugeStackAmount);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("crossbow_zhuge").PrimaryWeapon, "ThrustDamage", (object) this.Config.ZhugeThrustDamage);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("crossbow_zhuge").PrimaryWeapon, "MissileSpeed", (object) this.Config.ZhugeMissileSpeed);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_ruanjia_new").ArmorComponent, "HeadArmor", (object) this.Config.JinsiruanjiaHeadArmor);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_ruanjia_new").ArmorComponent, "BodyArmor", (object) this.Config.JinsiruanjiaBodyArmor);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_ruanjia_new").ArmorComponent, "LegArmor", (object) this.Config.JinsiruanjiaLegArmor);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_ruanjia_new").ArmorComponent, "ArmArmor", (object) this.Config.JinsiruanjiaArmArmor);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_luori_arrow"), "Weight", (object) (0.1f * (float) this.Config.LuoriWeight));
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_luori_arrow").PrimaryWeapon, "MaxDataValue", (object) (short) this.Config.LuorijianStackAmount);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_luori_bow").PrimaryWeapon, "ThrustSpeed", (object) (short) this.Config.LuoriThrustSpeed);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_luori_bow").PrimaryWeapon, "ThrustDamage", (object) this.Config.LuoriThrustDamage);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_luori_bow").PrimaryWeapon, "MissileSpeed", (object) this.Config.LuoriMissileSpeed);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_boom").PrimaryWeapon, "MaxDataValue", (short) this.Config.BoomStackAmount);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_boom").PrimaryWeapon, "ThrustDamage", this.Config.BoomDamage);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_boom").PrimaryWeapon, "MissileSpeed", this.Config.BoomMissileSpeed);
+        LogicArms.SetNotPublicPro(this.GetNewItem("crossbow_zhuge_jian"), "Weight", 0.1f * this.Config.ZhugeWeight);
+        LogicArms.SetNotPublicPro(this.GetNewItem("crossbow_zhuge_jian").PrimaryWeapon, "MaxDataValue", (short) this.Config.ZhugejianStackAmount);
+        LogicArms.SetNotPublicPro(this.GetNewItem("crossbow_zhuge").PrimaryWeapon, "MaxDataValue", (short) this.Config.ZhugeStackAmount);
+        LogicArms.SetNotPublicPro(this.GetNewItem("crossbow_zhuge").PrimaryWeapon, "ThrustDamage", this.Config.ZhugeThrustDamage);
+        LogicArms.SetNotPublicPro(this.GetNewItem("crossbow_zhuge").PrimaryWeapon, "MissileSpeed", this.Config.ZhugeMissileSpeed);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_ruanjia_new").ArmorComponent, "HeadArmor", this.Config.JinsiruanjiaHeadArmor);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_ruanjia_new").ArmorComponent, "BodyArmor", this.Config.JinsiruanjiaBodyArmor);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_ruanjia_new").ArmorComponent, "LegArmor", this.Config.JinsiruanjiaLegArmor);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_ruanjia_new").ArmorComponent, "ArmArmor", this.Config.JinsiruanjiaArmArmor);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_luori_arrow"), "Weight", 0.1f * this.Config.LuoriWeight);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_luori_arrow").PrimaryWeapon, "MaxDataValue", (short) this.Config.LuorijianStackAmount);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_luori_bow").PrimaryWeapon, "ThrustSpeed", (short) this.Config.LuoriThrustSpeed);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_luori_bow").PrimaryWeapon, "ThrustDamage", this.Config.LuoriThrustDamage);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_luori_bow").PrimaryWeapon, "MissileSpeed", this.Config.LuoriMissileSpeed);
         foreach (WeaponComponentData weapon in this.GetNewItem("ad_liangyin").WeaponComponent.Weapons)
         {
-          LogicArms.SetNotPublicPro((object) weapon, "ThrustDamage", (object) this.Config.LiangyinThrustDamage);
-          LogicArms.SetNotPublicPro((object) weapon, "ThrustSpeed", (object) this.Config.LiangyinThrustSpeed);
+          LogicArms.SetNotPublicPro(weapon, "ThrustDamage", this.Config.LiangyinThrustDamage);
+          LogicArms.SetNotPublicPro(weapon, "ThrustSpeed", this.Config.LiangyinThrustSpeed);
         }
         // Horse weights are passed through as configured, without the tenths scaling used above.
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_whitehorse"), "Weight", (object) this.Config.XuelifeiWeight);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_whitehorse").HorseComponent, "HitPointBonus", (object) this.Config.XuelifeiHitPoints);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_whitehorse").HorseComponent, "Maneuver", (object) this.Config.XuelifeiManeuver);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_whitehorse").HorseComponent, "ChargeDamage", (object) this.Config.XuelifeiChargeDamage);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_whitehorse").HorseComponent, "Speed", (object) this.Config.XuelifeiSpeed);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_blackhorse"), "Weight", (object) this.Config.DaoliWeight);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_blackhorse").HorseComponent, "HitPointBonus", (object) this.Config.DaoliHitPoints);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_blackhorse").HorseComponent, "Maneuver", (object) this.Config.DaoliManeuver);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_blackhorse").HorseComponent, "ChargeDamage", (object) this.Config.DaoliChargeDamage);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_blackhorse").HorseComponent, "Speed", (object) this.Config.DaoliSpeed);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_horce_armor").ArmorComponent, "BodyArmor", (object) this.Config.HorceArmorBodyArmor);
-        LogicArms.SetNotPublicPro((object) this.GetNewItem("ad_horce_armor_1").ArmorComponent, "BodyArmor", (object) this.Config.HorceArmorBodyArmor1);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_whitehorse"), "Weight", this.Config.XuelifeiWeight);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_whitehorse").HorseComponent, "HitPointBonus", this.Config.XuelifeiHitPoints);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_whitehorse").HorseComponent, "Maneuver", this.Config.XuelifeiManeuver);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_whitehorse").HorseComponent, "ChargeDamage", this.Config.XuelifeiChargeDamage);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_whitehorse").HorseComponent, "Speed", this.Config.XuelifeiSpeed);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_blackhorse"), "Weight", this.Config.DaoliWeight);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_blackhorse").HorseComponent, "HitPointBonus", this.Config.DaoliHitPoints);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_blackhorse").HorseComponent, "Maneuver", this.Config.DaoliManeuver);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_blackhorse").HorseComponent, "ChargeDamage", this.Config.DaoliChargeDamage);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_blackhorse").HorseComponent, "Speed", this.Config.DaoliSpeed);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_horce_armor").ArmorComponent, "BodyArmor", this.Config.HorceArmorBodyArmor);
+        LogicArms.SetNotPublicPro(this.GetNewItem("ad_horce_armor_1").ArmorComponent, "BodyArmor", this.Config.HorceArmorBodyArmor1);
       }
-      if ((object) MainTroopLogic.instance == null)
+      if (MainTroopLogic.instance == null)
         return;
       // The array order matches TroopGender, TroopGender2 and TroopGender3. Any reader indexes it
       // in that order.
@@ -166,7 +166,7 @@ namespace ArmsDealer
     /// </summary>
     private ItemObject GetNewItem(string id)
     {
-      ItemObject newItem = (ItemObject) null;
+      ItemObject newItem = null;
       foreach (ItemObject itemObject in LogicArms.instance.weapon)
       {
         if (itemObject.StringId.Equals(id))
@@ -257,7 +257,7 @@ namespace ArmsDealer
         // Tournaments are skipped, so neither buff changes damage there.
         if (Mission.Current == null || Mission.Current.GetMissionBehaviour<TournamentBehavior>() != null)
           return;
-        if (Agent.Main != null && LogicArms.instance != null && !attackCollisionData.IsFallDamage && attackerAgent != null && attackerAgent.Team != null && attackerAgent.Team.IsPlayerTeam && (int) Enum.Parse(typeof (LogicArms.TroopState), "fire") == LogicArms.instance.battleState && (int) attackCollisionData.InflictedDamage > 0)
+        if (Agent.Main != null && LogicArms.instance != null && !attackCollisionData.IsFallDamage && attackerAgent != null && attackerAgent.Team != null && attackerAgent.Team.IsPlayerTeam && (int) Enum.Parse(typeof (LogicArms.TroopState), "fire") == LogicArms.instance.battleState && attackCollisionData.InflictedDamage > 0)
         {
           // Adds a flat amount to every positive hit by a player-team agent. For example, 30
           // damage with IncreaseAttackNum 10 becomes 40.
@@ -267,18 +267,18 @@ namespace ArmsDealer
         }
         // Hits on player-team agents by the main agent are exempt, unless the damage comes from a
         // fall.
-        if (Agent.Main != null && LogicArms.instance != null && victimAgent != null && victimAgent.Team != null && victimAgent.Team.IsPlayerTeam && (attackerAgent != Agent.Main || attackCollisionData.IsFallDamage) && (int) Enum.Parse(typeof (LogicArms.TroopState), "hill") == LogicArms.instance.battleState && (int) attackCollisionData.InflictedDamage > 0)
+        if (Agent.Main != null && LogicArms.instance != null && victimAgent != null && victimAgent.Team != null && victimAgent.Team.IsPlayerTeam && (attackerAgent != Agent.Main || attackCollisionData.IsFallDamage) && (int) Enum.Parse(typeof (LogicArms.TroopState), "hill") == LogicArms.instance.battleState && attackCollisionData.InflictedDamage > 0)
         {
           // The result can reach zero or below, for example 8 - 10 = -2. The log flag is only set
           // while the damage stays positive.
           attackCollisionData.InflictedDamage -= ConfigManager.Instance.Config.DeclineAttackNum;
           combatLog.InflictedDamage = attackCollisionData.InflictedDamage;
-          if ((int) combatLog.InflictedDamage > 0)
+          if (combatLog.InflictedDamage > 0)
             LogicArms.instance.hasModifyDamage = true;
         }
         // Recomputed from the modified damage, so the log's fatal mark agrees with the buffed or
         // reduced value. For example, 35 health against 40 damage is fatal.
-        combatLog.IsFatalDamage = victimAgent != null && victimAgent.Health - (float) attackCollisionData.InflictedDamage <= 0.0f;
+        combatLog.IsFatalDamage = victimAgent != null && victimAgent.Health - attackCollisionData.InflictedDamage <= 0.0f;
       }
       catch (Exception ex)
       {
@@ -293,7 +293,7 @@ namespace ArmsDealer
     {
       // A non-serialized listener is not kept in saves, so it is registered again each time this
       // behaviour is created. SyncData stores nothing.
-      CampaignEvents.OnMissionStartedEvent.AddNonSerializedListener((object) this, new Action<IMission>(this.FindBattle));
+      CampaignEvents.OnMissionStartedEvent.AddNonSerializedListener(this, new Action<IMission>(this.FindBattle));
     }
 
     public override void SyncData(IDataStore dataStore)
@@ -345,7 +345,7 @@ namespace ArmsDealer
         // Companions are matched by character StringId, not by object identity.
         if (victim.IsHero)
           return Hero.MainHero.Clan.Companions.ToList<Hero>().Exists((Predicate<Hero>) (l => l.CharacterObject.StringId == victim.Character.StringId));
-        if (victim.Character.IsSoldier && ((IEnumerable<string>) MainTroopLogic.AD_DIY_TROOP_ID).Contains<string>(victim.Character.StringId))
+        if (victim.Character.IsSoldier && MainTroopLogic.AD_DIY_TROOP_ID.Contains(victim.Character.StringId))
           return true;
       }
       return false;
