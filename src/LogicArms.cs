@@ -513,59 +513,41 @@ namespace ArmsDealer
                 return;
             }
 
-            PartyBase encounteredPartyBase2;
-            MobileParty party = hero.PartyBelongedTo;
-            if (party != null)
-            {
-                encounteredPartyBase2 = party.Party;
-            }
-            else
-            {
-                encounteredPartyBase2 = null;
-            }
+            PartyBase encounteredParty = hero.PartyBelongedTo?.Party;
             Hero mainHero = MainHero;
-            PartyBase party2;
-            MobileParty party3 = mainHero.PartyBelongedTo;
-            if (party3 != null)
-            {
-                party2 = party3.Party;
-            }
-            else
-            {
-                party2 = null;
-            }
+            PartyBase mainParty = mainHero.PartyBelongedTo?.Party;
             // Wanderers without a party skip the encounter setup and go straight to the
             // conversation, with a null party for the hero.
-            if (!hero.IsWanderer || encounteredPartyBase2 != null)
+            if (!hero.IsWanderer || encounteredParty != null)
             {
-                if (encounteredPartyBase2 == null && hero.CurrentSettlement != null)
+                if (encounteredParty == null && hero.CurrentSettlement != null)
                 {
                     // A lord sitting in a settlement with no party moves the player's party into
                     // that settlement, whose party he is met with. This needs the player to have
                     // a party.
                     mainHero.PartyBelongedTo.CurrentSettlement = hero.CurrentSettlement;
-                    encounteredPartyBase2 = hero.CurrentSettlement.Party;
+                    encounteredParty = hero.CurrentSettlement.Party;
                 }
-                if (encounteredPartyBase2 == null && hero.CurrentSettlement == null && mainHero.CurrentSettlement != null)
-                    encounteredPartyBase2 = mainHero.CurrentSettlement.Party;
+                if (encounteredParty == null && hero.CurrentSettlement == null && mainHero.CurrentSettlement != null)
+                    encounteredParty = mainHero.CurrentSettlement.Party;
                     
                 PlayerEncounter.Start();
                 // When there is still no other party, or the party found is the player's own, the
                 // first settlement that has a party is used. The encounter then has a valid
                 // opposing side.
-                if(encounteredPartyBase2 == null || encounteredPartyBase2.LeaderHero == Hero.MainHero)
+                if(encounteredParty == null || encounteredParty.LeaderHero == Hero.MainHero)
                 {
                     foreach(Settlement settlement in Settlement.All)
                     {
                         if(settlement.Party != null)
                         {
-                            encounteredPartyBase2 = settlement.Party;
+                            encounteredParty = settlement.Party;
                             break;
                         }    
                     }
                 }
 
-                PlayerEncounter.Current.SetupFields(party2, encounteredPartyBase2);
+                PlayerEncounter.Current.SetupFields(mainParty, encounteredParty);
                 Campaign.Current.CurrentConversationContext = ConversationContext.PartyEncounter;
                 // Marks the encounter as begun, handled and already met, set through private
                 // fields. Without this, the game would run its own encounter and meeting flow
@@ -575,9 +557,9 @@ namespace ArmsDealer
                 AccessTools.Field(typeof(PlayerEncounter), "_meetingDone").SetValue(PlayerEncounter.Current, true);
             }
 
-            ConversationCharacterData conversationCharacterData = new ConversationCharacterData(CharacterObject.PlayerCharacter, party2, true, false, false, false);
-            ConversationCharacterData conversationCharacterData2 = new ConversationCharacterData(hero.CharacterObject, encounteredPartyBase2, true, false, false, false);
-            CampaignMission.OpenConversationMission(conversationCharacterData, conversationCharacterData2, "", "");
+            ConversationCharacterData playerData = new ConversationCharacterData(CharacterObject.PlayerCharacter, mainParty, true, false, false, false);
+            ConversationCharacterData heroData = new ConversationCharacterData(hero.CharacterObject, encounteredParty, true, false, false, false);
+            CampaignMission.OpenConversationMission(playerData, heroData, "", "");
         }
     }
 }
