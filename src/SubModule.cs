@@ -156,9 +156,9 @@ namespace ArmsDealer
                 InputKey key = InputKey.U;
                 // Either Control key plus U; it is polled every tick, so holding the keys keeps it
                 // true.
-                bool flag1 = Input.IsKeyDown(key) && (Input.IsKeyDown(InputKey.LeftControl) || Input.IsKeyDown(InputKey.RightControl));
+                bool keysDown = Input.IsKeyDown(key) && (Input.IsKeyDown(InputKey.LeftControl) || Input.IsKeyDown(InputKey.RightControl));
                 // Opens only on the plain campaign map, not in missions or menus.
-                bool flag2 = Game.Current != null && Game.Current.GameStateManager != null
+                bool onCampaignMap = Game.Current != null && Game.Current.GameStateManager != null
                     && Game.Current.GameStateManager.ActiveState != null
                     && Game.Current.GameStateManager.ActiveState.GetType() == typeof(MapState)
                     && !Game.Current.GameStateManager.ActiveState.IsMission
@@ -166,9 +166,7 @@ namespace ArmsDealer
 
                 // The open flag stops a new screen from being pushed every tick while the keys are
                 // held.
-                bool flag4 = flag1 && !_configurationSettingsIsOpen && flag2;
-
-                if (flag4)
+                if (keysDown && !_configurationSettingsIsOpen && onCampaignMap)
                 {
                     OpenConfigurationScreen();
                 }
