@@ -413,14 +413,14 @@ namespace ArmsDealer
                 isNeg = true;
             }
             object[] parm = new object[] { MainHero, hero, relationToAdd, true };
-            Hero hero2;
-            Hero hero3;
+            Hero effectiveHero;
+            Hero effectiveOther;
             // The relation is written between the effective pair the diplomacy model picks, which
             // may not be the two heroes passed in. It is clamped to -100..100 before it is stored.
-            Campaign.Current.Models.DiplomacyModel.GetHeroesForEffectiveRelation(MainHero, hero, out hero2, out hero3);
-            int relationOfhero = CharacterRelationManager.GetHeroRelation(hero2, hero3) + relationToAdd;
+            Campaign.Current.Models.DiplomacyModel.GetHeroesForEffectiveRelation(MainHero, hero, out effectiveHero, out effectiveOther);
+            int relationOfhero = CharacterRelationManager.GetHeroRelation(effectiveHero, effectiveOther) + relationToAdd;
             relationOfhero = MBMath.ClampInt(relationOfhero, -100, 100);
-            hero2.SetPersonalRelation(hero3, relationOfhero);
+            effectiveHero.SetPersonalRelation(effectiveOther, relationOfhero);
             if (isNeg)
             {
                 // Takes back the +2 so listeners get the delta without the extra points.

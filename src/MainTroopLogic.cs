@@ -592,17 +592,17 @@ namespace ArmsDealer
             {
                 return false;
             }
-            bool flag = true;
-            bool flag2 = true;
+            bool isEnabled = true;
+            bool isVisible = true;
             TextObject disabledText = TextObject.Empty;
             if (CalcNextTierNeedExp() > 0)
             {
                 MBTextManager.SetTextVariable("AD_Need_XP_To_Handoperation_Upgrade", CalcNextTierNeedExp());
                 disabledText = new TextObject("{=adCanNotHandoperationUpgrade}Can Not Upgrade,Need {AD_Need_XP_To_Handoperation_Upgrade}");
-                flag = false;
+                isEnabled = false;
             }
             arg.optionLeaveType = GameMenuOption.LeaveType.Leave;
-            return MenuHelper.SetOptionProperties(arg, flag, flag2, disabledText);
+            return MenuHelper.SetOptionProperties(arg, isEnabled, isVisible, disabledText);
         }
 
         private void DIYNameConsequence(MenuCallbackArgs args)

@@ -208,22 +208,22 @@ namespace ArmsDealer
         private void ShowAttackInformation(MobileParty party, bool isTownOrCastle, Settlement settlement)
         {
             string str = string.Empty;
-            string str2 = string.Empty;
-            string str3 = string.Empty;
+            string actionText = string.Empty;
+            string nearText = string.Empty;
             if (isTownOrCastle)
             {
-                str2 = "围攻";
+                actionText = "围攻";
             }
             else
             {
-                str2 = "洗劫";
+                actionText = "洗劫";
                 // For a raided village, adds which owned settlement it is bound to; the last match
                 // wins.
                 foreach (Settlement item in Clan.PlayerClan.Settlements)
                 {
                     if (item.BoundVillages.Contains(settlement.Village))
                     {
-                        str3 = "村庄 位于" + item.Name + "附近";
+                        nearText = "村庄 位于" + item.Name + "附近";
                     }
                 }
             }
@@ -243,7 +243,7 @@ namespace ArmsDealer
             {
                 str = str + party.Name.ToString() + " ";
             }
-            str = str + "正在" + str2 + "你的 " + settlement.Name.ToString() + str3;
+            str = str + "正在" + actionText + "你的 " + settlement.Name.ToString() + nearText;
             TextObject textObject = new TextObject(str);
             InformationManager.AddQuickInformation(textObject, 0, null, "");
             InformationManager.DisplayMessage(new InformationMessage(str, Colors.Red));

@@ -21,7 +21,7 @@ namespace ArmsDealer
 		}
 		public VillageRebuild()
 		{
-			temp = new List<KeyValuePair<CharacterObject, float>>();
+			prisonersByPower = new List<KeyValuePair<CharacterObject, float>>();
 		}
 
 		public void Init()
@@ -29,7 +29,7 @@ namespace ArmsDealer
 			this.costMoney = 0;
 			this.canPayPrisoners = false;
 			costPrisoners.Clear();
-			num.Clear();
+			prisonerCounts.Clear();
 			prisonersNum = 20;
 		}
 
@@ -59,7 +59,7 @@ namespace ArmsDealer
 				if (!item.Character.IsHero)
 				{
 					dictionary.Add(item.Character, item.Character.GetPower());
-					num.Add(item.Character, item.Number);
+					prisonerCounts.Add(item.Character, item.Number);
 				}
 			}
 			List<KeyValuePair<CharacterObject, float>> list = new List<KeyValuePair<CharacterObject, float>>(dictionary);
@@ -69,7 +69,7 @@ namespace ArmsDealer
 			{
 				return s1.Value.CompareTo(s2.Value);
 			});
-			this.temp = list;
+			this.prisonersByPower = list;
 		}
 
 		public void OnSessionLaunched(CampaignGameStarter campaignGameStarter)
@@ -162,8 +162,7 @@ namespace ArmsDealer
 			// For example, 7 gathered prisoners give 10, and 20 give 20.
 			int num = (int)MathF.Clamp(this.costPrisoners.Count, 10, 20);
 			ItemRoster itemRoster = Settlement.CurrentSettlement.ItemRoster;
-			EquipmentElement item2 = new ItemRosterElement(itemObject, num).EquipmentElement;
-			itemRoster.AddToCounts(item2.Item, num);
+			itemRoster.AddToCounts(itemObject, num);
 		}
 
 		private void RebuildMoneyConsequence(MenuCallbackArgs args)
@@ -257,8 +256,7 @@ namespace ArmsDealer
 				// upper bound.
 				int num = (int)MBRandom.RandomFloatRanged(1f, 10f);
 				ItemRoster itemRoster = MobileParty.MainParty.ItemRoster;
-				EquipmentElement item2 = new ItemRosterElement(itemObject, num).EquipmentElement;
-				itemRoster.AddToCounts(item2.Item, num);
+				itemRoster.AddToCounts(itemObject, num);
 				MBTextManager.SetTextVariable("AD_VALUE1", itemObject.Name);
 				ADInfo.Display("{=strDonateReply}", Colors.Green, num.ToString());
 			}
@@ -310,8 +308,8 @@ namespace ArmsDealer
 
 		private void RebuildWhat(MenuCallbackArgs args)
 		{
-			// This must run first. It clears costPrisoners and num, which CalculatePower fills
-			// with Dictionary.Add.
+			// This must run first. It clears costPrisoners and prisonerCounts, which CalculatePower
+			// fills with Dictionary.Add.
 			this.Init();
 
 			this.costMoney = 10000;
@@ -319,19 +317,19 @@ namespace ArmsDealer
 
 			//暂存俘虏实力
 			this.CalculatePower();
-			foreach (var troop in this.temp)
+			foreach (var troop in this.prisonersByPower)
 			{
-				int num1;
-				if (this.num.TryGetValue(troop.Key, out num1))
+				int prisonerCount;
+				if (this.prisonerCounts.TryGetValue(troop.Key, out prisonerCount))
 				{
-					if (num1 > 0)
+					if (prisonerCount > 0)
 					{
 						// costPrisoners holds one entry per prisoner, with repeats, and stops at
 						// prisonersNum.
-						while (num1 > 0 && this.costPrisoners.Count < this.prisonersNum)
+						while (prisonerCount > 0 && this.costPrisoners.Count < this.prisonersNum)
 						{
 							this.costPrisoners.Add(troop.Key);
-							num1--;
+							prisonerCount--;
 						}
 					}
 				}
@@ -407,9 +405,9 @@ namespace ArmsDealer
 
 
 		private int prisonersNum;
-		private List<KeyValuePair<CharacterObject, float>> temp;
+		private List<KeyValuePair<CharacterObject, float>> prisonersByPower;
 		private List<CharacterObject> costPrisoners=new List<CharacterObject>();
-		private Dictionary<CharacterObject, int> num=new Dictionary<CharacterObject, int>();
+		private Dictionary<CharacterObject, int> prisonerCounts=new Dictionary<CharacterObject, int>();
 		private bool canPayPrisoners;
 		private int costMoney;
 
