@@ -264,22 +264,22 @@ namespace ArmsDealer.MissionLogics
 
         private void CreateTournamentTree()
         {
-            int num = ParticipantCount;
-            // Every value here is a base-2 exponent: splitNum, participantsPerMatch and num3
-            // together add up to log2(num). Example: 16 entrants give num2 = 4; with 1 and 1
-            // drawn, splitNum = 2, and 4 * 2 * 2 = 16.
+            int participantCount = ParticipantCount;
+            // Every value here is a base-2 exponent: splitNum, participantsPerMatch and
+            // teamSizeExponent together add up to log2(participantCount). Example: 16 entrants give
+            // countExponent = 4; with 1 and 1 drawn, splitNum = 2, and 4 * 2 * 2 = 16.
             int max = (int)Math.Log(_tournamentGame.MaxTeamSize, 2.0);
             for (int index = 0; index < RoundCount; ++index)
             {
-                int num2 = (int)Math.Log(num, 2.0);
-                int participantsPerMatch = MBRandom.RandomInt(1, Math.Min(Math.Min(3, num2), _tournamentGame.MaxTeamNumberPerMatch));
-                // Because 1 + RandomInt(2^m) is at most 2^m, num3 never exceeds m, which keeps
-                // splitNum at zero or above.
-                int num3 = (int)Math.Ceiling(Math.Log(1.0 + MBRandom.RandomInt((int)Math.Pow(2.0, MathF.Min(num2 - participantsPerMatch, max))), 2.0));
-                int splitNum = num2 - (participantsPerMatch + num3);
-                _rounds[index] = new ADTournamentRound(num, MathF.PowTwo32(splitNum), MathF.PowTwo32(participantsPerMatch), num / 2, _tournamentGame.Mode);
+                int countExponent = (int)Math.Log(participantCount, 2.0);
+                int participantsPerMatch = MBRandom.RandomInt(1, Math.Min(Math.Min(3, countExponent), _tournamentGame.MaxTeamNumberPerMatch));
+                // Because 1 + RandomInt(2^m) is at most 2^m, teamSizeExponent never exceeds m, which
+                // keeps splitNum at zero or above.
+                int teamSizeExponent = (int)Math.Ceiling(Math.Log(1.0 + MBRandom.RandomInt((int)Math.Pow(2.0, MathF.Min(countExponent - participantsPerMatch, max))), 2.0));
+                int splitNum = countExponent - (participantsPerMatch + teamSizeExponent);
+                _rounds[index] = new ADTournamentRound(participantCount, MathF.PowTwo32(splitNum), MathF.PowTwo32(participantsPerMatch), participantCount / 2, _tournamentGame.Mode);
                 // The field halves every round: 16, 8, 4, 2.
-                num /= 2;
+                participantCount /= 2;
             }
         }
 
@@ -304,9 +304,9 @@ namespace ArmsDealer.MissionLogics
             float basicRate = GetRateByGameLevel(_tournamentGame.TournamentGameLevel);
             // Example: prosperity 4000 at rate 0.1 gives 25, and villages with 300 and 500 hearth
             // add 80, for 105.
-            float num2 = _settlement.Town.Prosperity / 16.0f * basicRate;
-            num2 += _settlement.BoundVillages.Sum(v => v.Hearth * basicRate);
-            return (int)num2;
+            float basicWager = _settlement.Town.Prosperity / 16.0f * basicRate;
+            basicWager += _settlement.BoundVillages.Sum(v => v.Hearth * basicRate);
+            return (int)basicWager;
         }
 
         public Role GetCharacterTypeName(Hero hero)
