@@ -198,7 +198,7 @@ namespace ArmsDealer
                     if (newAgent != null && newAgent.IsActive() && newAgent.Team?.IsPlayerAlly != true && (newAgent.AIStateFlags == Agent.AIStateFlag.Alarmed || newAgent.AIStateFlags == Agent.AIStateFlag.Guard))
                     {
                         newAgents.Remove(newAgent);
-                        newAgent.SetMorale(newAgent.GetMorale() - 15.0f);
+                        newAgent.SetMorale(newAgent.GetMorale() - LogicArms.moraleNumByDown);
                     }
                 }
                 locked = false;
@@ -340,12 +340,12 @@ namespace ArmsDealer
                         {
                             // Every active agent on a non-allied team loses 15 morale. The same 15
                             // is shown to the player below.
-                            agent.SetMorale(agent.GetMorale() - 15.0f);
+                            agent.SetMorale(agent.GetMorale() - LogicArms.moraleNumByDown);
                         }
                     }
                 }
                 MBTextManager.SetTextVariable("AD_Leader_Name", affectedAgent.Team.Leader.Name);
-                MBTextManager.SetTextVariable("AD_Morale_Num", 15);
+                MBTextManager.SetTextVariable("AD_Morale_Num", LogicArms.moraleNumByDown);
                 InformationManager.AddQuickInformation(new TextObject("{=strLeaderDown}{AD_Leader_Name}{AD_Morale_Num}"), 0, null, "event:/ui/mission/arena_victory");
             }
         }

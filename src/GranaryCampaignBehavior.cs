@@ -406,7 +406,7 @@ namespace ArmsDealer
             }
             // Trade XP is only given below a skill of 480. It is enough for one level's worth of
             // change.
-            if (Hero.MainHero.GetSkillValue(DefaultSkills.Trade) < 480)
+            if (Hero.MainHero.GetSkillValue(DefaultSkills.Trade) < LogicArms.maxSkillLevel)
             {
                 Hero.MainHero.AddSkillXp(DefaultSkills.Trade, Campaign.Current.Models.CharacterDevelopmentModel.GetXpAmountForSkillLevelChange(Hero.MainHero, DefaultSkills.Trade, 1));
             }
@@ -558,7 +558,7 @@ namespace ArmsDealer
             GiveGoldAction.ApplyBetweenCharacters(Hero.MainHero, null, costMoney);
             Town town = Settlement.CurrentSettlement.Town;
             town.FoodStocks += buyFoodNum;
-            if (Hero.MainHero.GetSkillValue(DefaultSkills.Trade) < 480)
+            if (Hero.MainHero.GetSkillValue(DefaultSkills.Trade) < LogicArms.maxSkillLevel)
             {
                 Hero.MainHero.AddSkillXp(DefaultSkills.Trade, Campaign.Current.Models.CharacterDevelopmentModel.GetXpAmountForSkillLevelChange(Hero.MainHero, DefaultSkills.Trade, 1));
             }

@@ -795,7 +795,7 @@ namespace ArmsDealer
             int skillIndex = SkillObject.All.IndexOf(skill);
             string skillText = GetSkillText(skillIndex);
             //骑术和跑动训练的处理
-            if ((skillIndex < 6 && GetSkillValue(_index, skillIndex) < 480) || (skillIndex>= 6 && GetSkillValue(_index, skillIndex) < 150))
+            if ((skillIndex < 6 && GetSkillValue(_index, skillIndex) < LogicArms.maxSkillLevel) || (skillIndex>= 6 && GetSkillValue(_index, skillIndex) < 150))
             {
                 int skillLevel = currentSkillLevel + 10;
                 MBTextManager.SetTextVariable("AD_VALUE1", currentSkillLevel);
@@ -1013,21 +1013,21 @@ namespace ArmsDealer
                     switch (equipment[ei].Item.ItemType)
                     {
                         case ItemObject.ItemTypeEnum.OneHandedWeapon:
-                            if (GetSkillValue(index, 0) <= 480)
+                            if (GetSkillValue(index, 0) <= LogicArms.maxSkillLevel)
                             {
                                 AddSkillXp(0, killCount, index);
                                 skillIndex = 0;
                             }
                             break;
                         case ItemObject.ItemTypeEnum.TwoHandedWeapon:
-                            if (GetSkillValue(index, 1) <= 480)
+                            if (GetSkillValue(index, 1) <= LogicArms.maxSkillLevel)
                             {
                                 AddSkillXp(1, killCount, index);
                                 skillIndex = 1;
                             }
                             break;
                         case ItemObject.ItemTypeEnum.Polearm:
-                            if (GetSkillValue(index, 2) <= 480)
+                            if (GetSkillValue(index, 2) <= LogicArms.maxSkillLevel)
                             {
                                 AddSkillXp(2, killCount, index);
                                 skillIndex = 2;
@@ -1037,7 +1037,7 @@ namespace ArmsDealer
                         // arrows credits archery twice per call.
                         case ItemObject.ItemTypeEnum.Arrows:
                         case ItemObject.ItemTypeEnum.Bow:
-                            if (GetSkillValue(index, 3) <= 480)
+                            if (GetSkillValue(index, 3) <= LogicArms.maxSkillLevel)
                             {
                                 AddSkillXp(3, killCount, index);
                                 skillIndex = 3;
@@ -1045,14 +1045,14 @@ namespace ArmsDealer
                             break;
                         case ItemObject.ItemTypeEnum.Bolts:
                         case ItemObject.ItemTypeEnum.Crossbow:
-                            if (GetSkillValue(index, 4) <= 480)
+                            if (GetSkillValue(index, 4) <= LogicArms.maxSkillLevel)
                             {
                                 AddSkillXp(4, killCount, index);
                                 skillIndex = 4;
                             }
                             break;
                         case ItemObject.ItemTypeEnum.Thrown:
-                            if (GetSkillValue(index, 5) <= 480)
+                            if (GetSkillValue(index, 5) <= LogicArms.maxSkillLevel)
                             {
                                 AddSkillXp(5, killCount, index);
                                 skillIndex = 5;

@@ -261,31 +261,31 @@ namespace ArmsDealer
             var heroDeveloper = (HeroDeveloper)LogicArms.GetNotPublicVar(hero, "_heroDeveloper");
             if (heroDeveloper != null)
             {
-                if (hero.GetSkillValue(DefaultSkills.Bow) > 480)
+                if (hero.GetSkillValue(DefaultSkills.Bow) > LogicArms.maxSkillLevel)
                 {
-                    hero.SetSkillValue(DefaultSkills.Bow, 480);
+                    hero.SetSkillValue(DefaultSkills.Bow, LogicArms.maxSkillLevel);
                     // Resets stored skill XP to the amount needed for level 480, so XP matches the
                     // capped level and does not push it above.
                     heroDeveloper.SetPropertyValue(DefaultSkills.Bow, Campaign.Current.Models.CharacterDevelopmentModel.GetXpRequiredForSkillLevel(hero.GetSkillValue(DefaultSkills.Bow)));
                 }
-                if (hero.GetSkillValue(DefaultSkills.Crossbow) > 480)
+                if (hero.GetSkillValue(DefaultSkills.Crossbow) > LogicArms.maxSkillLevel)
                 {
-                    hero.SetSkillValue(DefaultSkills.Crossbow, 480);
+                    hero.SetSkillValue(DefaultSkills.Crossbow, LogicArms.maxSkillLevel);
                     heroDeveloper.SetPropertyValue(DefaultSkills.Crossbow, Campaign.Current.Models.CharacterDevelopmentModel.GetXpRequiredForSkillLevel(hero.GetSkillValue(DefaultSkills.Crossbow)));
                 }
-                if (hero.GetSkillValue(DefaultSkills.OneHanded) > 480)
+                if (hero.GetSkillValue(DefaultSkills.OneHanded) > LogicArms.maxSkillLevel)
                 {
-                    hero.SetSkillValue(DefaultSkills.OneHanded, 480);
+                    hero.SetSkillValue(DefaultSkills.OneHanded, LogicArms.maxSkillLevel);
                     heroDeveloper.SetPropertyValue(DefaultSkills.OneHanded, Campaign.Current.Models.CharacterDevelopmentModel.GetXpRequiredForSkillLevel(hero.GetSkillValue(DefaultSkills.OneHanded)));
                 }
-                if (hero.GetSkillValue(DefaultSkills.TwoHanded) > 480)
+                if (hero.GetSkillValue(DefaultSkills.TwoHanded) > LogicArms.maxSkillLevel)
                 {
-                    hero.SetSkillValue(DefaultSkills.TwoHanded, 480);
+                    hero.SetSkillValue(DefaultSkills.TwoHanded, LogicArms.maxSkillLevel);
                     heroDeveloper.SetPropertyValue(DefaultSkills.TwoHanded, Campaign.Current.Models.CharacterDevelopmentModel.GetXpRequiredForSkillLevel(hero.GetSkillValue(DefaultSkills.TwoHanded)));
                 }
-                if (hero.GetSkillValue(DefaultSkills.Riding) > 480)
+                if (hero.GetSkillValue(DefaultSkills.Riding) > LogicArms.maxSkillLevel)
                 {
-                    hero.SetSkillValue(DefaultSkills.Riding, 480);
+                    hero.SetSkillValue(DefaultSkills.Riding, LogicArms.maxSkillLevel);
                     heroDeveloper.SetPropertyValue(DefaultSkills.Riding, Campaign.Current.Models.CharacterDevelopmentModel.GetXpRequiredForSkillLevel(hero.GetSkillValue(DefaultSkills.Riding)));
                 }
             }

@@ -29,7 +29,7 @@ namespace ArmsDealer
             if (LogicArms.instance != null && ((int)Enum.Parse(typeof(LogicArms.TroopState), "forest") == LogicArms.instance.normalState))
             {
                 TroopSpeedModel.instance.troopSpeedRate = 0.70000005f;
-                moraleChange = 3;
+                moraleChange = LogicArms.changeMoraleNum;
             }
             if (LogicArms.instance != null && mobileParty.IsMainParty && LogicArms.instance.normalState != -1)
             {

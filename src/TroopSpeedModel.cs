@@ -23,8 +23,8 @@ namespace ArmsDealer
                 base.CalculateFinalSpeed(mobileParty, baseSpeed, explanation), explanation);
             if (LogicArms.instance != null && ((int)Enum.Parse(typeof(LogicArms.TroopState), "wind") == LogicArms.instance.normalState))
             {
-                troopSpeedRate = 1.3f;
-                TroopMoraleModel.instance.moraleChange = -3.0f;
+                troopSpeedRate = LogicArms.changeSpeedRate;
+                TroopMoraleModel.instance.moraleChange = -LogicArms.changeMoraleNum;
             }
             if (LogicArms.instance != null && mobileParty.IsMainParty && LogicArms.instance.normalState != -1)
             {

@@ -60,7 +60,7 @@ namespace ArmsDealer.Diplomacy {
             return true;
         }
         public void AddChat(CampaignGameStarter campaignGameStarter) {
-            MBTextManager.SetTextVariable("AD_Get_Relation", 10);
+            MBTextManager.SetTextVariable("AD_Get_Relation", LogicArms.relationAdd);
             campaignGameStarter.AddPlayerLine(
              id: "armsdealer_te_relation",
              input_token: "diplomacy_choice_reply",
@@ -71,7 +71,7 @@ namespace ArmsDealer.Diplomacy {
              delegate {
                  GiveGoldAction.ApplyBetweenCharacters(Hero.MainHero, Hero.OneToOneConversationHero, _cost, false);
                  // Sets the relation to the current value rounded up plus 10.
-                 LogicArms.instance.ArmDealerChangeRelation(MathF.Ceiling(Hero.OneToOneConversationHero.GetRelationWithPlayer())+10);
+                 LogicArms.instance.ArmDealerChangeRelation(MathF.Ceiling(Hero.OneToOneConversationHero.GetRelationWithPlayer()) + LogicArms.relationAdd);
                  // The price is worked out again after the gain, so each purchase makes the next
                  // one dearer.
                  CalculateMoneyCostToAddRelation();

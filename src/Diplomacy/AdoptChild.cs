@@ -116,8 +116,8 @@ namespace ArmsDealer.Diplomacy {
                 explanation = new TextObject("{=strAdoptAtWar}Is At War");
                 return false;
             }
-            else if (Hero.OneToOneConversationHero.GetRelationWithPlayer() < 60) {
-                MBTextManager.SetTextVariable("AD_Adopt_Need_Relation", 60);
+            else if (Hero.OneToOneConversationHero.GetRelationWithPlayer() < LogicArms.realtionToAdopt) {
+                MBTextManager.SetTextVariable("AD_Adopt_Need_Relation", LogicArms.realtionToAdopt);
                 explanation = new TextObject("{=strAdoptNotEnoughRelation}{AD_Adopt_Need_Relation}Not Enough Relation(less than 60)");
                 return false;
             }

@@ -173,20 +173,20 @@ namespace ArmsDealer.Diplomacy
         {
             explanation = TextObject.Empty;
             //若玩家好感度不足则不能劝其投奔
-            if (Hero.OneToOneConversationHero.GetRelationWithPlayer() < 50f)
+            if (Hero.OneToOneConversationHero.GetRelationWithPlayer() < LogicArms.realtionToBetray)
             {
                 // Value inserted into the relation explanation text.
-                MBTextManager.SetTextVariable("AD_Betray_Need_Relation", 50);
+                MBTextManager.SetTextVariable("AD_Betray_Need_Relation", LogicArms.realtionToBetray);
                 explanation = new TextObject(
                     "{=strBetrayNotEnoughRelation}{AD_Betray_Need_Relation}Not Enough Relation(less than 50)");
                 return false;
             }
             //若玩家声望小于500则不能劝其投奔
-            if (Clan.PlayerClan.Renown >= 500f)
+            if (Clan.PlayerClan.Renown >= LogicArms.renownToBetray)
             {
                 return true;
             }
-            MBTextManager.SetTextVariable("AD_Not_Enough_Renown", 500f - Clan.PlayerClan.Renown);
+            MBTextManager.SetTextVariable("AD_Not_Enough_Renown", LogicArms.renownToBetray - Clan.PlayerClan.Renown);
             explanation = new TextObject(
                 "{=strNotEnoughRenown}{AD_Not_Enough_Renown}Not Enough Renown");
             return false;

@@ -145,13 +145,12 @@ namespace ArmsDealer.Diplomacy
                 LogicArms.instance.timeToPersude = CampaignTime.Now;
             });
 
-            // Set once at setup as display values; the renown cost and 80% chance used below are
-            // literals that must match these.
-            MBTextManager.SetTextVariable("AD_Use_Renonwn", 200);
-            MBTextManager.SetTextVariable("AD_Ex_Success_Rate", 80f);
+            // Set once at setup as display values of the renown cost and the chance used below.
+            MBTextManager.SetTextVariable("AD_Use_Renonwn", LogicArms.renownCost);
+            MBTextManager.SetTextVariable("AD_Ex_Success_Rate", LogicArms.extraSuccessRate);
             campaignGameStarter.AddPlayerLine("persude_war_4", "persude_war_relation_final", "persude_war_2_reply", "{=strUseAllRelation}{AD_Use_Renonwn}{AD_Ex_Success_Rate}", null, () =>
             {
-                if (MBRandom.RandomFloatRanged(0, 100) <= 80)
+                if (MBRandom.RandomFloatRanged(0, 100) <= LogicArms.extraSuccessRate)
                 {
                     DeclareWar();
                     isSuccess = true;
@@ -163,12 +162,12 @@ namespace ArmsDealer.Diplomacy
                 LogicArms.instance.ArmDealerChangeRelation(0);
                 // Renown is only taken after PersudeWarWithAllRelation confirmed at least 200, so
                 // this branch does not drop it below zero.
-                Clan.PlayerClan.Renown -= 200;
+                Clan.PlayerClan.Renown -= LogicArms.renownCost;
                 LogicArms.instance.timeToPersude = CampaignTime.Now;
             }, 100, new ConversationSentence.OnClickableConditionDelegate(PersudeWarWithAllRelation), null);
             campaignGameStarter.AddPlayerLine("persude_war_5", "persude_war_relation_final", "persude_war_2_reply", "{=strAddMoreMoney}{AD_Cost_Money}{GOLD_ICON}{AD_Ex_Success_Rate}", null, () =>
             {
-                if (MBRandom.RandomFloatRanged(0, 100) <= 80)
+                if (MBRandom.RandomFloatRanged(0, 100) <= LogicArms.extraSuccessRate)
                 {
                     DeclareWar();
                     isSuccess = true;
@@ -193,15 +192,15 @@ namespace ArmsDealer.Diplomacy
         {
             explanation = TextObject.Empty;
             // The renown option needs relation 80 or higher before renown is checked.
-            if (Hero.OneToOneConversationHero.GetRelationWithPlayer() < 80)
+            if (Hero.OneToOneConversationHero.GetRelationWithPlayer() < LogicArms.realtionToPersudeWarFinal)
             {
-                MBTextManager.SetTextVariable("AD_Persude_War_Start_Relation", 80);
+                MBTextManager.SetTextVariable("AD_Persude_War_Start_Relation", LogicArms.realtionToPersudeWarFinal);
                 explanation = new TextObject("{=strPersudeStartWarNotEnoughRelation}{AD_Persude_War_Start_Relation}Not Enough Relation");
                 return false;
             }
-            if (Clan.PlayerClan.Renown < 200)
+            if (Clan.PlayerClan.Renown < LogicArms.renownCost)
             {
-                MBTextManager.SetTextVariable("AD_Not_Enough_Renown", 200 - Clan.PlayerClan.Renown);
+                MBTextManager.SetTextVariable("AD_Not_Enough_Renown", LogicArms.renownCost - Clan.PlayerClan.Renown);
                 explanation = new TextObject("{=strNotEnoughRenown}{AD_Not_Enough_Renown}Not Enough Renown");
                 return false;
             }
@@ -290,16 +289,16 @@ namespace ArmsDealer.Diplomacy
             MBTextManager.SetTextVariable("AD_Relation_Success_Rate", relationSuccessRate);
 
             // Whatever the formula gives, the price ends between 50000 and 100000.
-            costThings = (int)MathF.Clamp(costThings, 50000, 100000);
+            costThings = (int)MathF.Clamp(costThings, LogicArms.minMoney, LogicArms.maxMoney);
             MBTextManager.SetTextVariable("AD_Cost_Money", costThings.ToString(), false);
         }
 
         private bool StartPersudeWarCondition(out TextObject explanation)
         {
             explanation = TextObject.Empty;
-            if (Hero.OneToOneConversationHero.GetRelationWithPlayer() < 20)
+            if (Hero.OneToOneConversationHero.GetRelationWithPlayer() < LogicArms.realtionToPersudeWarStart)
             {
-                MBTextManager.SetTextVariable("AD_Persude_War_Start_Relation", 20);
+                MBTextManager.SetTextVariable("AD_Persude_War_Start_Relation", LogicArms.realtionToPersudeWarStart);
                 explanation = new TextObject("{=strPersudeStartWarNotEnoughRelation}{AD_Persude_War_Start_Relation}Not Enough Relation(less than 20)");
                 return false;
             }
@@ -308,10 +307,10 @@ namespace ArmsDealer.Diplomacy
             {
                 return true;
             }
-            if ((int)LogicArms.instance.timeToPersude.ElapsedHoursUntilNow < 96 && LogicArms.instance.timeToPersude.ElapsedHoursUntilNow >= 0)
+            if ((int)LogicArms.instance.timeToPersude.ElapsedHoursUntilNow < LogicArms.cooldownPersudeTime && LogicArms.instance.timeToPersude.ElapsedHoursUntilNow >= 0)
             {
                 // Example: 30 hours since the last attempt shows 66 remaining.
-                MBTextManager.SetTextVariable("AD_Remain_hours", 96f - (int)LogicArms.instance.timeToPersude.ElapsedHoursUntilNow);
+                MBTextManager.SetTextVariable("AD_Remain_hours", LogicArms.cooldownPersudeTime - (int)LogicArms.instance.timeToPersude.ElapsedHoursUntilNow);
                 explanation = new TextObject("{=strRemainHours}{AD_Remain_hours}Cooling Down");
                 return false;
             }
@@ -321,9 +320,9 @@ namespace ArmsDealer.Diplomacy
         private bool PersudeWarWithRelation(out TextObject explanation)
         {
             explanation = TextObject.Empty;
-            if (Hero.OneToOneConversationHero.GetRelationWithPlayer() < 50)
+            if (Hero.OneToOneConversationHero.GetRelationWithPlayer() < LogicArms.realtionToPersudeWarNext)
             {
-                MBTextManager.SetTextVariable("AD_Persude_War_Start_Relation", 50);
+                MBTextManager.SetTextVariable("AD_Persude_War_Start_Relation", LogicArms.realtionToPersudeWarNext);
                 explanation = new TextObject("{=strPersudeStartWarNotEnoughRelation}{AD_Persude_War_Start_Relation}Not Enough Relation");
                 return false;
             }
