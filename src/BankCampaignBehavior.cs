@@ -693,18 +693,13 @@ namespace ArmsDealer
             else
             {
                 int depositMoney = 0;
-                if (!int.TryParse(inputText, out depositMoney))
+                if (!int.TryParse(inputText, out depositMoney) || depositMoney < 0)
                 {
                     ADInfo.Display("{=adBankEroorNumber}", Colors.Red);
                     return;
                 }
-                // Negative amounts are rejected as invalid numbers. The upper limit is the
+                // Negative amounts are rejected above as invalid numbers. The upper limit is the
                 // hero's gold.
-                if (depositMoney < 0)
-                {
-                    ADInfo.Display("{=adBankEroorNumber}", Colors.Red);
-                    return;
-                }
                 if (depositMoney > Hero.MainHero.Gold)
                 {
                     ADInfo.Display("{=adBankNotEnoughMoney}", Colors.Red);
@@ -784,18 +779,13 @@ namespace ArmsDealer
             else
             {
                 int payMoney = 0;
-                if (!int.TryParse(inputText, out payMoney))
+                if (!int.TryParse(inputText, out payMoney) || payMoney < 0)
                 {
                     ADInfo.Display("{=adBankEroorNumber}", Colors.Red);
                     return;
                 }
                 // Cash is checked before the loan balance, so the player gets the "not enough
                 // money" message first when both checks fail.
-                if (payMoney < 0)
-                {
-                    ADInfo.Display("{=adBankEroorNumber}", Colors.Red);
-                    return;
-                }
                 if (payMoney > Hero.MainHero.Gold)
                 {
                     ADInfo.Display("{=adBankNotEnoughMoney}", Colors.Red);
