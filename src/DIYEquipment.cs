@@ -112,6 +112,20 @@ namespace ArmsDealer
                 }
             }
         }
+        /// <summary>Takes out of the party the one copy of the troop that Create added.</summary>
+        private static void RemoveAddedTroop(int index)
+        {
+            TroopRoster memberRoster = MobileParty.MainParty.MemberRoster;
+            foreach (TroopRosterElement troopRosterElement in memberRoster)
+            {
+                if (troopRosterElement.Character.StringId.Equals(MainTroopLogic.AD_DIY_TROOP_ID[index]))
+                {
+                    memberRoster.RemoveTroop(troopRosterElement.Character, 1, default(UniqueTroopDescriptor));
+                    break;
+                }
+            }
+        }
+
         private void OpenTrade(Settlement settlement, int index)
         {
             // A snapshot of the player's items before trading. The done handler compares against
@@ -263,15 +277,7 @@ namespace ArmsDealer
                         LogicArms.SetNotPublicVar(MainTroopLogic.instance.character[index], "_heroObject", null);
                         // The copy added in Create is removed, and the wounded count saved earlier
                         // is restored on the remaining element.
-                        TroopRoster memberRoster = MobileParty.MainParty.MemberRoster;
-                        foreach (TroopRosterElement troopRosterElement in memberRoster)
-                        {
-                            if (troopRosterElement.Character.StringId.Equals(MainTroopLogic.AD_DIY_TROOP_ID[index]))
-                            {
-                                memberRoster.RemoveTroop(troopRosterElement.Character, 1, default(UniqueTroopDescriptor));
-                                break;
-                            }
-                        }
+                        RemoveAddedTroop(index);
                         MainTroopLogic.instance.UpdateMyTroopsTag(index);
                         for (int i = 0; i < MobileParty.MainParty.MemberRoster.Count; i++)
                         {
@@ -334,15 +340,7 @@ namespace ArmsDealer
                 {
                     MobileParty.MainParty.ItemRoster.AddToCounts(itemRosterElement.EquipmentElement, -itemRosterElement.Amount);
                 }
-                TroopRoster memberRoster = MobileParty.MainParty.MemberRoster;
-                foreach (TroopRosterElement troopRosterElement in memberRoster)
-                {
-                    if (troopRosterElement.Character.StringId.Equals(MainTroopLogic.AD_DIY_TROOP_ID[index]))
-                    {
-                        memberRoster.RemoveTroop(troopRosterElement.Character, 1, default(UniqueTroopDescriptor));
-                        break;
-                    }
-                }
+                RemoveAddedTroop(index);
                 for (int i = 0; i < MobileParty.MainParty.MemberRoster.Count; i++)
                 {
                     TroopRosterElement element
