@@ -301,11 +301,10 @@ namespace ArmsDealer
         {
             // Ignored until the constructor finishes, so option setup cannot trigger it.
             if (!_isInitialized) return;
-            // Only melee weapon options are touched and data is not checked: every non-action
-            // melee option gets val and is applied at once.
-            foreach (ADGenericOptionDataVM optionData in this.MeleeWeaponOptions.Options)
+            // Only the non-action option that holds data gets val, and it is applied at once.
+            foreach (ADGenericOptionDataVM optionData in this._categories.SelectMany((ADOptionCategoryVM c) => c.Options))
             {
-                if (!optionData.IsAction)
+                if (!optionData.IsAction && optionData.GetOptionData() == data)
                 {
                     optionData.SetValue(val);
                     optionData.UpdateValue();

@@ -1279,12 +1279,7 @@ internal class MainTroopBehavior : CampaignBehaviorBase
     /// <param name="args"></param>
     private void HandoperatedConsequence(MenuCallbackArgs args)
     {
-        var saveData = GetCharacterSaveData(_currentCharacterIndex);
-        // CalcNextTierNeedExp returns need minus XP, so its negation is the surplus left after
-        // paying for the tier, and that becomes the new XP. Example: need 70 with XP 90 leaves XP
-        // 20. HandoperatedCondition only enables this when the surplus is zero or more.
-        saveData.XP = -CalcNextTierNeedExp();
-
+        // XP stays as it is: CalcNextTierNeedExp counts every tier's cost from level 12.
         var c = character[_currentCharacterIndex];
         var currentLevel = character[_currentCharacterIndex].Level;
         

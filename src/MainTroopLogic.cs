@@ -549,13 +549,11 @@ namespace ArmsDealer
         }
 
         /// <summary>
-        /// CalcNextTierNeedExp runs before the level changes, so xp becomes the surplus over the
-        /// old tier's total. Example: need 700 with xp 750 leaves xp = 50. The level then jumps to
-        /// the next breakpoint of 16, 21, 26 or 31.
+        /// The level jumps to the next breakpoint of 16, 21, 26 or 31. xp stays as it is, since
+        /// every tier's cost counts from the first level.
         /// </summary>
         private void HandoperatedConsequence(MenuCallbackArgs args)
         {
-            xp[_index] = -CalcNextTierNeedExp();
             if (character[_index].Level < 16)
             {
                 character[_index].Level = 16;

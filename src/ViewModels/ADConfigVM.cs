@@ -200,14 +200,14 @@ namespace ArmsDealer.ViewModels
         }
 
         /// <summary>
-        /// Applies val to every non-action option in the melee category and commits it with
-        /// UpdateValue. Before initialization this does nothing.
+        /// Applies val to the non-action option that holds data and commits it with UpdateValue.
+        /// Before initialization this does nothing.
         /// </summary>
         public void SetConfig(IOptionData data, float val)
         {
             if (!this._isInitialized)
                 return;
-            foreach (var option in this._categories.First(c => c == this.MeleeWeaponOptions).Options.Where(o => !o.IsAction))
+            foreach (var option in this._categories.SelectMany(c => c.Options).Where(o => !o.IsAction && o.GetOptionData() == data))
             {
                 option.SetValue(val);
                 option.UpdateValue();

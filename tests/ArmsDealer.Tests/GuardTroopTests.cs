@@ -266,7 +266,8 @@ namespace ArmsDealer.Tests
 
                 Assert.Equal(16, Guard.Level);
                 Assert.Equal(2, Guard.Tier);
-                Assert.Equal(7, MainTroopLogic.instance.xp[0]);
+                Assert.Equal(77, MainTroopLogic.instance.xp[0]);
+                Assert.Equal("Can Not Upgrade,Need 88", Option("DIY_Handoperated_Upgrade").Tooltip.ToString());
             }
             finally
             {
